@@ -1,0 +1,21 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class DestroyAfter : MonoBehaviour
+{
+    public int secondsToWait = 5;
+    private void Start()
+    {
+        StartCoroutine(Destroy());
+    }
+
+    IEnumerator Destroy()
+    {
+        // Timer starts from Start, so counting begins on the object's first enabled frame.
+        yield return new WaitForSeconds(secondsToWait);
+        // Overload with a GameObject argument, not this coroutine; removes the whole object, not
+        // just this component.
+        Destroy(gameObject);
+    }
+}

@@ -1,0 +1,85 @@
+using UnityEngine;
+
+/// <summary>
+/// Seasonal trader camp that stays until the season opposite the one it opened in.
+/// </summary>
+public class MerchantCamp : MonoBehaviour
+{
+    private DynamicWeather weather;
+    public string closingSeason;
+
+    private void Awake()
+    {
+        weather = FindObjectOfType<DynamicWeather>();
+        // A new camp picks its closing season; a loaded camp restores the saved one instead.
+        if (!Util.loading)
+        {
+            if (weather.season.ToString() == "Summer")
+            {
+                closingSeason = "Winter";
+            }
+            if (weather.season.ToString() == "Winter")
+            {
+                closingSeason = "Summer";
+            }
+            if (weather.season.ToString() == "Autumn")
+            {
+                closingSeason = "Spring";
+            }
+            if (weather.season.ToString() == "Spring")
+            {
+                closingSeason = "Autumn";
+            }
+            // Only camps of the Saxon faction announce themselves.
+            if (GetComponent<Town>().faction == "Saxon")
+            {
+                Notifications.HiddenNotification("Merchant Camp", "A traveling merchant has recently been seen setting up a camp in the area. They will remain there until the start of " + closingSeason, transform.position, null, true);
+            }
+        }
+        else
+        {
+            // The load key is the save name plus this object's name, so the name must match the
+            // one used when saving.
+            Load(Util.gameToLoad + "?tag=_" + name + "_");
+        }
+    }
+
+    public void CloseCamp()
+    {
+        // Stock, people and families are removed before the camp is hidden, so it can return
+        // empty.
+        GetComponentInChildren<Market>().GetComponent<Inventory>().inventory.Clear();
+        foreach (CharacterBase person in GetComponentsInChildren<CharacterBase>())
+        {
+            Destroy(person.gameObject);
+        }
+        foreach (Family fam in GetComponentsInChildren<Family>())
+        {
+            Destroy(fam.gameObject);
+        }
+        GetComponent<Town>().families.Clear();
+        // Trading posts pointing at this camp are cleared so they stop sending traders here.
+        foreach (TradingPost trader in FindObjectsOfType<TradingPost>())
+        {
+            if (trader.currentMerchantCamp == gameObject)
+            {
+                trader.currentMerchantCamp = null;
+            }
+        }
+        Notifications.HiddenNotification("Merchant Camp", "The merchant camp has now moved on.", new Vector3(), null, true);
+        gameObject.SetActive(false);
+    }
+
+    public void Save(string _toSave)
+    {
+        ES2.Save(closingSeason, _toSave + "CloseSeason");
+    }
+
+    private void Load(string _toLoad)
+    {
+        if (ES2.Exists(_toLoad + "CloseSeason"))
+        {
+            closingSeason = ES2.Load<string>(_toLoad + "CloseSeason");
+        }
+    }
+}

@@ -1,0 +1,130 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Sends the town's minstrels to play at markets, social places and taverns during the day and
+/// recalls them otherwise.
+/// </summary>
+public class Minstrels : MonoBehaviour
+{
+    public List<Transform> playingLocations = new List<Transform>();
+    private GameTime time;
+    public ArrayList minstrels = new ArrayList();
+
+    private int currentTime;
+    bool started;
+
+    DynamicWeather weather;
+
+
+    void Start()
+    {
+        time = GameObject.Find("Game").GetComponent<GameTime>();
+        currentTime = time.GetHour();
+        weather = FindObjectOfType<DynamicWeather>();
+        UpdatePlayingLocations();
+    }
+
+    void Update()
+    {
+        // Checks run at most once per game hour, tracked by incrementing currentTime.
+        if (time.GetHour() >= currentTime)
+        {
+            // Playing hours are 10 through 19 and only without a storm.
+            if (time.GetHour() > 9 && time.GetHour() < 20  && !weather.storm)
+            {
+                SendMinstrels();
+            }
+            else if (started)
+            {
+                StopPlaying();
+            }
+            currentTime++;
+        }
+    }
+
+    void SendMinstrels()
+    {
+        started = true;
+        // Iterates over a copy so minstrels can be removed inside the loop.
+        foreach (Transform person in new ArrayList(minstrels))
+        {
+            CharacterBase cBase = person.GetComponent<CharacterBase>();
+            if (cBase.jobTitle == "Minstrel" && !cBase.health.unwell)
+            {
+                if (!cBase.busy && cBase.action != "Entertain")
+                {
+                    // Each idle minstrel has a 50% chance per hour to head to a random playing
+                    // spot.
+                    if (UnityEngine.Random.value <= 0.5)
+                    {
+                        // Requires at least one playing location; an empty list makes Random.Range
+                        // return 0 and the index fails.
+                        cBase.jobLocation = playingLocations[UnityEngine.Random.Range(0, playingLocations.Count)];
+                        cBase.ResetCharacter("ActionsOnly");
+                        cBase.busy = true;
+                        cBase.GetComponent<CharacterNav>().NavigateTo(cBase.jobLocation.position, 5, "Entertain");
+                    }
+                }
+                else if (cBase.action == "Entertain")
+                {
+                    // A playing minstrel has a 30% chance per hour to stop.
+                    if (UnityEngine.Random.value <= 0.3)
+                    {
+                        cBase.ResetCharacter();
+                    }
+                }
+            }
+            else
+            {
+                // Characters no longer minstrels, or unwell, are dropped from the list.
+                minstrels.Remove(cBase.transform);
+            }
+        }
+    }
+
+    void StopPlaying()
+    {
+        started = false;
+        foreach (Transform person in minstrels)
+        {
+            CharacterBase cBase = person.GetComponent<CharacterBase>();
+            if (cBase.action == "Entertain")
+            {
+                cBase.jobLocation = null;
+                cBase.ResetCharacter();
+            }
+        }
+        UpdatePlayingLocations();
+    }
+
+    public void AddMinstrel(Transform _minstrel)
+    {
+        minstrels.Add(_minstrel);
+        AIManager cBase = _minstrel.GetComponent<AIManager>();
+        cBase.jobTitle = "Minstrel";
+        // Added disabled; the playing component is enabled elsewhere.
+        _minstrel.gameObject.AddComponent<Minstrel>().enabled = false;
+    }
+
+    void UpdatePlayingLocations()
+    {
+        playingLocations.Clear();
+        foreach (Building fol in transform.GetComponentsInChildren<Building>())
+        {
+            // Only undamaged buildings are used as stages.
+            if (fol.GetComponent<Building>().damagedState <= 0)
+            {
+                if (fol.GetComponent<Market>() || fol.CompareTag("Social") || fol.CompareTag("Tavern"))
+                {
+                    if (!playingLocations.Contains(fol.transform))
+                    {
+                        playingLocations.Add(fol.transform);
+                    }
+                }
+            }
+        }
+    }
+}
