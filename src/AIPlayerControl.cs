@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using TMPro;
 
 /// <summary>
 /// Lets the player pick a ground spot with a marker that follows the mouse, then sends this

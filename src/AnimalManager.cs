@@ -3,11 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Random = UnityEngine.Random;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.AI;
-using TMPro;
 
 /// <summary>
 /// Drives one animal: roaming near home, following, fleeing from layer 15 colliders, raising

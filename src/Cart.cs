@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.AI;
 using UnityEngine.EventSystems;
-using DG.Tweening;
 
 /// <summary>
 /// Tracks one building's cart: driver, route, trade target, visible model tier and save state,

@@ -50,7 +50,7 @@ public class Affliction
 public class Cure
 {
 
-    public enum cures { Rest, Balm, Herbal_Tea, Miracle }
+    public enum cures { Rest, Balm, Herbal_Tea, Miracle, Water }
 
     public cures cure;
 
@@ -67,7 +67,7 @@ public class Cure
 [System.Serializable]
 public class HealthBuff
 {
-    public enum buffs { WellRested, Happy, InLove, Warm, WellFed }
+    public enum buffs { WellRested, Happy, InLove, Warm, WellFed, WellHydrated }
 
     public buffs buff;
     public int duration;
@@ -99,7 +99,7 @@ public class HealthBuff
 [System.Serializable]
 public class HealthDebuff
 {
-    public enum debuffs { Tired, Sad, Cold, Hungry }
+    public enum debuffs { Tired, Sad, Cold, Hungry, Thirsty }
 
     public debuffs debuff;
     public int duration;

@@ -410,22 +410,22 @@ public class Family : MonoBehaviour
             _baseChar = toReturn.name;
 
             // get custom character script
-            CustomCharacter newScript = toReturn.GetComponent<CustomCharacter>();
+            CustomCharacter creatorScript = toReturn.GetComponent<CustomCharacter>();
 
             // assign parameters to new player character
-            newScript.gender = loadedCreator.gender;
-            newScript.bodyMaterial = loadedCreator.bodyMaterial;
-            newScript.topMaterial = loadedCreator.topMaterial;
-            newScript.bottomMaterial = loadedCreator.bottomMaterial;
-            newScript.beltMaterial = loadedCreator.beltMaterial;
-            newScript.shoesMaterial = loadedCreator.shoesMaterial;
-            newScript.hairMaterial = loadedCreator.hairMaterial;
-            newScript.selectedBeard = loadedCreator.selectedBeard;
-            newScript.selectedHair = loadedCreator.selectedHair;
-            newScript.armourMaterial = loadedCreator.armourMaterial;
-            newScript.winterCoatMaterial = loadedCreator.winterCoatMaterial;
-            newScript.hoodMaterial = loadedCreator.hoodMaterial;
-            newScript.eyesMaterial = loadedCreator.eyesMaterial;
+            creatorScript.gender = loadedCreator.gender;
+            creatorScript.bodyMaterial = loadedCreator.bodyMaterial;
+            creatorScript.topMaterial = loadedCreator.topMaterial;
+            creatorScript.bottomMaterial = loadedCreator.bottomMaterial;
+            creatorScript.beltMaterial = loadedCreator.beltMaterial;
+            creatorScript.shoesMaterial = loadedCreator.shoesMaterial;
+            creatorScript.hairMaterial = loadedCreator.hairMaterial;
+            creatorScript.selectedBeard = loadedCreator.selectedBeard;
+            creatorScript.selectedHair = loadedCreator.selectedHair;
+            creatorScript.armourMaterial = loadedCreator.armourMaterial;
+            creatorScript.winterCoatMaterial = loadedCreator.winterCoatMaterial;
+            creatorScript.hoodMaterial = loadedCreator.hoodMaterial;
+            creatorScript.eyesMaterial = loadedCreator.eyesMaterial;
 
             // This runs before the creator save is deleted; the order is kept as shown.
             Util.LoadedGameCleanup();

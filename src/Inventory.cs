@@ -136,7 +136,7 @@ public class Inventory : MonoBehaviour
     }
 
     // Adds an item, and adds onto quantity of item if there's a stack already + checks for full stack in inv
-    public bool AddItem(string _item, int _quantity, Transform _from = null)
+    public bool AddItem(string _item, int _quantity = 0, Transform _from = null)
     {
         InventoryItem newItem = new InventoryItem(); // Initiates a new entry item to go into inventory list
 
@@ -230,7 +230,7 @@ public class Inventory : MonoBehaviour
         }
     }
     // Removes item from the inventory , used on ResourceNode and Production buildings when collecting their items and on the collect inventory button and pickup item pop up
-    public void RemoveItem(string _item, int _quantity)
+    public void RemoveItem(string _item, int _quantity = 1)
     {
         int invIndex = -1;
         string itemName = string.Empty;

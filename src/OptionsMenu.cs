@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityStandardAssets.CinematicEffects;
-using UnityStandardAssets.ImageEffects;
 
 public class OptionsMenu : MonoBehaviour {
 

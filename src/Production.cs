@@ -725,8 +725,8 @@ public class Production : MonoBehaviour
             {
                 GetComponent<ProductionEvents>().StartEvents();
             }
-            // Adds inventory entries for the item (two entries for Hide & Carcass). The AddItem
-            // overload that takes only a name is used here.
+            // Adds empty (quantity 0) inventory entries for the item (two for Hide & Carcass), so its
+            // slot is held; RemoveTempItems clears them when the production ends.
             if (_item.Contains("Hide & Carcass"))
             {
                 inventory.AddItem("Hide");

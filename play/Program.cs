@@ -1,0 +1,133 @@
+// The start: does the host's part for the game's scripts. It registers the scene builders, starts scene 0 (Menu)
+// and reads one command a line from standard input or a script file.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        string data = null, script = null;
+        int seed = 1;
+        for (int i = 0; i + 1 < args.Length; i++)
+        {
+            if (args[i] == "--data") data = args[++i];
+            else if (args[i] == "--seed") seed = int.Parse(args[++i]);
+            else if (args[i] == "--script") script = args[++i];
+        }
+        Host.Start(data ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "village"), seed);
+        TextReader input = script != null ? new StreamReader(script) : Console.In;
+        string line;
+        while (!Engine.quitRequested && (line = input.ReadLine()) != null)
+        {
+            try { if (!Host.Command(line, Console.Out)) break; }
+            catch (Exception e) { Console.WriteLine("error: " + e.Message); }
+        }
+        return 0;
+    }
+}
+
+/// <summary>The host's part: a fresh engine with the scenes registered, and the typed commands.</summary>
+public static class Host
+{
+    public static void Start(string dataPath, int seed)
+    {
+        Engine.Reset();
+        Directory.CreateDirectory(dataPath);
+        Engine.persistentDataPath = dataPath;
+        UnityEngine.Random.InitState(seed);
+        Scenes.Register();
+        Engine.LoadSceneNow(0);
+        Engine.Frame();
+    }
+
+    /// <summary>Runs one command line; false on quit.</summary>
+    public static bool Command(string line, TextWriter output)
+    {
+        string[] words = line.Trim().Split(new[] { ' ' }, 2);
+        string rest = words.Length > 1 ? words[1].Trim() : "";
+        switch (words[0])
+        {
+            case "": case "#": break;
+            case "run": Engine.Run(float.Parse(rest, CultureInfo.InvariantCulture)); break;
+            case "click": Click(Object(rest)); break;
+            case "hover": Hover(Object(rest)); break;
+            case "rclick": PointAt(rest); Input.ClickMouse(1); Engine.Frame(); break;
+            case "lclick": PointAt(rest); Input.ClickMouse(0); Engine.Frame(); break;
+            case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); Engine.Frame(); break;
+            case "type": { string[] p = Split(rest); var field = Object(p[0]).GetComponent<InputField>(); field.text = p[1]; Engine.Frame(); break; }
+            case "choose": { string[] p = Split(rest); Object(p[0]).GetComponent<Dropdown>().value = int.Parse(p[1]); Engine.Frame(); break; }
+            case "show": foreach (string text in Show(Object(rest))) output.WriteLine(text); break;
+            case "scene": int index; if (int.TryParse(rest, out index)) SceneManager.LoadScene(index); else SceneManager.LoadScene(rest); Engine.Frame(); break;
+            case "quit": return false;
+            default:
+                if (!words[0].StartsWith("#")) output.WriteLine("unknown command: " + words[0]);
+                break;
+        }
+        return !Engine.quitRequested;
+    }
+
+    static string[] Split(string rest)
+    {
+        int cut = rest.IndexOf(' ');
+        return cut < 0 ? new[] { rest, "" } : new[] { rest.Substring(0, cut), rest.Substring(cut + 1) };
+    }
+
+    /// <summary>An active object by name or path (as GameObject.Find), else any object at that path, active or not.</summary>
+    public static GameObject Object(string path)
+    {
+        GameObject go = GameObject.Find(path);
+        if (go == null) throw new ArgumentException("nothing at " + path);
+        return go;
+    }
+
+    /// <summary>A pointer click: on UI the button, toggle or dropdown; in the world a left click on the object.</summary>
+    public static void Click(GameObject go)
+    {
+        EventSystem.SetHovered(go.GetComponent<RectTransform>() != null ? go : null);
+        var button = go.GetComponent<Button>();
+        var toggle = go.GetComponent<Toggle>();
+        if (button != null) button.OnPointerClick(new PointerEventData(EventSystem.current));
+        else if (toggle != null) { if (toggle.interactable) toggle.isOn = !toggle.isOn; }
+        else if (go.GetComponent<RectTransform>() == null) { Input.mousePosition = Camera.main.WorldToScreenPoint(go.transform.position); Input.ClickMouse(0); }
+        Engine.Frame();
+        EventSystem.SetHovered(null);
+    }
+
+    public static void Hover(GameObject go)
+    {
+        if (go.GetComponent<RectTransform>() != null) EventSystem.SetHovered(go);
+        else { EventSystem.SetHovered(null); Input.mousePosition = Camera.main.WorldToScreenPoint(go.transform.position); }
+        Engine.Frame();
+    }
+
+    static void PointAt(string xyz)
+    {
+        float[] p = xyz.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+        EventSystem.SetHovered(null);
+        Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(p[0], p[1], p[2]));
+    }
+
+    /// <summary>What is shown under an object: each active text, and each active button by name (the renderer's
+    /// only stand-in).</summary>
+    public static List<string> Show(GameObject root)
+    {
+        var lines = new List<string>();
+        foreach (Transform t in root.GetComponentsInChildren<Transform>())
+        {
+            var text = t.GetComponent<Text>();
+            var tmp = t.GetComponent<TMPro.TMP_Text>();
+            string shown = text != null && text.enabled ? text.text : tmp != null ? tmp.text : null;
+            if (t.GetComponent<Button>() != null) lines.Add("[" + t.name + "]" + (shown != null ? " " + shown : ""));
+            else if (!string.IsNullOrEmpty(shown)) lines.Add(t.name + ": " + shown);
+        }
+        return lines;
+    }
+}

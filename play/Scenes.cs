@@ -1,0 +1,21 @@
+// The scene builders: scenes are not written, so each builder creates what that scene holds from prefabs in
+// src/Resources (build index and name as the game loads them).
+using UnityEngine;
+
+public static class Scenes
+{
+    public static void Register()
+    {
+        Engine.RegisterScene(0, "Menu", () => Load("Scenes/Menu/Main Camera", "Scenes/Menu/Menu"));
+    }
+
+    /// <summary>Instantiates each prefab as a scene object, keeping its own name.</summary>
+    public static void Load(params string[] prefabs)
+    {
+        foreach (string path in prefabs)
+        {
+            var prefab = Resources.Load<GameObject>(path);
+            Object.Instantiate(prefab).name = prefab.name;
+        }
+    }
+}

@@ -1,0 +1,231 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Shared game state and helpers. Lives on the BASE/Util prefab (tagged Utility, with the title
+/// music player) and is kept across scenes. Names and prices are read from Resources/textData.
+/// </summary>
+public class Util : MonoBehaviour
+{
+    public static bool loading;
+    public static string gameToLoad = string.Empty;
+    public static float grassDensity = 0.3f;
+    public static float grassDistance = 80;
+
+    public static List<string> untradable = new List<string> { "Sermon Materials", "Scripture", "Incense" };
+    public static List<string> foodsToBuy = new List<string> { "Vegetables", "Fruit", "Eggs", "Fish", "Meat", "Milk", "Honey" };
+    public static List<string> luxuryItems = new List<string> { "Leather Hood", "Woollen Coat", "Leather Pack" };
+    // Base prices, index-aligned: eachPrice[i] is the price of eachProduct[i].
+    public static List<string> eachProduct = new List<string>();
+    public static List<string> eachPrice = new List<string>();
+
+    // The name types, and the names of each type nobody has yet.
+    static string[] nameTypes = { "first_m", "first_f", "last" };
+    static Dictionary<string, List<string>> names = new Dictionary<string, List<string>>();
+
+    public Texture2D cursor;
+
+    void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+
+        eachProduct.Clear();
+        eachPrice.Clear();
+        // One "Item-price" a line.
+        foreach (string line in Resources.Load<TextAsset>("textData/prices").text.Split('\n'))
+        {
+            if (line.Trim() != string.Empty)
+            {
+                eachProduct.Add(line.Split('-')[0].Trim());
+                eachPrice.Add(line.Split('-')[1].Trim());
+            }
+        }
+    }
+
+    /// <summary>
+    /// A new game: nothing is being loaded and every name is free again.
+    /// </summary>
+    public void Reset()
+    {
+        loading = false;
+        gameToLoad = string.Empty;
+        names.Clear();
+    }
+
+    // The free names of a type, read again from textData/names_<type> once all are used.
+    static List<string> Names(string _type)
+    {
+        if (!names.ContainsKey(_type) || names[_type].Count == 0)
+        {
+            names[_type] = new List<string>();
+            foreach (string line in Resources.Load<TextAsset>("textData/names_" + _type).text.Split('\n'))
+            {
+                if (line.Trim() != string.Empty)
+                {
+                    names[_type].Add(line.Trim());
+                }
+            }
+        }
+        return names[_type];
+    }
+
+    /// <summary>
+    /// "first_m", "first_f" and "last" give a random name nobody has yet (the list starts over once
+    /// all are used). "Load" and "" keep the name given (a saved or a typed one). Either way the
+    /// name, without a " Family" suffix, is taken until ReuseName gives it back.
+    /// </summary>
+    public string RandomName(string _type, string _name = "")
+    {
+        if (System.Array.IndexOf(nameTypes, _type) >= 0)
+        {
+            List<string> free = Names(_type);
+            _name = free[Random.Range(0, free.Count)];
+        }
+
+        foreach (string type in nameTypes)
+        {
+            Names(type).Remove(_name.Replace(" Family", string.Empty));
+        }
+        return _name;
+    }
+
+    /// <summary>
+    /// A dead person's first name can be given again.
+    /// </summary>
+    public static void ReuseName(string _gender, string _firstName)
+    {
+        List<string> free = Names(_gender == "Male" ? "first_m" : "first_f");
+        if (!free.Contains(_firstName))
+        {
+            free.Add(_firstName);
+        }
+    }
+
+    public string RandomMiscName()
+    {
+        string[] miscNames = Resources.Load<TextAsset>("textData/miscNames").text.Trim().Split('\n');
+        return miscNames[Random.Range(0, miscNames.Length)].Trim();
+    }
+
+    public static Transform FindClosest(GameObject[] _objects, Transform _from)
+    {
+        Transform closest = null;
+        float closestDistance = Mathf.Infinity;
+
+        foreach (GameObject obj in _objects)
+        {
+            float distance = Vector3.Distance(obj.transform.position, _from.position);
+            if (distance < closestDistance)
+            {
+                closest = obj.transform;
+                closestDistance = distance;
+            }
+        }
+        return closest;
+    }
+
+    public static void ShuffleArray<T>(List<T> _list)
+    {
+        for (int i = _list.Count - 1; i > 0; i--)
+        {
+            int j = Random.Range(0, i + 1);
+            T temp = _list[i];
+            _list[i] = _list[j];
+            _list[j] = temp;
+        }
+    }
+
+    /// <summary>
+    /// Links the spouses and pools their money. The one who marries in (the wife, unless she is the
+    /// player) joins the other's family and moves into their house.
+    /// </summary>
+    public static void Wed(GameObject _male, GameObject _female)
+    {
+        CharacterBase husband = Member(_male);
+        CharacterBase wife = Member(_female);
+        CharacterBase stays = wife.CompareTag("Player") ? wife : husband;
+        CharacterBase joins = stays == wife ? husband : wife;
+
+        if (joins.family != stays.family)
+        {
+            Family oldFamily = joins.family;
+            oldFamily.familyMembers.Remove(joins);
+            if (oldFamily.familyMembers.Count == 0)
+            {
+                Destroy(oldFamily.gameObject);
+            }
+            else if (oldFamily.familyHead == joins)
+            {
+                oldFamily.familyHead = oldFamily.familyMembers[0];
+            }
+            joins.family = stays.family;
+            stays.family.familyMembers.Add(joins);
+            foreach (Building building in joins.property)
+            {
+                building.family = stays.family.gameObject;
+            }
+        }
+
+        if (stays.house)
+        {
+            joins.house = stays.house;
+            joins.town = stays.town;
+        }
+
+        int money = husband.GetMoney() + wife.GetMoney();
+        husband.spouse = wife;
+        wife.spouse = husband;
+        husband.SetMoney(money);
+    }
+
+    // The configured CharacterBase of a character (the last one, as Family.CreateMember does).
+    static CharacterBase Member(GameObject _character)
+    {
+        CharacterBase[] bases = _character.GetComponents<CharacterBase>();
+        return bases[bases.Length - 1];
+    }
+
+    /// <summary>
+    /// The player's family (the player and spouse) now lives in another of their houses; with
+    /// _goThere the player walks in at once.
+    /// </summary>
+    public static void ChangeActiveHouse(Player _player, Building _house, bool _goThere)
+    {
+        foreach (CharacterBase person in new CharacterBase[] { _player, _player.spouse })
+        {
+            if (person)
+            {
+                person.house = _house;
+                person.town = _house.GetComponentInParent<Town>();
+            }
+        }
+
+        if (_goThere)
+        {
+            _player.SetTask(_house.transform, "Enter");
+        }
+    }
+
+    // The save files' extension; only files with it are listed as saves.
+    public static string SaveVersion()
+    {
+        return ".sav";
+    }
+
+    // To do (save/load issue): write every Save(string) of the world under _saveName + SaveVersion().
+    public static void SaveGame(string _saveName)
+    {
+        Debug.Log("Saving is not written yet: " + _saveName);
+    }
+
+    // To do (save/load issue): set gameToLoad and loading, then open the saved map.
+    public static void LoadGame(string _fileName)
+    {
+        Debug.Log("Loading is not written yet: " + _fileName);
+    }
+
+    // To do (save/load issue): tidy up after a load step (called at the end of each one).
+    public static void LoadedGameCleanup()
+    {
+    }
+}

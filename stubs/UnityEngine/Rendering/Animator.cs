@@ -1,0 +1,20 @@
+// Stand-in for the Unity engine's Animator: keeps the parameters set on it and the last state played, so behaviour
+// can be read back; nothing is animated.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Animator : Behaviour
+    {
+        [NonSerialized] Dictionary<string, object> parameters = new Dictionary<string, object>();
+        [field: NonSerialized] public string state { get; private set; }
+
+        public void SetBool(string name, bool value) { parameters[name] = value; }
+        public bool GetBool(string name) { object v; return parameters.TryGetValue(name, out v) && (bool)v; }
+        public void SetInteger(string name, int value) { parameters[name] = value; }
+        public int GetInteger(string name) { object v; return parameters.TryGetValue(name, out v) ? (int)v : 0; }
+        public void Play(string stateName) { state = stateName; }
+        public void StopPlayback() { }
+    }
+}
