@@ -1,0 +1,31 @@
+using UnityEngine;
+using Xunit;
+
+public class SaveTests
+{
+    [Fact]
+    public void J2_StartTownChosenInTheMenuIsSavedForTheNewGame()
+    {
+        Scene.Start();
+        GameObject.Find("GUI").GetComponent<MainMenu>().SelectStartTown("Ashford");
+        Assert.True(ES2.Exists("CharacterCreator?tag=_StartTown"));
+        Assert.Equal("Ashford", ES2.Load<string>("CharacterCreator?tag=_StartTown"));
+    }
+
+    [Fact]
+    public void AWorkplaceLoadsTheValuesItSaved()
+    {
+        Scene.Start();
+        Work saved = new GameObject("Mill").AddComponent<Work>();
+        saved.wage = 130;
+        saved.workSpaceLevel = 2;
+        saved.workStarted = true;
+        saved.Save("Slot?tag=_Mill_Work");
+
+        Work loaded = new GameObject("Mill").AddComponent<Work>();
+        loaded.Load("Slot?tag=_Mill_Work");
+        Assert.Equal(130, loaded.wage);
+        Assert.Equal(2, loaded.workSpaceLevel);
+        Assert.True(loaded.workStarted);
+    }
+}
