@@ -1604,8 +1604,9 @@ public class CharacterBase : MonoBehaviour
                 heir.GetComponent<Player>().money = heir.money;
 
                 // The family list is replaced in place by index, so the member keeps its position
-                // in familyMembers.
+                // in familyMembers; the head becomes the Player, not the AIManager destroyed below.
                 heir.family.familyMembers[heir.family.familyMembers.IndexOf(heir)] = heir.GetComponent<Player>();
+                heir.family.familyHead = heir.GetComponent<Player>();
 
                 if (heir.jobLocation && heir.jobTitle != "Minstrel" && heir.jobTitle != "Beggar" && heir.jobTitle != "Thief")
                 {

@@ -375,10 +375,10 @@ public class Family : MonoBehaviour
             toReturn = Instantiate(Resources.Load("Characters/New/" + resourceString), transform.position, Quaternion.identity) as GameObject;
 
             // if the player is in this family
-        } else if (ES2.Exists("CharacterCreator"))
+        } else if (ES2.Exists("CharacterCreator?tag=_Base"))
         {
-            // Creator data is stored under fixed tags in the "CharacterCreator" save and is
-            // deleted after use, so it applies to one new player only.
+            // Creator data (_Base and the tags below) sits beside the menu's settings in the
+            // "CharacterCreator" save and is deleted after use, so it applies to one new player only.
             string loadedInfo = ES2.Load<string>("CharacterCreator?tag=_Base");
 
             CustomCharacter loadedCreator = ES2.Load<CustomCharacter>("CharacterCreator?tag=_Creator");
@@ -452,8 +452,8 @@ public class Family : MonoBehaviour
                 // add player character script
                 toReturn.tag = "Player";
                 // The player member always becomes family head, even if another member was created
-                // first.
-                familyHead = toReturn.GetComponent<CharacterBase>();
+                // first. The head is the new Player, not the AIManager destroyed at the frame's end.
+                familyHead = toReturn.GetComponent<Player>();
             }
         }
 
@@ -527,9 +527,9 @@ public class Family : MonoBehaviour
 
     void Update() {
 
-        // The family home follows the head's current house each frame. This assumes familyHead has
-        // been set.
-        if (familyHead.house && familyHome != familyHead.house)
+        // The family home follows the head's current house each frame. A family with no members
+        // (no head) keeps its home.
+        if (familyHead && familyHead.house && familyHome != familyHead.house)
         {
             Debug.Log("assigning new family home");
             familyHome = familyHead.house;

@@ -62,9 +62,6 @@ public class GameTime : MonoBehaviour
 		moonLight = GameObject.Find("Moon").GetComponent<Light>();
 		dayLight = GameObject.Find("Sun").GetComponent<Light>();
 		weatherSystem = GetComponent<DynamicWeather>();
-		// Seasons are counted as four per year, so a year is daysPerSeason * 4 midnights. This
-		// runs before the save-slot settings below can replace daysPerSeason.
-		daysPerYear = daysPerSeason * 4;
 		if ((bool)GameObject.Find("GUI"))
 		{
 			gameClock = GameObject.Find("GUI").GetComponent<Interface>();
@@ -90,6 +87,8 @@ public class GameTime : MonoBehaviour
 			daysPerSeason = int.Parse(ES2.Load<string>("CharacterCreator?tag=_SeasonLength"));
 			yearsPerRound = int.Parse(ES2.Load<string>("CharacterCreator?tag=_YearTurn"));
 		}
+		// Seasons are counted as four per year, so a year is daysPerSeason * 4 midnights.
+		daysPerYear = daysPerSeason * 4;
 		if (SceneManager.GetActiveScene().name != "Tutorial")
 		{
 			// Outside the Tutorial scene the clock starts a fifth of the way through the day. That
@@ -325,10 +324,10 @@ public class GameTime : MonoBehaviour
 			}
 			if (yearCount == daysPerYear)
 			{
-				// The year moves in steps of yearsPerRound. EndGame is called only when the year
-				// lands exactly on 1066, and the year is then kept from going past 1066.
+				// The year moves in steps of yearsPerRound. EndGame is called when the year reaches
+				// or passes 1066, and the year is then kept from going past 1066.
 				year += yearsPerRound;
-				if (year == 1066)
+				if (year >= 1066 && year - yearsPerRound < 1066)
 				{
 					GameObject.Find("GUI").GetComponent<Interface>().EndGame();
 				}

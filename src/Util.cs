@@ -13,7 +13,7 @@ public class Util : MonoBehaviour
     public static float grassDistance = 80;
 
     public static List<string> untradable = new List<string> { "Sermon Materials", "Scripture", "Incense" };
-    public static List<string> foodsToBuy = new List<string> { "Vegetables", "Fruit", "Eggs", "Fish", "Meat", "Milk", "Honey" };
+    public static List<string> foodsToBuy = new List<string> { "Bread", "Vegetables", "Fruit", "Eggs", "Fish", "Meat", "Milk", "Honey" };
     public static List<string> luxuryItems = new List<string> { "Leather Hood", "Woollen Coat", "Leather Pack" };
     // Base prices, index-aligned: eachPrice[i] is the price of eachProduct[i].
     public static List<string> eachProduct = new List<string>();
@@ -224,8 +224,15 @@ public class Util : MonoBehaviour
         Debug.Log("Loading is not written yet: " + _fileName);
     }
 
-    // To do (save/load issue): tidy up after a load step (called at the end of each one).
+    // After a load step, the objects Easy Save made to read saved components into are not needed.
     public static void LoadedGameCleanup()
     {
+        foreach (Transform t in FindObjectsOfType<Transform>())
+        {
+            if (t.name.Contains("Easy Save"))
+            {
+                Destroy(t.gameObject);
+            }
+        }
     }
 }

@@ -187,7 +187,7 @@ namespace UnityEngine
                     if (inv.repeat < 0) m.invocations.Remove(inv); else inv.at += Mathf.Max(inv.repeat, 0.0001f);
                     Call(m, inv.method, null);
                 }
-                foreach (Coroutine co in m.coroutines.ToArray()) co.Step();
+                foreach (Coroutine co in m.coroutines.ToArray()) try { co.Step(); } catch (Exception e) { Debug.LogException(e); m.StopCoroutine(co); }
             }
             ForEachBehaviour("LateUpdate");
             foreach (var d in pendingDestroy.ToArray())
@@ -203,8 +203,16 @@ namespace UnityEngine
                 var list = pendingStart.ToArray();
                 pendingStart.Clear();
                 foreach (Behaviour b in list)
-                    if (!b.started && !b.destroyed && b.isActiveAndEnabled) { b.started = true; Call(b, "Start", null); }
+                    if (!b.started && !b.destroyed && b.isActiveAndEnabled && !DestroyPending(b)) { b.started = true; Call(b, "Start", null); }
             }
+        }
+
+        // An object destroyed in the frame it was made never gets its Start.
+        static bool DestroyPending(Behaviour b)
+        {
+            foreach (var d in pendingDestroy)
+                if (d.Value <= Time.time && (d.Key == b || d.Key is GameObject g && b.transform.IsChildOf(g.transform))) return true;
+            return false;
         }
 
         static List<Behaviour> Behaviours()

@@ -45,7 +45,7 @@ namespace UnityEngine
         public Transform Find(string path)
         {
             Transform t = this;
-            foreach (string part in path.Split('/'))
+            foreach (string part in path.TrimEnd('/').Split('/'))
             {
                 Transform next = null;
                 foreach (Transform c in t.children) if (c.name == part) { next = c; break; }
