@@ -28,7 +28,8 @@ public static class Program
         while (!Engine.quitRequested && (line = input.ReadLine()) != null)
         {
             try { if (!Host.Command(line, Console.Out)) break; }
-            catch (Exception e) { Console.WriteLine("error: " + e.Message); }
+            catch (ArgumentException e) { Console.WriteLine("error: " + e.Message); }
+            catch (Exception e) { Console.WriteLine("error: " + e); }
         }
         return 0;
     }

@@ -1,0 +1,78 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The game's own Util, DynamicWeather and data files working inside a new game.
+public class OwnClassTests : IDisposable
+{
+    public void Dispose() { Engine.frameStep = 0.1f; }
+
+    static Town NewGame()
+    {
+        Scene.Start();
+        Scene.Do("click New Game", "run 1", "click Ashford", "click Valley", "run 1");
+        return UnityEngine.Object.FindObjectOfType<Town>();
+    }
+
+    static string[] Names(string list) { return Resources.Load<TextAsset>("textData/names_" + list).text.Split('\n').Select(n => n.Trim()).ToArray(); }
+
+    [Fact]
+    public void RandomFamiliesAreNamedFromTheListsAndTheirCouplesWed()
+    {
+        Town town = NewGame();
+        var couples = town.families.SelectMany(f => f.familyMembers).Where(m => m.spouse && m.gender == "Male").ToList();
+        Assert.NotEmpty(couples);
+        foreach (CharacterBase husband in couples)
+        {
+            CharacterBase wife = husband.spouse;
+            Assert.Same(husband, wife.spouse);
+            Assert.Same(husband.family, wife.family);
+            Assert.Same(husband.house, wife.house);
+            if (!husband.CompareTag("Player")) Assert.Contains(husband.firstName, Names("first_m"));
+            Assert.Contains(wife.firstName, Names("first_f"));
+        }
+    }
+
+    [Fact]
+    public void AMarketPricesAnItemFromThePriceTableByItsStock()
+    {
+        NewGame();
+        Market market = GameObject.FindWithTag("Market - Saxon").GetComponent<Market>();
+        int basePrice = int.Parse(Util.eachPrice[Util.eachProduct.IndexOf("Bread")]);
+        Assert.True(basePrice > 0);
+        Assert.Equal(basePrice, market.GetMarketPrice("Bread", false, true));
+        int stock = market.GetComponent<Inventory>().CheckItemCount("Bread");
+        market.GetComponent<Inventory>().AddItem("Bread", 40 - stock);
+        Assert.Equal(40, market.GetComponent<Inventory>().CheckItemCount("Bread"));
+        Assert.Equal(Mathf.RoundToInt(basePrice / 2f), market.GetMarketPrice("Bread"));
+    }
+
+    [Fact]
+    public void AVillagersTaskReachesTheCaseItsNameIsOnInTheTaskList()
+    {
+        Town town = NewGame();
+        AIManager villager = town.families.SelectMany(f => f.familyMembers).OfType<AIManager>()
+            .First(m => m.house && m.house.transform.Find("Interior/Bed") != null || m.house && m.house.GetComponentsInChildren<Transform>().Any(t => t.name == "Bed"));
+        Transform bed = villager.house.GetComponentsInChildren<Transform>().First(t => t.name == "Bed");
+        villager.interaction = bed;
+        villager.SetTask("Sleep", true);
+        Assert.Equal("Sleep", villager.action);
+        Assert.True(villager.GetComponent<Animator>().GetBool("Sleeping"));
+        Assert.Equal(bed.position, villager.transform.position);
+    }
+
+    [Fact]
+    public void RainThatGameTimeSetsPutsOutAnOpenFirePit()
+    {
+        NewGame();
+        Engine.frameStep = 2f;
+        FirePit pit = GameObject.Find("Ashford/Fire Pit").GetComponent<FirePit>();
+        DynamicWeather weather = GameObject.Find("Game").GetComponent<DynamicWeather>();
+        Assert.True(pit.fireStarted);
+        weather.rainChance = 0f;
+        for (int step = 0; step < 1000 && pit.fireStarted; step++) Scene.Do("run 4");
+        Assert.True(weather.RainIntensity > 0f);
+        Assert.False(pit.fireStarted);
+    }
+}
