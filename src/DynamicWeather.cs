@@ -38,6 +38,10 @@ public class DynamicWeather : MonoBehaviour
 
     void Update()
     {
+        if ((RainIntensity > 0) != (Rainfall > 0))
+        {
+            Debug.Log(Rainfall > 0 ? (season == seasons.Winter ? "Snow" : "Rain") + " begins" : "The weather clears");
+        }
         RainIntensity = Mathf.Clamp01(Rainfall);
 
         if (season == seasons.Winter)
@@ -93,6 +97,7 @@ public class DynamicWeather : MonoBehaviour
             }
             if (storm && thunder)
             {
+                Debug.Log("Thunder");
                 thunder.Play();
             }
         }

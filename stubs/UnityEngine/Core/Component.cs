@@ -113,7 +113,11 @@ namespace UnityEngine
             while (stack.Count > 0)
             {
                 IEnumerator top = stack.Peek();
-                if (!top.MoveNext()) { stack.Pop(); if (done) return; continue; }
+                bool more;
+                // An exception ends the coroutine (logged), not its caller.
+                try { more = top.MoveNext(); }
+                catch (Exception e) { Debug.LogException(e); done = true; owner.coroutines.Remove(this); return; }
+                if (!more) { stack.Pop(); if (done) return; continue; }
                 if (done) return;
                 object y = top.Current;
                 if (y is IEnumerator nested) { stack.Push(nested); continue; }

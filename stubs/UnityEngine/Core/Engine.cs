@@ -25,15 +25,28 @@ namespace UnityEngine
         public static int activeSceneIndex = -1;
         public static string activeSceneName = "";
 
+        // Bumped by every change of which objects and components exist or are active, so lookups can be kept.
+        internal static int version;
+        static readonly Dictionary<Type, KeyValuePair<int, Object[]>> found = new Dictionary<Type, KeyValuePair<int, Object[]>>();
+        static KeyValuePair<int, List<Behaviour>> behaviours;
+
         internal static IEnumerable<GameObject> LiveObjects() { return live.Where(g => !g.destroyed).ToArray(); }
 
-        internal static void Register(GameObject go) { live.Add(go); }
+        internal static Object[] Found(Type type, Func<Object[]> find)
+        {
+            KeyValuePair<int, Object[]> kept;
+            if (!found.TryGetValue(type, out kept) || kept.Key != version) found[type] = kept = new KeyValuePair<int, Object[]>(version, find());
+            return (Object[])kept.Value.Clone();
+        }
+
+        internal static void Register(GameObject go) { live.Add(go); version++; }
 
         // A new component is woken at once if its object is active (after the whole scene or clone is built when
         // building one).
         internal static void Added(Component c)
         {
             if (c.gameObject.isPrefab) return;
+            version++;
             if (deferredAwake != null) deferredAwake.Add(c);
             else if (c.gameObject.activeInHierarchy) Wake(c);
         }
@@ -49,6 +62,7 @@ namespace UnityEngine
 
         internal static void ActiveChanged(GameObject go, bool nowActive)
         {
+            version++;
             foreach (Behaviour b in go.GetComponentsInChildren<Behaviour>(true))
             {
                 if (b.gameObject.activeInHierarchy != nowActive) continue;
@@ -108,6 +122,7 @@ namespace UnityEngine
         internal static void DestroyNow(Object obj)
         {
             if (!obj) return;
+            version++;
             if (obj is GameObject go)
             {
                 foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
@@ -187,7 +202,7 @@ namespace UnityEngine
                     if (inv.repeat < 0) m.invocations.Remove(inv); else inv.at += Mathf.Max(inv.repeat, 0.0001f);
                     Call(m, inv.method, null);
                 }
-                foreach (Coroutine co in m.coroutines.ToArray()) try { co.Step(); } catch (Exception e) { Debug.LogException(e); m.StopCoroutine(co); }
+                foreach (Coroutine co in m.coroutines.ToArray()) co.Step();
             }
             ForEachBehaviour("LateUpdate");
             foreach (var d in pendingDestroy.ToArray())
@@ -217,10 +232,12 @@ namespace UnityEngine
 
         static List<Behaviour> Behaviours()
         {
+            if (behaviours.Value != null && behaviours.Key == version) return behaviours.Value;
             var list = new List<Behaviour>();
             foreach (GameObject go in live.ToArray())
                 if (!go.destroyed && go.activeInHierarchy)
-                    foreach (Component c in go.components) if (c is Behaviour b && b.enabledFlag && b.awoken) list.Add(b);
+                    foreach (Component c in go.components) if (c is Behaviour b && b.awoken) list.Add(b);
+            behaviours = new KeyValuePair<int, List<Behaviour>>(version, list);
             return list;
         }
 

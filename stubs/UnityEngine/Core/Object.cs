@@ -50,7 +50,8 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
         public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
         public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
-        public static Object[] FindObjectsOfType(Type type)
+        public static Object[] FindObjectsOfType(Type type) { return Engine.Found(type, () => Find(type)); }
+        static Object[] Find(Type type)
         {
             var found = new List<Object>();
             foreach (GameObject go in Engine.LiveObjects())

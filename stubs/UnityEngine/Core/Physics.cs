@@ -93,6 +93,23 @@ namespace UnityEngine
             return new RaycastHit { transform = t, collider = c, point = point, distance = d, normal = normal };
         }
 
+        static readonly Dictionary<System.Type, bool> listeners = new Dictionary<System.Type, bool>();
+
+        // Whether any script on the object takes trigger or collision messages.
+        static bool Listens(GameObject go)
+        {
+            foreach (Component c in go.components)
+            {
+                bool has;
+                System.Type t = c.GetType();
+                if (!listeners.TryGetValue(t, out has))
+                    listeners[t] = has = t.GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null
+                        || t.GetMethod("OnCollisionEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null;
+                if (has) return true;
+            }
+            return false;
+        }
+
         // Slab test of a ray against an axis-aligned box; a ray starting inside hits at once.
         static bool Intersect(Bounds b, Vector3 o, Vector3 d, out float dist)
         {
@@ -116,13 +133,15 @@ namespace UnityEngine
         internal static void Step()
         {
             Collider[] all = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).ToArray();
+            Bounds[] bounds = all.Select(c => c.bounds).ToArray();
+            bool[] listens = all.Select(c => Listens(c.gameObject)).ToArray();
             var now = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < all.Length; i++)
                 for (int j = i + 1; j < all.Length; j++)
                 {
                     Collider a = all[i], b = all[j];
+                    if (!listens[i] && !listens[j] || !bounds[i].Intersects(bounds[j])) continue;
                     if (a.transform.root == b.transform.root && (a.isTrigger == b.isTrigger)) continue;
-                    if (!a.bounds.Intersects(b.bounds)) continue;
                     now.Add((a, b));
                     if (touching.Contains((a, b))) continue;
                     if (a.isTrigger || b.isTrigger)
