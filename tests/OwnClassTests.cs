@@ -70,7 +70,13 @@ public class OwnClassTests : IDisposable
         FirePit pit = GameObject.Find("Ashford/Fire Pit").GetComponent<FirePit>();
         DynamicWeather weather = GameObject.Find("Game").GetComponent<DynamicWeather>();
         Assert.True(pit.fireStarted);
+        // A sheltered pit burns on through the rain; once open to it, the rain puts it out.
+        pit.exposedToRain = false;
         weather.rainChance = 0f;
+        for (int step = 0; step < 1000 && weather.RainIntensity <= 0f; step++) Scene.Do("run 4");
+        Scene.Do("run 100");
+        Assert.True(weather.RainIntensity > 0f && pit.fireStarted);
+        pit.exposedToRain = true;
         for (int step = 0; step < 1000 && pit.fireStarted; step++) Scene.Do("run 4");
         Assert.True(weather.RainIntensity > 0f);
         Assert.False(pit.fireStarted);
