@@ -1312,6 +1312,8 @@ public class CharacterBase : MonoBehaviour
 
         if (action == "Do Sermon")
         {
+            // The sermon is over before the church restarts its work, which resets its workers again.
+            action = string.Empty;
             jobLocation.GetComponent<Church>().StopSermon();
         }
 

@@ -49,4 +49,19 @@ public class TownTests
         Assert.All(watch.familyMembers, m => Assert.Equal("Guard", m.tag));
         Assert.Equal(town.families.Sum(f => f.familyMembers.Count), town.population);
     }
+
+    [Fact]
+    public void AMonkEndingASermonInAFullChurchDoesNotEndItAgainAndAgain()
+    {
+        Scene.Start();
+        Scene.Do("click New Game", "run 1", "click Ashford", "click Valley", "run 1");
+        Work church = Object.FindObjectOfType<Town>().transform.Find("Church").GetComponent<Work>();
+        church.workStarted = true;
+        church.GetComponent<Inventory>().AddItem("Scripture", 20);
+        church.GetComponent<Inventory>().AddItem("Incense", 5);
+        AIManager monk = church.employees[0].GetComponent<AIManager>();
+        monk.action = "Do Sermon";
+        monk.ResetCharacter();
+        Assert.NotEqual("Do Sermon", monk.action);
+    }
 }
