@@ -8,19 +8,12 @@ public class OwnClassTests : IDisposable
 {
     public void Dispose() { Engine.frameStep = 0.1f; }
 
-    static Town NewGame()
-    {
-        Scene.Start();
-        Scene.Do("click New Game", "run 1", "click Ashford", "click Valley", "run 1");
-        return UnityEngine.Object.FindObjectOfType<Town>();
-    }
-
     static string[] Names(string list) { return Resources.Load<TextAsset>("textData/names_" + list).text.Split('\n').Select(n => n.Trim()).ToArray(); }
 
     [Fact]
     public void RandomFamiliesAreNamedFromTheListsAndTheirCouplesWed()
     {
-        Town town = NewGame();
+        Town town = Scene.NewGame();
         var couples = town.families.SelectMany(f => f.familyMembers).Where(m => m.spouse && m.gender == "Male").ToList();
         Assert.NotEmpty(couples);
         foreach (CharacterBase husband in couples)
@@ -37,7 +30,7 @@ public class OwnClassTests : IDisposable
     [Fact]
     public void AMarketPricesAnItemFromThePriceTableByItsStock()
     {
-        NewGame();
+        Scene.NewGame();
         Market market = GameObject.FindWithTag("Market - Saxon").GetComponent<Market>();
         int basePrice = int.Parse(Util.eachPrice[Util.eachProduct.IndexOf("Bread")]);
         Assert.True(basePrice > 0);
@@ -51,10 +44,9 @@ public class OwnClassTests : IDisposable
     [Fact]
     public void AVillagersTaskReachesTheCaseItsNameIsOnInTheTaskList()
     {
-        Town town = NewGame();
-        AIManager villager = town.families.SelectMany(f => f.familyMembers).OfType<AIManager>()
-            .First(m => m.house && m.house.transform.Find("Interior/Bed") != null || m.house && m.house.GetComponentsInChildren<Transform>().Any(t => t.name == "Bed"));
-        Transform bed = villager.house.GetComponentsInChildren<Transform>().First(t => t.name == "Bed");
+        Town town = Scene.NewGame();
+        AIManager villager = town.families.SelectMany(f => f.familyMembers).OfType<AIManager>().First(m => m.house && m.house.beds.Count > 0);
+        Transform bed = villager.house.beds[0];
         villager.interaction = bed;
         villager.SetTask("Sleep", true);
         Assert.Equal("Sleep", villager.action);
@@ -65,7 +57,7 @@ public class OwnClassTests : IDisposable
     [Fact]
     public void RainThatGameTimeSetsPutsOutAnOpenFirePit()
     {
-        NewGame();
+        Scene.NewGame();
         Engine.frameStep = 2f;
         FirePit pit = GameObject.Find("Ashford/Fire Pit").GetComponent<FirePit>();
         DynamicWeather weather = GameObject.Find("Game").GetComponent<DynamicWeather>();

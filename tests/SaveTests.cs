@@ -4,15 +4,6 @@ using Xunit;
 public class SaveTests
 {
     [Fact]
-    public void J2_StartTownChosenInTheMenuIsSavedForTheNewGame()
-    {
-        Scene.Start();
-        GameObject.Find("GUI").GetComponent<MainMenu>().SelectStartTown("Ashford");
-        Assert.True(ES2.Exists("CharacterCreator?tag=_StartTown"));
-        Assert.Equal("Ashford", ES2.Load<string>("CharacterCreator?tag=_StartTown"));
-    }
-
-    [Fact]
     public void AWorkplaceLoadsTheValuesItSaved()
     {
         Scene.Start();

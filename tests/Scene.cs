@@ -14,6 +14,17 @@ public static class Scene
         Host.Start(data, seed);
     }
 
+    /// <summary>Menu, New Game, the MapSelect choices given ("choose PATH INDEX"), the start town Ashford and the
+    /// Valley map.</summary>
+    public static Town NewGame(params string[] choices)
+    {
+        Start();
+        Do("click New Game", "run 1");
+        Do(choices);
+        Do("click Ashford", "click Valley", "run 1");
+        return UnityEngine.Object.FindObjectOfType<Town>();
+    }
+
     public static void Do(params string[] commands)
     {
         foreach (string c in commands) Host.Command(c, Console.Out);

@@ -7,10 +7,8 @@ public class TownTests
     [Fact]
     public void J5_NewGameTownFoundsClassesAndHousesItsFamilies()
     {
-        Scene.Start();
         // Start money "10000" (the fourth choice) and the start town Ashford, then the Valley map.
-        Scene.Do("click New Game", "run 1", "choose StartMoney 3", "click Ashford", "click Valley", "run 1");
-        Town town = Object.FindObjectOfType<Town>();
+        Town town = Scene.NewGame("choose StartMoney 3");
         Assert.Equal("Ashford", town.name);
         Assert.True(town.playerStart);
 
@@ -53,9 +51,7 @@ public class TownTests
     [Fact]
     public void AMonkEndingASermonInAFullChurchDoesNotEndItAgainAndAgain()
     {
-        Scene.Start();
-        Scene.Do("click New Game", "run 1", "click Ashford", "click Valley", "run 1");
-        Work church = Object.FindObjectOfType<Town>().transform.Find("Church").GetComponent<Work>();
+        Work church = Scene.NewGame().transform.Find("Church").GetComponent<Work>();
         church.workStarted = true;
         church.GetComponent<Inventory>().AddItem("Scripture", 20);
         church.GetComponent<Inventory>().AddItem("Incense", 5);

@@ -10,9 +10,7 @@ public class WorldTests : IDisposable
     // frames of the given length, to keep the long runs fast.
     static GameTime NewGame(int dayLength, int seasonLength, int yearTurn, float frameStep)
     {
-        Scene.Start();
-        Scene.Do("click New Game", "run 1", "choose DayLength " + dayLength, "choose SeasonLength " + seasonLength,
-            "choose YearTurn " + yearTurn, "click Ashford", "click Valley", "run 1");
+        Scene.NewGame("choose DayLength " + dayLength, "choose SeasonLength " + seasonLength, "choose YearTurn " + yearTurn);
         Engine.frameStep = frameStep;
         return GameObject.Find("Game").GetComponent<GameTime>();
     }

@@ -1,5 +1,4 @@
-// Stand-in for Steamworks.NET's SteamUserStats: a plain sign-in service stand-in that records the achievements set
-// and how many times the stats were stored.
+// Stand-in for Steamworks.NET's SteamUserStats: a plain sign-in service stand-in that records the achievements set.
 using System.Collections.Generic;
 
 namespace Steamworks
@@ -7,9 +6,8 @@ namespace Steamworks
     public static class SteamUserStats
     {
         public static List<string> achievements = new List<string>();
-        public static int stored;
 
         public static bool SetAchievement(string pchName) { if (!achievements.Contains(pchName)) achievements.Add(pchName); return true; }
-        public static bool StoreStats() { stored++; return true; }
+        public static bool StoreStats() { return true; }
     }
 }

@@ -21,10 +21,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>() { return gameObject.GetComponentsInParent<T>(); }
         public bool CompareTag(string t) { return gameObject.CompareTag(t); }
-        public void SendMessage(string method) { gameObject.SendMessage(method); }
-        public void SendMessage(string method, object value) { gameObject.SendMessage(method, value); }
     }
 
     public class Behaviour : Component
@@ -56,21 +53,14 @@ namespace UnityEngine
             co.Step();
             return co;
         }
-        public Coroutine StartCoroutine(string method)
-        {
-            return StartCoroutine((IEnumerator)Engine.Call(this, method, null));
-        }
         public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.done = true; coroutines.Remove(routine); } }
         public void StopCoroutine(IEnumerator routine) { coroutines.RemoveAll(c => { bool m = c.root == routine; if (m) c.done = true; return m; }); }
-        public void StopCoroutine(string method) { coroutines.RemoveAll(c => { bool m = c.method == method; if (m) c.done = true; return m; }); }
         public void StopAllCoroutines() { foreach (var c in coroutines) c.done = true; coroutines.Clear(); }
 
         public void Invoke(string method, float time) { invocations.Add(new Engine.Invocation { method = method, at = Time.time + time, repeat = -1 }); }
         public void InvokeRepeating(string method, float time, float repeatRate) { invocations.Add(new Engine.Invocation { method = method, at = Time.time + time, repeat = repeatRate }); }
         public void CancelInvoke() { invocations.Clear(); }
         public void CancelInvoke(string method) { invocations.RemoveAll(i => i.method == method); }
-        public bool IsInvoking(string method) { return invocations.Exists(i => i.method == method); }
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class YieldInstruction { }
@@ -85,7 +75,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator root;
-        internal string method;
         internal bool done;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         float resumeAt = float.MinValue;
@@ -96,8 +85,6 @@ namespace UnityEngine
         {
             this.owner = owner;
             root = routine;
-            string n = routine?.GetType().Name ?? "";
-            method = n.StartsWith("<") ? n.Substring(1, n.IndexOf('>') - 1) : n;
             if (routine != null) stack.Push(routine);
             else done = true;
         }

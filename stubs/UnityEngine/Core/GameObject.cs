@@ -87,12 +87,6 @@ namespace UnityEngine
             }
             return default(T);
         }
-        public T[] GetComponentsInParent<T>()
-        {
-            var found = new List<T>();
-            for (Transform t = transform; t != null; t = t.parent) found.AddRange(t.gameObject.GetComponents<T>());
-            return found.ToArray();
-        }
 
         public bool CompareTag(string t) { return tag == t; }
 
@@ -104,11 +98,6 @@ namespace UnityEngine
             if (!isPrefab && was != activeInHierarchy) Engine.ActiveChanged(this, activeInHierarchy);
         }
 
-        public void SendMessage(string method) { SendMessage(method, null); }
-        public void SendMessage(string method, object value)
-        {
-            foreach (var b in GetComponents<MonoBehaviour>()) Engine.Call(b, method, value);
-        }
 
         public static GameObject Find(string name)
         {

@@ -11,7 +11,6 @@ namespace UnityEngine
         public bool enabled { get { return enabledFlag; } set { enabledFlag = value; } }
         public bool isTrigger;
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.Scale(transform.lossyScale, Vector3.one)); } }
-        public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
     }
 
     public class BoxCollider : Collider
@@ -35,8 +34,6 @@ namespace UnityEngine
         public float radius = 0.5f, height = 2f;
         public override Bounds bounds { get { return new Bounds(transform.TransformPoint(center), BoxCollider.Abs(Vector3.Scale(transform.lossyScale, new Vector3(radius * 2, height, radius * 2)))); } }
     }
-
-    public class MeshCollider : Collider { }
 
     public class Collision
     {
@@ -175,7 +172,7 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f;
+        public float fieldOfView = 60f;
         public int cullingMask = -1;
         public RenderTexture targetTexture;
         public static Camera main { get { var tagged = GameObject.FindWithTag("MainCamera"); return tagged == null ? null : tagged.GetComponent<Camera>(); } }

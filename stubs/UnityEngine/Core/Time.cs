@@ -11,7 +11,6 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float fixedDeltaTime { get { return deltaTime; } set { } }
         public static float realtimeSinceStartup { get { return unscaledTime; } }
         public static int frameCount { get; private set; }
         internal static float levelLoadTime;
@@ -39,19 +38,13 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void LogWarning(object message) { Console.WriteLine(message); }
         public static void LogError(object message) { Console.WriteLine(message); }
         public static void LogException(Exception e) { Console.WriteLine(e); }
     }
 
     public class MissingReferenceException : Exception { public MissingReferenceException(string message) : base(message) { } }
 
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone;
-        public float progress;
-        public bool allowSceneActivation = true;
-    }
+    public class AsyncOperation : YieldInstruction { }
 }
 
 namespace UnityEngine.SceneManagement

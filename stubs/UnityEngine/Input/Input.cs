@@ -13,12 +13,6 @@ namespace UnityEngine
 
         // Down this frame and held; released (up) on the next frame.
         public static void Press(KeyCode key) { held.Add(key); down.Add(key); up.Remove(key); once.Add(key); }
-        public static void Hold(KeyCode key, bool on)
-        {
-            if (on && held.Add(key)) down.Add(key);
-            else if (!on && held.Remove(key)) up.Add(key);
-        }
-        public static void SetMouseButton(int button, bool on) { Hold(KeyCode.Mouse0 + button, on); }
         public static void ClickMouse(int button) { Press(KeyCode.Mouse0 + button); }
         public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
 

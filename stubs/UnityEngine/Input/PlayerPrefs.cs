@@ -34,8 +34,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { Prefs[key] = value; Save(); }
         public static void SetFloat(string key, float value) { Prefs[key] = value; Save(); }
         public static void SetString(string key, string value) { Prefs[key] = value ?? ""; Save(); }
-        public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
-        public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
 
         public static void Save()
         {

@@ -21,9 +21,7 @@ namespace UnityEngine
         public void SetFloat(string name, float value) { props[name] = value; }
         public float GetFloat(string name) { object v; return props.TryGetValue(name, out v) && v is float f ? f : 0f; }
         public void SetColor(string name, Color value) { props[name] = value; }
-        public Color GetColor(string name) { object v; return props.TryGetValue(name, out v) && v is Color c ? c : default(Color); }
         public void SetTexture(string name, Texture value) { props[name] = value; }
-        public Texture GetTexture(string name) { object v; return props.TryGetValue(name, out v) ? v as Texture : null; }
     }
 
     public class Shader : Object

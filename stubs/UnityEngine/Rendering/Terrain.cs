@@ -46,14 +46,5 @@ namespace UnityEngine
                 for (int j = 0; j < map.GetLength(1); j++)
                     for (int k = 0; k < map.GetLength(2); k++) alphamaps[y + i, x + j, k] = map[i, j, k];
         }
-
-        public float[,,] GetAlphamaps(int x, int y, int width, int height)
-        {
-            var map = new float[height, width, alphamapLayers];
-            for (int i = 0; i < height; i++)
-                for (int j = 0; j < width; j++)
-                    for (int k = 0; k < alphamapLayers; k++) map[i, j, k] = alphamaps == null ? 0f : alphamaps[y + i, x + j, k];
-            return map;
-        }
     }
 }

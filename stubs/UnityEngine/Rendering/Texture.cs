@@ -19,6 +19,5 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; this.depth = depth; this.format = format; }
         public bool Create() { return created = true; }
         public void Release() { created = false; }
-        public bool IsCreated() { return created; }
     }
 }

@@ -109,7 +109,6 @@ namespace UnityEngine.UI
 
         public void AddOptions(List<string> texts) { foreach (string t in texts) options.Add(new OptionData(t)); RefreshShownValue(); }
         public void AddOptions(List<OptionData> list) { options.AddRange(list); RefreshShownValue(); }
-        public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
 
         public void RefreshShownValue()
         {
