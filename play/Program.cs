@@ -64,7 +64,7 @@ public static class Host
             case "lclick": PointAt(rest); Input.ClickMouse(0); Engine.Frame(); break;
             case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); Engine.Frame(); break;
             case "type": { string[] p = Split(rest); var field = Object(p[0]).GetComponent<InputField>(); field.text = p[1]; Engine.Frame(); break; }
-            case "choose": { string[] p = Split(rest); Object(p[0]).GetComponent<Dropdown>().value = int.Parse(p[1]); Engine.Frame(); break; }
+            case "choose": { string[] p = Split(rest); Choose(Object(p[0]), p[1]); Engine.Frame(); break; }
             case "show": foreach (string text in Show(Object(rest))) output.WriteLine(text); break;
             case "scene": int index; if (int.TryParse(rest, out index)) SceneManager.LoadScene(index); else SceneManager.LoadScene(rest); Engine.Frame(); break;
             case "quit": return false;
@@ -100,6 +100,13 @@ public static class Host
         else if (go.GetComponent<RectTransform>() == null) { Input.mousePosition = Camera.main.WorldToScreenPoint(go.transform.position); Input.ClickMouse(0); }
         Engine.Frame();
         EventSystem.SetHovered(null);
+    }
+
+    /// <summary>A Dropdown's option by index, or a Slider dragged to a value.</summary>
+    static void Choose(GameObject go, string value)
+    {
+        if (go.GetComponent<Dropdown>() != null) go.GetComponent<Dropdown>().value = int.Parse(value);
+        else go.GetComponent<Slider>().value = float.Parse(value, CultureInfo.InvariantCulture);
     }
 
     public static void Hover(GameObject go)
