@@ -97,7 +97,7 @@ public static class Host
         var toggle = go.GetComponent<Toggle>();
         if (button != null) button.OnPointerClick(new PointerEventData(EventSystem.current));
         else if (toggle != null) { if (toggle.interactable) toggle.isOn = !toggle.isOn; }
-        else if (go.GetComponent<RectTransform>() == null) { Input.mousePosition = Camera.main.WorldToScreenPoint(go.transform.position); Input.ClickMouse(0); }
+        else if (go.GetComponent<RectTransform>() == null) { InView(go); Input.mousePosition = Camera.main.WorldToScreenPoint(go.transform.position); Input.ClickMouse(0); }
         Engine.Frame();
         EventSystem.SetHovered(null);
     }
@@ -109,11 +109,32 @@ public static class Host
         else go.GetComponent<Slider>().value = float.Parse(value, CultureInfo.InvariantCulture);
     }
 
+    /// <summary>As a player would, brings a world object into view (the game's own camera warp) when it is off screen
+    /// or behind another object.</summary>
+    static void InView(GameObject go)
+    {
+        Vector3 screen = Camera.main.WorldToScreenPoint(go.transform.position);
+        RaycastHit hit;
+        bool seen = screen.z > 0 && screen.x >= 0 && screen.x <= Screen.width && screen.y >= 0 && screen.y <= Screen.height
+            && Physics.Raycast(Camera.main.ScreenPointToRay(screen), out hit) && hit.transform.IsChildOf(go.transform);
+        if (seen || Camera.main.name != "Main Camera") return;
+        GhostFreeRoamCamera.WarpToLocation(go.transform.position);
+        Engine.Frame();
+        Engine.Frame();
+    }
+
     public static void Hover(GameObject go)
     {
         if (go.GetComponent<RectTransform>() != null) EventSystem.SetHovered(go);
         else { EventSystem.SetHovered(null); Input.mousePosition = Camera.main.WorldToScreenPoint(go.transform.position); }
         Engine.Frame();
+    }
+
+    static bool CanvasOff(Transform t)
+    {
+        for (; t != null; t = t.parent)
+            if (t.GetComponent<Canvas>() != null && !t.GetComponent<Canvas>().enabled) return true;
+        return false;
     }
 
     static void PointAt(string xyz)
@@ -123,13 +144,14 @@ public static class Host
         Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(p[0], p[1], p[2]));
     }
 
-    /// <summary>What is shown under an object: each active text, and each active button by name (the renderer's
-    /// only stand-in).</summary>
+    /// <summary>What is shown under an object: each active text, and each active button by name, unless its canvas is
+    /// off (the renderer's only stand-in).</summary>
     public static List<string> Show(GameObject root)
     {
         var lines = new List<string>();
         foreach (Transform t in root.GetComponentsInChildren<Transform>())
         {
+            if (CanvasOff(t)) continue;
             var text = t.GetComponent<Text>();
             var tmp = t.GetComponent<TMPro.TMP_Text>();
             string shown = text != null && text.enabled ? text.text : tmp != null ? tmp.text : null;

@@ -69,14 +69,15 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var found = new List<T>();
-            Collect(this, includeInactive, found);
+            Collect(this, true, includeInactive, found);
             return found.ToArray();
         }
-        static void Collect<T>(GameObject go, bool includeInactive, List<T> found)
+        // As Unity: the object called on is always searched; below it, inactive children only when asked.
+        static void Collect<T>(GameObject go, bool self, bool includeInactive, List<T> found)
         {
-            if (!includeInactive && !go.activeInHierarchy) return;
+            if (!self && !includeInactive && !go.activeSelfFlag) return;
             found.AddRange(go.GetComponents<T>());
-            foreach (Transform child in go.transform.children.ToArray()) Collect(child.gameObject, includeInactive, found);
+            foreach (Transform child in go.transform.children.ToArray()) Collect(child.gameObject, false, includeInactive, found);
         }
         public T GetComponentInParent<T>()
         {

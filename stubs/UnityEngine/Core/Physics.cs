@@ -175,7 +175,8 @@ namespace UnityEngine
         public float fieldOfView = 60f;
         public int cullingMask = -1;
         public RenderTexture targetTexture;
-        public static Camera main { get { var tagged = GameObject.FindWithTag("MainCamera"); return tagged == null ? null : tagged.GetComponent<Camera>(); } }
+        // As Unity: the first enabled camera tagged MainCamera (an interior camera while the main one is off).
+        public static Camera main { get { foreach (var tagged in GameObject.FindGameObjectsWithTag("MainCamera")) { var c = tagged.GetComponent<Camera>(); if (c != null && c.enabled) return c; } return null; } }
         public static Camera current { get { return main; } }
         float Focal { get { return Screen.height / 2f / Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2f); } }
 

@@ -1,0 +1,102 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class HudTests
+{
+    static string Shown(string path, string name)
+    {
+        return Host.Show(GameObject.Find(path)).FirstOrDefault(l => l.StartsWith(name + ": "));
+    }
+
+    [Fact]
+    public void J23_HudShowsMoneyAndItsNoticesHidesWithHAndPauses()
+    {
+        Scene.NewGame("choose DayLength 1", "choose StartMoney 3");
+        Scene.Do("run 15");
+        Assert.Equal("Money: 10000", Shown("GUI/Interface/StatsBar", "Money"));
+        Assert.Equal("Season: SPRING", Shown("GUI/Interface/TopMenu", "Season"));
+        string clock = Shown("GUI/Interface/TopMenu", "Clock");
+        Scene.Do("run 30");
+        Assert.NotEqual(clock, Shown("GUI/Interface/TopMenu", "Clock"));
+
+        // Buying the Bakehouse through its selection pays 2000: the label follows and a "-2000" notice pops up.
+        Scene.Do("click Bakehouse", "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
+        Assert.Equal("Money: 8000", Shown("GUI/Interface/StatsBar", "Money"));
+        Assert.Contains("MoneyNotification(Clone): -2000", Host.Show(GameObject.Find("GUI/Interface/StatsBar")));
+        Assert.Contains(Host.Show(GameObject.Find("GUI/Interface/MyBuildings")), l => l.StartsWith("Text: Bakehouse"));
+
+        Scene.Do("key H");
+        Assert.Empty(Host.Show(GameObject.Find("GUI/Interface/TopMenu")));
+        Scene.Do("key H", "click Pause");
+        Assert.Equal(0, Time.timeScale);
+        Assert.Null(GameObject.Find("GUI/Interface"));
+        Scene.Do("click Resume");
+        Assert.Equal(1, Time.timeScale);
+        Assert.NotNull(GameObject.Find("GUI/Interface/TopMenu"));
+    }
+
+    [Fact]
+    public void J24_SelectionPanelShowsDetailsAndItsButtonsAct()
+    {
+        Scene.NewGame("choose StartMoney 3");
+        Scene.Do("run 15", "click Player1");
+        Player player = GameObject.FindWithTag("Player").GetComponent<Player>();
+        Assert.Equal("InfoName: " + player.name, Shown("GUI/Interface/Selection", "InfoName"));
+        Assert.Equal("InfoEmployment: Player", Shown("GUI/Interface/Selection", "InfoEmployment"));
+        Assert.Equal("Text: " + player.age, Shown("GUI/Interface/Selection/SelectPortrait/Age", "Text"));
+
+        // Inside the Tavern and out again, through its two rooms.
+        Scene.Do("click Tavern", "run 1", "click Enter(Clone)", "run 2", "click Room2");
+        Assert.Equal("InternalCamera2", Camera.main.name);
+        Scene.Do("click Exit(Clone)", "run 1");
+        Assert.Equal("Main Camera", Camera.main.name);
+
+        // Put up for sale and taken off again from the player's own house.
+        Host.Click(player.house.gameObject);
+        Scene.Do("run 1", "click Sell(Clone)", "click GUI/SellBuilding(Clone)/Yes");
+        Assert.True(player.house.forSale);
+        Scene.Do("click Sell(Clone)", "click GUI/SellBuildingRetract(Clone)/Yes");
+        Assert.False(player.house.forSale);
+    }
+
+    [Fact]
+    public void J27_PeopleWindowsListRelationsAndFamilyTree()
+    {
+        Scene.NewGame();
+        Scene.Do("run 15");
+        CharacterBase child = Object.FindObjectsOfType<CharacterBase>().First(c => c.mother && c.father && !c.dead);
+        RelationshipManager mine = GameObject.FindWithTag("Player").GetComponent<RelationshipManager>();
+        mine.ChangeRelationship(child.mother.gameObject, 40);
+        Scene.Do("click People");
+        Assert.Contains("Text: " + child.mother.firstName + "\n\n" + child.mother.family.name, Host.Show(GameObject.Find("GUI/People(Clone)")));
+
+        // A click on the listed person selects her; her family tree shows her children.
+        Scene.Do("click RelationshipPerson(Clone)", "run 1", "click FamilyTree(Clone)");
+        Assert.Contains("Text: " + child.firstName + "\n\n" + child.family.name, Host.Show(GameObject.Find("GUI/Family(Clone)/Viewport/Content/Children")));
+    }
+}
+
+public class EmployerTests
+{
+    [Fact]
+    public void FireFromTheBuildingsBarThenTheHireWindowPausesUntilClosed()
+    {
+        Scene.NewGame("choose StartMoney 3");
+        Scene.Do("run 15", "click Bakehouse", "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
+        Work bakehouse = GameObject.Find("Bakehouse").GetComponent<Work>();
+        GameObject worker = bakehouse.employees[0];
+
+        // The Bakehouse's slot in the buildings bar holds an icon per worker: a click selects the worker.
+        Transform slot = GameObject.Find("GUI/Interface/MyBuildings").transform.Cast<Transform>().Last();
+        Host.Click(slot.Find("Related/BuildingSlotRelated(Clone)").gameObject);
+        Scene.Do("run 1", "click FireEmployee(Clone)");
+        Assert.DoesNotContain(worker, bakehouse.employees);
+        Assert.NotEqual("Baker", worker.GetComponent<CharacterBase>().jobTitle);
+
+        Scene.Do("click Bakehouse", "run 1", "click HireEmployee(Clone)");
+        Assert.Equal(0, Time.timeScale);
+        Scene.Do("click GUI/Hire(Clone)/Close");
+        Assert.Equal(1, Time.timeScale);
+    }
+}
