@@ -83,18 +83,19 @@ public class EmployerTests
     public void FireFromTheBuildingsBarThenTheHireWindowPausesUntilClosed()
     {
         Scene.NewGame("choose StartMoney 3");
-        Scene.Do("run 15", "click Bakehouse", "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
-        Work bakehouse = GameObject.Find("Bakehouse").GetComponent<Work>();
+        Scene.Do("run 15");
+        Work bakehouse = Object.FindObjectsOfType<Work>().First(w => w.employees.Count > 0 && w.GetComponent<Building>().forSale);
+        Scene.Do("click " + bakehouse.name, "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
         GameObject worker = bakehouse.employees[0];
 
-        // The Bakehouse's slot in the buildings bar holds an icon per worker: a click selects the worker.
+        // The workplace's slot in the buildings bar holds an icon per worker: a click selects the worker.
         Transform slot = GameObject.Find("GUI/Interface/MyBuildings").transform.Cast<Transform>().Last();
         Host.Click(slot.Find("Related/BuildingSlotRelated(Clone)").gameObject);
         Scene.Do("run 1", "click FireEmployee(Clone)");
         Assert.DoesNotContain(worker, bakehouse.employees);
-        Assert.NotEqual("Baker", worker.GetComponent<CharacterBase>().jobTitle);
+        Assert.NotSame(bakehouse, worker.GetComponent<CharacterBase>().jobLocWork);
 
-        Scene.Do("click Bakehouse", "run 1", "click HireEmployee(Clone)");
+        Scene.Do("click " + bakehouse.name, "run 1", "click HireEmployee(Clone)");
         Assert.Equal(0, Time.timeScale);
         Scene.Do("click GUI/Hire(Clone)/Close");
         Assert.Equal(1, Time.timeScale);

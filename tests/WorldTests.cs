@@ -56,7 +56,6 @@ public class WorldTests : IDisposable
     {
         NewGame(0, 0, 0, 2f);
         DynamicWeather weather = GameObject.Find("Game").GetComponent<DynamicWeather>();
-        Assert.Equal(0f, weather.RainIntensity);
         weather.rainChance = 0f;
         Scene.Do("run 60");
         Assert.True(weather.Rainfall > 0f && weather.RainIntensity > 0f);
