@@ -321,8 +321,8 @@ public class Interface : MonoBehaviour {
 		inventoryGUI = (GameObject)Instantiate (Resources.Load ("GUI/Panels/Inventory"));
 		inventoryGUI.transform.SetParent (GameObject.Find ("GUI").transform, false);
 		inventoryGUI.transform.Find ("Text").GetComponent<Text> ().text = _inventory.transform.name.ToUpper () + " STORAGE";
-		// A sibling index past the end moves the panel to the last slot, so it draws on top.
-		inventoryGUI.transform.SetSiblingIndex(inventoryGUI.transform.childCount);
+		// The panel moves to the last slot, so it draws on top.
+		inventoryGUI.transform.SetAsLastSibling();
 		inventoryGUI.transform.Find ("Close").GetComponent<Button> ().onClick.AddListener (delegate {
 			CloseWindow();
 		});
@@ -434,9 +434,11 @@ public class Interface : MonoBehaviour {
 						ShowInventory(_inventory);
 					}
 				} else if (packSlot.transform.Find("Detail/Text").GetComponent<Text>().text != string.Empty) {
-					// Removing a pack needs confirmation. Its listeners are added on each click,
-					// so repeated clicks stack extra handlers on Yes and No.
+					// Removing a pack needs confirmation. Its listeners are cleared before being
+					// added on each click, so Yes and No each run one handler.
 					equipGUI.transform.Find("Pack Warning").gameObject.SetActive(true);
+					equipGUI.transform.Find("Pack Warning/No").GetComponent<Button>().onClick.RemoveAllListeners();
+					equipGUI.transform.Find("Pack Warning/Yes").GetComponent<Button>().onClick.RemoveAllListeners();
 					equipGUI.transform.Find("Pack Warning/No").GetComponent<Button>().onClick.AddListener(delegate {
 						equipGUI.transform.Find("Pack Warning").gameObject.SetActive(false);
 					});
