@@ -44,7 +44,7 @@ public class HudTests
         Player player = GameObject.FindWithTag("Player").GetComponent<Player>();
         Assert.Equal("InfoName: " + player.name, Shown("GUI/Interface/Selection", "InfoName"));
         Assert.Equal("InfoEmployment: Player", Shown("GUI/Interface/Selection", "InfoEmployment"));
-        Assert.Equal("Text: " + player.age, Shown("GUI/Interface/Selection/SelectPortrait/Age", "Text"));
+        Assert.Equal("Age: " + player.age, Shown("GUI/Interface/Selection/SelectPortrait", "Age"));
 
         // Inside the Tavern and out again, through its two rooms.
         Scene.Do("click Tavern", "run 1", "click Enter(Clone)", "run 2", "click Room2");

@@ -72,10 +72,10 @@ namespace UnityEngine
             Collect(this, true, includeInactive, found);
             return found.ToArray();
         }
-        // As Unity: the object called on is always searched; below it, inactive children only when asked.
+        // As Unity: the object called on is always searched; below it, objects inactive in the hierarchy only when asked.
         static void Collect<T>(GameObject go, bool self, bool includeInactive, List<T> found)
         {
-            if (!self && !includeInactive && !go.activeSelfFlag) return;
+            if (!self && !includeInactive && !go.activeInHierarchy) return;
             found.AddRange(go.GetComponents<T>());
             foreach (Transform child in go.transform.children.ToArray()) Collect(child.gameObject, false, includeInactive, found);
         }
