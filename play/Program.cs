@@ -63,6 +63,10 @@ public static class Host
             case "rclick": PointAt(rest); Input.ClickMouse(1); Engine.Frame(); break;
             case "lclick": PointAt(rest); Input.ClickMouse(0); Engine.Frame(); break;
             case "key": Input.Press((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); Engine.Frame(); break;
+            case "point": PointAt(rest); Engine.Frame(); break;
+            case "hold": Input.Hold((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); break;
+            case "release": Input.Release((KeyCode)Enum.Parse(typeof(KeyCode), rest, true)); break;
+            case "axis": { int cut = rest.LastIndexOf(' '); Input.SetAxis(rest.Substring(0, cut), float.Parse(rest.Substring(cut + 1), CultureInfo.InvariantCulture)); Engine.Frame(); break; }
             case "type": { string[] p = Split(rest); var field = Object(p[0]).GetComponent<InputField>(); field.text = p[1]; Engine.Frame(); break; }
             case "choose": { string[] p = Split(rest); Choose(Object(p[0]), p[1]); Engine.Frame(); break; }
             case "show": foreach (string text in Show(Object(rest))) output.WriteLine(text); break;

@@ -7,9 +7,12 @@ public static class Scenes
     public static void Register()
     {
         Engine.RegisterScene(0, "Menu", () => Load("Scenes/Menu/Main Camera", "Scenes/Menu/Menu"));
+        Engine.RegisterScene(1, "Tutorial", () => Load("Scenes/Tutorial/Game", "Scenes/Valley/Sky", "Scenes/Valley/Sundial",
+            "Scenes/Valley/AmbianceDay", "Scenes/Valley/AmbianceNight", "Scenes/Valley/Terrain", "Scenes/Valley/Camera Rig",
+            "Scenes/Tutorial/GUI", "Scenes/Tutorial/Tutshire", "Scenes/Tutorial/Tutorial"));
         Engine.RegisterScene(2, "MapSelect", () => Load("Scenes/Menu/Main Camera", "Scenes/MapSelect/MapSelect"));
         Engine.RegisterScene(3, "Valley", () => Load("Scenes/Valley/Game", "Scenes/Valley/Sky", "Scenes/Valley/Sundial",
-            "Scenes/Valley/AmbianceDay", "Scenes/Valley/AmbianceNight", "Scenes/Valley/Terrain", "Scenes/Valley/Main Camera",
+            "Scenes/Valley/AmbianceDay", "Scenes/Valley/AmbianceNight", "Scenes/Valley/Terrain", "Scenes/Valley/Camera Rig",
             "Scenes/Valley/GUI", "Scenes/Valley/Ashford"));
     }
 

@@ -87,6 +87,8 @@ public class GhostFreeRoamCamera : MonoBehaviour
 
     public void HideMap()
     {
+        // A map still opening would build its icons after this.
+        StopAllCoroutines();
         showingMap = false;
 
         foreach (MapOverviewObject marker in FindObjectsOfType<MapOverviewObject>())

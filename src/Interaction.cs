@@ -62,9 +62,9 @@ public class Interaction : AbstractRadialMenuItem
 
                 else if(interactionToDo == "Extinguish Fire")
                 {
-                    // Sends the player to the well nearest the clicked object, so at least one
-                    // object tagged "Well" must exist.
-                    player.SetTask(Util.FindClosest(GameObject.FindGameObjectsWithTag("Well"), caller.transform).transform, interactionToDo, default(Vector3));
+                    // Sends the player to collect water at a well, so at least one object tagged
+                    // "Well" must exist; CollectWater then carries it to the nearest fire.
+                    player.SetTask(Util.FindClosest(GameObject.FindGameObjectsWithTag("Well"), caller.transform).transform, "Collect Water", default(Vector3));
                 }
 
                 else if(interactionToDo == "Dog Follow")

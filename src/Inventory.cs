@@ -176,7 +176,7 @@ public class Inventory : MonoBehaviour
                         }
                         // A pack refreshes the UI when its carrier's inventory is open, because
                         // the pack shows inside that view.
-                        if (gui.openInventory == this || (name.Contains(" Pack") && gui.openInventory.GetComponent<CharacterBase>() && GetComponentInParent<CharacterBase>().inventory == gui.openInventory))
+                        if (gui.openInventory == this || (name.Contains(" Pack") && gui.openInventory && gui.openInventory.GetComponent<CharacterBase>() && GetComponentInParent<CharacterBase>().inventory == gui.openInventory))
                         {
                             gui.RefreshInvUI();
                         }

@@ -498,9 +498,9 @@ public class ItemProduction : MonoBehaviour
         if (!production.CheckCanMake(item, true)) {CancelItem();}
         else
         {
-            // The remaining eta is kept so that the next production cycle does not start from the
-            // full baseTime.
-            timeOverride = eta;
+            // The time left (unscaled by day length, as eta) is kept so that the resumed job does
+            // not start again from the full baseTime.
+            timeOverride = eta = timeLeft / (production.time.dayLength / 1300f);
             paused = false;
 
             if (productionRoutine != null) {StopCoroutine(productionRoutine);}

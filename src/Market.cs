@@ -45,11 +45,6 @@ public class Market : MonoBehaviour
         if (_markup)
         {
             calcPrice *= 1.15f;
-            if (quantity <= 0)
-            {
-                // With markup and no stock the price is infinite, so the item cannot be bought.
-                calcPrice = Mathf.Infinity;
-            }
         }
         if (calcPrice <= 0)
         {

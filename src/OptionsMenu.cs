@@ -24,9 +24,8 @@ public class OptionsMenu : MonoBehaviour {
     {
         // Setup resolution dropdown menu.
         int lastResIndex = -1;
-        // Looping down while i > 0 skips resolution index 0. Entries are added from the highest
-        // index down.
-        for (int i = Screen.resolutions.Length - 1; i > 0; i--)
+        // Entries are added from the highest index down.
+        for (int i = Screen.resolutions.Length - 1; i >= 0; i--)
 		{
 			string checkResolution = Screen.resolutions[i].ToString();
 			// Only modes at least 1024 pixels wide are listed, so the dropdown index need not

@@ -63,7 +63,7 @@ public class ProductionEvents : MonoBehaviour
             doing = true;
             yield return new WaitForSeconds(UnityEngine.Random.Range(90, 260));
 
-            if(UnityEngine.Random.value <= 6)
+            if(UnityEngine.Random.value <= 0.6f)
             {
                 string eventText = events[UnityEngine.Random.Range(0, events.Count)].text;  
                 // Event files are read by line position: line 0 title, line 2 message, line 4

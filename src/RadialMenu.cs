@@ -42,6 +42,8 @@ public class RadialMenu : AbstractHoverHandler
     {
         // A middle mouse click closes the menu at any time while it is active.
         if (Input.GetMouseButtonDown(2)) Close();
+        // This Update hides the hover handler's own, so the hover event is raised here.
+        if (IsHover) OnHoverUpdate();
     }
 
     #region Radial Menu Functions
@@ -73,11 +75,12 @@ public class RadialMenu : AbstractHoverHandler
             else if (itemPrefabs.Count == 3) RadialMenu.Instance.transform.Find("Title").localPosition = new Vector3(0f, 5f, 0f);
             else RadialMenu.Instance.transform.Find("Title").localPosition = new Vector3(0f, 0f, 0f);
 
+            // Opened first, so the new buttons' tooltip texts are found in an active menu.
+            if (IsOpen == false) Open();
+
             // Buttons are added without clearing old ones, so this relies on the menu having been
             // closed since the last caller.
             InstantiateButtons(caller, itemPrefabs, _pos);
-
-            if (IsOpen == false) Open();
 
             PreviousCaller = caller;
         }
@@ -188,6 +191,8 @@ public class RadialMenu : AbstractHoverHandler
         // Clearing the caller lets the next call for the same object open the menu again.
         PreviousCaller = null;
         menuActive = false;
+        // A hidden menu gets no pointer exit, so its hover ends here.
+        Instance.IsHover = false;
 
         RectTransform panel = Instance.GetComponent<RectTransform>();
         panel.sizeDelta = new Vector2(250, 250);

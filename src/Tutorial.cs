@@ -98,12 +98,12 @@ public class Tutorial : MonoBehaviour {
 		{
 			if (gui.openInventory == bakehouse.GetComponent<Inventory> ())
 			{
+				guiTut.gameObject.SetActive (true);
 				NextGUITut ("8");
 				
 				awaitingProductionOpen = false;
 				gui.transform.Find ("GUI Tutorial Mask").gameObject.SetActive (true);
 				guiTutorial2 = true;
-				guiTut.gameObject.SetActive (true);
 				otherTut.Find ("5").gameObject.SetActive (false);
 			}
 		}
@@ -388,19 +388,16 @@ public class Tutorial : MonoBehaviour {
 		}
 
 		// Only panels with a button get a listener; task-driven panels advance from Update.
-		if (otherTut.Find (i).GetComponentInChildren<Button> ())
+		if (otherTut.Find (i).GetComponentInChildren<Button> (true))
 		{
-			otherTut.Find (i).GetComponentInChildren<Button> ().onClick.AddListener (delegate 
+			otherTut.Find (i).GetComponentInChildren<Button> (true).onClick.AddListener (delegate 
 			{
 				if (otherTut.Find (i).GetComponentInChildren<Button> ().name == "Next")
 				{
 					otherTut.Find (i).gameObject.SetActive (false);
 					NextOtherTut ((int.Parse (i) + 1).ToString ());
 				}
-
-				// Checked separately from "Next" because the name is read again after the listener
-				// may have opened the next panel.
-				if (otherTut.Find (i).GetComponentInChildren<Button> ().name == "Done")
+				else if (otherTut.Find (i).GetComponentInChildren<Button> ().name == "Done")
 				{
 					otherTut.Find (i).gameObject.SetActive (false);
 

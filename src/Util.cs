@@ -43,13 +43,15 @@ public class Util : MonoBehaviour
     }
 
     /// <summary>
-    /// A new game: nothing is being loaded and every name is free again.
+    /// A new game: nothing is being loaded, every name is free again and an earlier game's menu
+    /// choices are gone.
     /// </summary>
     public void Reset()
     {
         loading = false;
         gameToLoad = string.Empty;
         names.Clear();
+        ES2.Delete("CharacterCreator");
     }
 
     // The free names of a type, read again from textData/names_<type> once all are used.

@@ -7,7 +7,12 @@ namespace Steamworks
     {
         public static List<string> achievements = new List<string>();
 
-        public static bool SetAchievement(string pchName) { if (!achievements.Contains(pchName)) achievements.Add(pchName); return true; }
+        // A new achievement is shown as a line, as the service shows its unlock.
+        public static bool SetAchievement(string pchName)
+        {
+            if (!achievements.Contains(pchName)) { achievements.Add(pchName); UnityEngine.Debug.Log("Achievement: " + pchName); }
+            return true;
+        }
         public static bool StoreStats() { return true; }
     }
 }

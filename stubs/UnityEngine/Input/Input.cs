@@ -14,6 +14,9 @@ namespace UnityEngine
         // Down this frame and held; released (up) on the next frame.
         public static void Press(KeyCode key) { held.Add(key); down.Add(key); up.Remove(key); once.Add(key); }
         public static void ClickMouse(int button) { Press(KeyCode.Mouse0 + button); }
+        // Down on the coming frame and held until released (up on the frame after the release).
+        public static void Hold(KeyCode key) { held.Add(key); down.Add(key); up.Remove(key); }
+        public static void Release(KeyCode key) { if (held.Remove(key)) up.Add(key); }
         public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }

@@ -1,0 +1,159 @@
+using System.Linq;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class MenuTests
+{
+    static bool Shown(string path) { return GameObject.Find(path) != null && GameObject.Find(path).GetComponent<Image>().enabled; }
+
+    // A person's or cart's section of the Small Inventory panel, and the stack of an item in a list of slots.
+    static Transform Section(string name)
+    {
+        return GameObject.Find("GUI/Inventory(Clone)/Small Inventory(Clone)/Viewport/Content").transform.Cast<Transform>()
+            .First(s => s.Find("Text").GetComponent<Text>().text == name);
+    }
+
+    static void RunUntil(System.Func<bool> done, int seconds)
+    {
+        for (int i = 0; i < seconds && !done(); i++) Scene.Do("run 1");
+    }
+
+    static GameObject Slot(Transform slots, string item)
+    {
+        return slots.Cast<Transform>().First(s => s.Find("Detail/Text").GetComponent<Text>().text == item).gameObject;
+    }
+
+    [Fact]
+    public void J3_OptionsAreKeptAndRestoredOnTheNextStart()
+    {
+        Resolution[] modes = Screen.resolutions;
+        Resolution current = Screen.currentResolution;
+        Screen.resolutions = new[] { new Resolution { width = 1280, height = 720, refreshRate = 60 }, current };
+        try
+        {
+            Scene.Start();
+            string data = Application.persistentDataPath;
+            Scene.Do("click Options", "choose Resolution 1", "click Apply", "choose Quality 5", "choose ShadowDistance 75",
+                "choose MusicVolume 0.25", "choose OverallVolume 0.5", "click Back");
+            Assert.Equal(1280, Screen.width);
+
+            // A restart in the same data folder puts the custom level, its values and both volumes back.
+            AudioListener.volume = 1;
+            QualitySettings.SetQualityLevel(2);
+            Host.Start(data, 1);
+            Scene.Do("click Options");
+            Assert.Contains("Label: Custom", Host.Show(GameObject.Find("GUI/DynamicUI/OptionsMenu/Layout/Quality")));
+            Assert.Equal(75, QualitySettings.shadowDistance);
+            Assert.Equal(0.5f, AudioListener.volume);
+            Assert.Equal(0.25f, GameObject.FindWithTag("Utility").GetComponent<title>().volume);
+        }
+        finally
+        {
+            Screen.resolutions = modes;
+            Screen.SetResolution(current.width, current.height, true, current.refreshRate);
+            AudioListener.volume = 1;
+        }
+    }
+
+    [Fact]
+    public void J4_TheCreatorsLookNameAndFamilyMakeTheNewPlayer()
+    {
+        Scene.Start();
+        Scene.Do("click New Game", "run 1", "click Character/Top", "click Character/Hair Colour", "type FirstNameField Edric",
+            "type LastNameField Ashdown", "click Save Player");
+        CustomCharacter creator = GameObject.Find("Creator").GetComponent<CustomCharacter>();
+        int top = creator.topMaterial, hair = creator.hairMaterial;
+        string topName = creator.transform.Find("Body LOD_0").GetComponent<Renderer>().sharedMaterials[1].name;
+        Scene.Do("click Ashford", "click Valley", "run 5");
+
+        CharacterBase player = GameObject.FindWithTag("Player").GetComponent<CharacterBase>();
+        Assert.Equal("Edric", player.firstName);
+        Assert.Equal("Ashdown Family", player.family.name);
+        Assert.Equal(top, player.GetComponent<CustomCharacter>().topMaterial);
+        Assert.Equal(hair, player.GetComponent<CustomCharacter>().hairMaterial);
+        Assert.Equal(topName, player.transform.Find("Body LOD_0").GetComponent<Renderer>().sharedMaterials[1].name);
+    }
+
+    [Fact]
+    public void J31_TheTutorialStepsThroughItsPanelsAndTasksBackToTheMenu()
+    {
+        Scene.Start();
+        Scene.Do("click Tutorial", "run 10", "click OK");
+        for (int i = 1; i <= 6; i++) Scene.Do("click GUI Tutorial/" + i + "/Next");
+        Scene.Do("click GUI Tutorial/7/Done", "run 2", "click OK", "click Other Tutorial/1/Next", "click Other Tutorial/2/Next", "run 2", "click OK");
+
+        // Buying the bakehouse shows panel 3's Next; hiring shows panel 4's; its storage opens the second walkthrough.
+        Building bakehouse = GameObject.Find("Bakehouse").GetComponent<Building>();
+        Scene.Do("click Bakehouse", "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
+        Assert.True(Shown("Other Tutorial/3/Next"));
+        Scene.Do("click Other Tutorial/3/Next", "click HireEmployee(Clone)", "click GUI/Hire(Clone)/Workers/WorkerHire(Clone)/Hire", "run 1",
+            "click Other Tutorial/4/Next", "click Bakehouse", "run 1", "click InventoryButton(Clone)", "run 1");
+        for (int i = 8; i <= 12; i++) Scene.Do("click GUI Tutorial/" + i + "/Next");
+        Scene.Do("click GUI Tutorial/13/Done");
+
+        // The cart gets a driver and goes to the market; flour is bought into it and unloaded at home; bread is started.
+        string workers = "GUI/Inventory(Clone)/Workers(Clone)/Viewport/Content/";
+        Scene.Do("click " + workers + "CartSlot(Clone)/Slot", "click GUI/Selector(Clone)/SelectorButtonCart(Clone)", "run 1",
+            "click " + workers + "CartSlot(Clone)/Cart", "run 1", "click QuickSend(Clone)", "click GUI/SendTo(Clone)/Viewport/Content/TravelOption(Clone)/GoTo");
+        RunUntil(() => GameObject.Find("Other Tutorial/8"), 20);
+        Scene.Do("click Tutshire Market", "run 1", "click InventoryButton(Clone)", "run 1");
+        Host.Click(Slot(GameObject.Find("GUI/Inventory(Clone)/Viewport/Content").transform, "Barley Flour"));
+        Host.Click(Section(bakehouse.GetComponentInChildren<Cart>().name).Find("View").GetChild(0).gameObject);
+        Scene.Do("click Bakehouse", "run 1", "click InventoryButton(Clone)", "run 1", "click " + workers + "CartSlot(Clone)/Cart", "run 1", "click QuickSend(Clone)");
+        Host.Click(GameObject.Find("GUI/SendTo(Clone)/Viewport/Content").transform.Cast<Transform>().First(t => t.GetComponent<Text>().text == "Bakehouse").Find("Offload").gameObject);
+        RunUntil(() => GameObject.Find("Other Tutorial/10"), 30);
+        // The recipe data makes bread from wheat flour, which no tutorial step buys.
+        bakehouse.GetComponent<Inventory>().AddItem("Wheat Flour", 4);
+        Scene.Do("click Bakehouse", "run 1", "click InventoryButton(Clone)", "run 1", "click " + workers + "CartSlot(Clone)/Slot",
+            "click GUI/Selector(Clone)/SelectorButton(Clone)", "run 1", "click " + workers + "WorkerSlot(Clone)/Slot", "click GUI/Selector(Clone)/InventoryIcon(Clone)", "run 1",
+            "click Other Tutorial/11/Next", "click Other Tutorial/12/Done", "run 2", "click OK");
+
+        // The character walks, supervises, talks, picks fruit and sells it, and plays the lute.
+        Player player = GameObject.FindWithTag("Player").GetComponent<Player>();
+        Scene.Do("rclick -20 0 20");
+        RunUntil(() => Shown("Other Tutorial/13/Next"), 10);
+        Scene.Do("click Other Tutorial/13/Next");
+        player.SetTask(bakehouse.transform, "Supervise");
+        RunUntil(() => Shown("Other Tutorial/14/Next"), 20);
+        Scene.Do("click Other Tutorial/14/Next", "click Other Tutorial/15/Next");
+        player.SetTask(Object.FindObjectsOfType<AIManager>().First(c => c.age > 15).transform, "Chat");
+        RunUntil(() => Shown("Other Tutorial/16/Next"), 20);
+        Scene.Do("click Other Tutorial/16/Next", "click Other Tutorial/17/Next");
+        player.SetTask(GameObject.Find("Fruit Tree").transform, "Forage");
+        RunUntil(() => player.inventory.CheckItemCount("Fruit") > 0, 60);
+        Transform market = GameObject.Find("Tutshire Market").transform;
+        player.transform.position = market.position + new Vector3(3, 0, 0);
+        Scene.Do("click Tutshire Market", "run 1", "click InventoryButton(Clone)", "run 1");
+        Host.Click(Slot(Section(player.name).Find("View"), "Fruit"));
+        Host.Click(GameObject.Find("GUI/Inventory(Clone)/Viewport/Content").transform.GetChild(0).gameObject);
+        Scene.Do("run 1", "click Other Tutorial/18/Next", "click Other Tutorial/19/Next");
+        player.SetTask(GameObject.Find("Terrain").transform, "Entertain", market.position + new Vector3(8, 0, 0));
+        RunUntil(() => Shown("Other Tutorial/20/Next"), 15);
+        Scene.Do("click Other Tutorial/20/Next", "click Other Tutorial/21/Done");
+        Assert.Equal("Menu", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void AnEarlierGamesStartTownStillLeavesTheTutorialItsPlayer()
+    {
+        Scene.Start();
+        ES2.Save("Ashford", "CharacterCreator?tag=_StartTown");
+        Scene.Do("click Tutorial", "run 9");
+        Assert.Equal("Tutshire", GameObject.FindWithTag("Player").GetComponent<CharacterBase>().town.name);
+        Assert.NotNull(GameObject.Find("GUI/Interface/PopupNotification(Clone)"));
+    }
+
+    [Fact]
+    public void J32_ThreePropertiesGiveTheRealestateAchievement()
+    {
+        Scene.NewGame("choose StartMoney 3");
+        SteamUserStats.achievements.Clear();
+        Scene.Do("run 5", "click Bakehouse", "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
+        Assert.DoesNotContain("Realestate", SteamUserStats.achievements);
+        Scene.Do("click Tavern", "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
+        Assert.Contains("Realestate", SteamUserStats.achievements);
+    }
+}

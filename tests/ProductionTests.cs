@@ -1,0 +1,109 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class ProductionTests : IDisposable
+{
+    public void Dispose() { Engine.frameStep = 0.1f; }
+
+    // A staffed workshop for sale (the Bakehouse or the Tavern) bought by the player, with the short day and
+    // 10000 start money, and flour and barley in its storage for bread or ale; then longer frames to keep it fast.
+    static Production BuyStaffedWorkshop()
+    {
+        Scene.NewGame("choose DayLength 1", "choose StartMoney 3");
+        Scene.Do("run 15");
+        Work work = UnityEngine.Object.FindObjectsOfType<Work>().First(w => w.employees.Count > 0 && w.GetComponent<Building>().forSale && (w.name == "Bakehouse" || w.name == "Tavern"));
+        Scene.Do("click " + work.name, "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
+        work.GetComponent<Inventory>().AddItem("Wheat Flour", 10);
+        work.GetComponent<Inventory>().AddItem("Barley", 10);
+        Engine.frameStep = 0.5f;
+        return work.GetComponent<Production>();
+    }
+
+    [Fact]
+    public void J10_AWorkshopTurnsItsInputsIntoGoodsOverAShift()
+    {
+        Production workshop = BuyStaffedWorkshop();
+        string item = workshop.canProduce[0], input = item == "Bread" ? "Wheat Flour" : "Barley";
+        // Into the shift (8:30 is 123 s after the 4:48 start); the worker is set to the item and walks there.
+        Scene.Do("run 110");
+        workshop.AddWorker(item, workshop.work.employees[0]);
+        Assert.Equal(item, workshop.work.employees[0].GetComponent<AIManager>().action);
+        Scene.Do("run 250");
+
+        // Each batch takes 2 of the input (held while it is made) and gives 4 of the item (less what villagers
+        // bought); at 17:00 the player's job is paused, not cancelled, and keeps what it holds.
+        int made = 10 - workshop.inventory.CheckItemCount(input) - workshop.heldItems.Sum(h => h.quantity);
+        Assert.InRange(made, 4, 8);
+        Assert.InRange(workshop.inventory.CheckItemCount(item), made, 2 * made);
+        Scene.Do("run 60");
+        Assert.False(workshop.work.productionStarted);
+        Assert.True(workshop.currentProduction.Single().paused);
+        Assert.Equal(2, workshop.heldItems.Single().quantity);
+    }
+
+    [Fact]
+    public void APausedJobResumesWithTheTimeItHadLeft()
+    {
+        Production workshop = BuyStaffedWorkshop();
+        Scene.Do("run 110");
+        workshop.AddWorker(workshop.canProduce[0], workshop.work.employees[0]);
+        Scene.Do("run 30");
+        ItemProduction job = workshop.currentProduction.Single();
+        job.PauseItem();
+        Scene.Do("run 5");
+        float left = job.timeLeft;
+        Assert.True(left < job.baseTime * 800 / 1300 - 5);
+        job.ResumeItem();
+        Scene.Do("run 2");
+        Assert.False(job.paused);
+        Assert.InRange(job.timeLeft, left - 5, left);
+    }
+
+    [Fact]
+    public void J11_AVillagerBuysAndSellsAtTheMarketWithMoneyMovingBothWays()
+    {
+        Town town = Scene.NewGame();
+        Scene.Do("run 5");
+        Market market = town.GetComponentInChildren<Market>();
+        Inventory stock = market.GetComponent<Inventory>();
+        CharacterBase villager = UnityEngine.Object.FindObjectsOfType<AIManager>().First(a => a.GetMoney() >= 200 && a.GetComponent<Inventory>().inventory.Count == 0);
+        Inventory bag = villager.GetComponent<Inventory>();
+        int money = villager.GetMoney(), wealth = town.wealth, fish = stock.CheckItemCount("Fish");
+
+        // Bought at the market's price with its markup: the villager pays the town, the fish change hands.
+        int buy = market.GetMarketPrice("Fish", true);
+        bag.BuyGoods("Fish", 3, market.transform);
+        Assert.Equal(3, bag.CheckItemCount("Fish"));
+        Assert.Equal(fish - 3, stock.CheckItemCount("Fish"));
+        Assert.Equal(money - 3 * buy, villager.GetMoney());
+        Assert.Equal(wealth + 3 * buy, town.wealth);
+
+        // Sold back at the price without markup, which the market pays the villager.
+        int sell = market.GetMarketPrice("Fish");
+        Assert.True(sell < buy);
+        bag.SellAllGoods(market.transform);
+        Assert.Equal(0, bag.CheckItemCount("Fish"));
+        Assert.Equal(fish, stock.CheckItemCount("Fish"));
+        Assert.Equal(money - 3 * buy + 3 * sell, villager.GetMoney());
+    }
+
+    [Fact]
+    public void MarketPricesFollowStockAndASoldOutItemCostsItsScarcityPrice()
+    {
+        Market market = Scene.NewGame().GetComponentInChildren<Market>();
+        Inventory stock = market.GetComponent<Inventory>();
+        // Ale's base price is 12 (textData/prices); the market holds none: 1.5 times base, and 1.15 times that to buy.
+        Assert.Equal(0, stock.CheckItemCount("Ale"));
+        Assert.Equal(18, market.GetMarketPrice("Ale"));
+        Assert.Equal(21, market.GetMarketPrice("Ale", true));
+        // 20 in stock is the base price, 40 halves it, 10 would double it but stays at 1.5 times base.
+        stock.AddItem("Ale", 20);
+        Assert.Equal(12, market.GetMarketPrice("Ale"));
+        stock.AddItem("Ale", 20);
+        Assert.Equal(6, market.GetMarketPrice("Ale"));
+        stock.RemoveItem("Ale", 30);
+        Assert.Equal(18, market.GetMarketPrice("Ale"));
+    }
+}
