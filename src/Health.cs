@@ -23,6 +23,8 @@ public class Health : MonoBehaviour {
     }
 
     void Update() {
+        // The player's AIManager, found in Awake, is replaced by Player once the character is created.
+        if (!character) character = GetComponent<CharacterBase>();
         // Once health hits zero every list and coroutine is cleared before Die, so no effect keeps
         // ticking; destroying only this component leaves the character object to Die.
         if (health <= 0) {

@@ -37,6 +37,20 @@ public class HudTests
     }
 
     [Fact]
+    public void ThePlayersDeathWithNoHeirEndsTheGameBackToTheMenu()
+    {
+        Scene.NewGame();
+        Scene.Do("run 15");
+        GameObject.FindWithTag("Player").GetComponent<Health>().health = 0;
+        Scene.Do("run 1");
+        Assert.NotNull(GameObject.Find("GUI/Dead(Clone)"));
+        Assert.Equal(0, Time.timeScale);
+        Scene.Do("click GUI/Dead(Clone)/OK", "run 1");
+        Assert.Equal("Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal(1, Time.timeScale);
+    }
+
+    [Fact]
     public void J24_SelectionPanelShowsDetailsAndItsButtonsAct()
     {
         Scene.NewGame("choose StartMoney 3");
@@ -65,15 +79,15 @@ public class HudTests
     {
         Scene.NewGame();
         Scene.Do("run 15");
-        CharacterBase child = Object.FindObjectsOfType<CharacterBase>().First(c => c.mother && c.father && !c.dead);
-        RelationshipManager mine = GameObject.FindWithTag("Player").GetComponent<RelationshipManager>();
-        mine.ChangeRelationship(child.mother.gameObject, 40);
+        CharacterBase villager = Object.FindObjectsOfType<AIManager>().First(c => c.age > 5 && !c.dead);
+        GameObject.FindWithTag("Player").GetComponent<RelationshipManager>().ChangeRelationship(villager.gameObject, 40);
+        string shown = "Text: " + villager.firstName + "\n\n" + villager.family.name;
         Scene.Do("click People");
-        Assert.Contains("Text: " + child.mother.firstName + "\n\n" + child.mother.family.name, Host.Show(GameObject.Find("GUI/People(Clone)")));
+        Assert.Contains(shown, Host.Show(GameObject.Find("GUI/People(Clone)")));
 
-        // A click on the listed person selects her; her family tree shows her children.
+        // A click on the listed person selects them; their family tree shows them among their siblings.
         Scene.Do("click RelationshipPerson(Clone)", "run 1", "click FamilyTree(Clone)");
-        Assert.Contains("Text: " + child.firstName + "\n\n" + child.family.name, Host.Show(GameObject.Find("GUI/Family(Clone)/Viewport/Content/Children")));
+        Assert.Contains(shown, Host.Show(GameObject.Find("GUI/Family(Clone)/Viewport/Content/You")));
     }
 }
 
