@@ -88,6 +88,16 @@ public static class Host
     /// <summary>An active object by name or path (as GameObject.Find), else any object at that path, active or not.</summary>
     public static GameObject Object(string path)
     {
+        int cut = path.LastIndexOf('#'), slash = path.LastIndexOf('/'), n;
+        if (cut > slash && slash > 0 && int.TryParse(path.Substring(cut + 1), out n))
+        {
+            // "PARENT/NAME#N": the Nth active child of that name, as among the equal icons of a list.
+            string name = path.Substring(slash + 1, cut - slash - 1);
+            GameObject parent = Object(path.Substring(0, slash));
+            GameObject nth = parent.transform.Cast<Transform>().Where(t => t.name == name && t.gameObject.activeSelf).Skip(n - 1).Select(t => t.gameObject).FirstOrDefault();
+            if (nth == null) throw new ArgumentException("nothing at " + path);
+            return nth;
+        }
         GameObject go = GameObject.Find(path);
         if (go == null) throw new ArgumentException("nothing at " + path);
         return go;
