@@ -299,7 +299,7 @@ public class AIManager : CharacterNav
                     {
                         Debug.Log(name + " has no money left!");
 
-                        foreach(Building fire in property)
+                        foreach(Building fire in new List<Building>(property))
                         {
                             if(fire.GetComponent<Work>())
                             {
@@ -848,7 +848,7 @@ public class AIManager : CharacterNav
 
             if(!GameObject.FindGameObjectWithTag("Fish")) { tasksAv.Remove("Fish"); }
             if(!GameObject.FindGameObjectWithTag("Forage")) { tasksAv.Remove("Forage"); }
-            if(!GameObject.FindGameObjectWithTag("Church")) { tasksAv.Remove("Pray"); }
+            if(!GameObject.FindGameObjectWithTag("Church - " + town.faction)) { tasksAv.Remove("Pray"); }
 
             //Evil tasks
             if(GetComponent<RelationshipManager>().LowestRelationshipts().Count > 0) { tasksAv.Add("Sabotage"); }
@@ -915,8 +915,7 @@ public class AIManager : CharacterNav
                     break;
 
                 case "Pray":
-                    // Relies on a church tagged with this faction. The earlier check only looked
-                    // for the plain "Church" tag.
+                    // Relies on a church tagged with this faction, as the check above.
                     Transform church = Util.FindClosest(GameObject.FindGameObjectsWithTag("Church - " + town.faction), transform);
                     Transform seat = church.GetComponent<Building>().FindSeat();
                     interaction = seat;

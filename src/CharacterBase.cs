@@ -1338,7 +1338,7 @@ public class CharacterBase : MonoBehaviour
 
             if (!weather.storm)
             {
-                GetComponent<AIManager>().SetTask("Patrol");
+                GetComponent<AIManager>().SetTask("Patrol", true);
             }
             else
             {

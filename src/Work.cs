@@ -110,9 +110,9 @@ public class Work : MonoBehaviour {
 
             // Main call	
             if (!noWork) {
-                // Removing inside a foreach would throw, so the break right after the removal is
-                // required; employees after the dropped one are not reset this evening.
-                foreach (var employee in employees) {
+                // A copy is walked, as a reset can hire or fire here; after a dropped entry the loop
+                // breaks, so employees after it are not reset this evening.
+                foreach (var employee in new List<GameObject>(employees)) {
                     if (!employee || !employee.GetComponent<CharacterBase>()) {
                         employees.Remove(employee);
                         break;
@@ -188,7 +188,7 @@ public class Work : MonoBehaviour {
     /// </summary>
     public void Hire(GameObject newEmployee) {
         // When a non-player, non-city owner has under 300 money, the candidate's job is cleared
-        // and hiring stops, but the checks below still run.
+        // and hiring stops; the candidate is not hired.
         if (building && building.primaryOwner && !building.cityOwned &&
             building.primaryOwner.GetComponent<CharacterBase>().GetMoney() < 300 && !Util.loading &&
             !building.primaryOwner.CompareTag("Player")) {
@@ -196,6 +196,7 @@ public class Work : MonoBehaviour {
             newEmployee.GetComponent<CharacterBase>().jobLocation = null;
             newEmployee.GetComponent<CharacterBase>().jobTitle = string.Empty;
             newEmployee.GetComponent<CharacterBase>().ResetCharacter("All");
+            return;
         }
 
         if (employees.Count < employeeLimit) {

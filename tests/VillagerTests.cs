@@ -1,0 +1,130 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class VillagerTests
+{
+    static GameTime Clock() { return GameObject.Find("Game").GetComponent<GameTime>(); }
+
+    static void RunTo(int hour)
+    {
+        while (Clock().GetHour() != hour) Scene.Do("run 1");
+    }
+
+    [Fact]
+    public void J8_VillagersNeedsAndTasksChangeOverTheMorningAndGuardsPatrol()
+    {
+        Scene.NewGame("choose DayLength 1");
+        AIManager[] villagers = Object.FindObjectsOfType<AIManager>();
+        Dictionary<AIManager, float> social = villagers.ToDictionary(v => v, v => v.social);
+        Dictionary<AIManager, HashSet<string>> tasks = villagers.ToDictionary(v => v, v => new HashSet<string>());
+        HashSet<AIManager> outside = new HashSet<AIManager>();
+        for (int step = 0; step < 30; step++)
+        {
+            Scene.Do("run 10");
+            foreach (AIManager v in villagers)
+            {
+                tasks[v].Add(v.action);
+                if (Vector3.Distance(v.transform.position, v.house.transform.position) > 10) outside.Add(v);
+            }
+        }
+
+        // Needs drain, social the fastest, and refill while a task meets them; a guard's needs stay as they are.
+        List<AIManager> folk = villagers.Where(v => !v.CompareTag("Guard")).ToList();
+        Assert.All(folk, v => Assert.NotEqual(social[v], v.social));
+        // Each goes from one task to another: sleep, work, meals, company and leisure.
+        Assert.All(folk, v => Assert.True(tasks[v].Count > 1, v.name + ": " + string.Join(",", tasks[v])));
+        HashSet<string> all = new HashSet<string>(folk.SelectMany(v => tasks[v]));
+        Assert.Contains("Sleep", all);
+        Assert.True(all.Overlaps(new[] { "Eat", "Buy Food" }) && all.Overlaps(new[] { "SocialSit", "Talk" }), string.Join(",", all));
+        // Guards do their rounds away from the bunkhouse.
+        Assert.All(villagers.Where(v => v.CompareTag("Guard")), g => Assert.Contains(g, outside));
+    }
+
+    [Fact]
+    public void J9_StaffWorkTheirShiftAreMadeRedundantByABrokeOwnerAndArePaidAtHour23()
+    {
+        // Villagers without work were hired when the town was founded.
+        Town town = Scene.NewGame("choose DayLength 1");
+        List<Work> works = town.GetComponentsInChildren<Work>().Where(w => w.employees.Count > 0).ToList();
+        Assert.NotEmpty(works);
+
+        // From startHour (8) the staff, unless unwell, are at their workplace, busy with its work ...
+        RunTo(9);
+        Scene.Do("run 5");
+        foreach (Work w in works)
+            Assert.All(w.employees.Where(e => !e.GetComponent<Health>().unwell), e => Assert.True(e.GetComponent<AIManager>().busy
+                && Vector3.Distance(e.transform.position, e.GetComponent<AIManager>().jobLocation.position) < 6, e.name));
+
+        // ... and at finishHour (17) they are let go to their own needs.
+        RunTo(18);
+        string[] shift = { "Work", "Work Sit", "MarketStall", "Fireman" };
+        foreach (Work w in works)
+            Assert.All(w.employees, e => Assert.False(e.GetComponent<AIManager>().atWork || shift.Contains(e.GetComponent<AIManager>().action), e.name));
+
+        // At hour 23 an owner pays each worker of each of its workplaces the wage.
+        RunTo(22);
+        CharacterBase owner = town.GetComponentsInChildren<Work>().Where(w => w.employees.Count > 0).Select(w => w.GetComponent<Building>().primaryOwner)
+            .Where(o => o && o.GetComponent<AIManager>()).Select(o => o.GetComponent<CharacterBase>()).First(o => !o.spouse);
+        List<Work> owned = town.GetComponentsInChildren<Work>().Where(w => w.GetComponent<Building>().primaryOwner == owner.gameObject).ToList();
+        List<CharacterBase> staff = owned.SelectMany(w => w.employees).Select(e => e.GetComponent<CharacterBase>()).ToList();
+        Assert.NotEmpty(staff);
+        Dictionary<CharacterBase, int> before = null;
+        int ownerBefore = 0;
+        while (Clock().GetHour() == 22)
+        {
+            before = staff.ToDictionary(e => e, e => e.GetMoney());
+            ownerBefore = owner.GetMoney();
+            Scene.Do("run 0.1");
+        }
+        Assert.Equal(ownerBefore - owned.Sum(w => w.employees.Count * w.wage), owner.GetMoney());
+        Assert.All(staff, e => Assert.True(e.GetMoney() >= before[e] + e.jobLocWork.wage, e.name));
+
+        // An owner out of money lets the staff go, puts all property up for sale and starts again with 800.
+        List<Building> property = new List<Building>(owner.property);
+        owner.SetMoney(0);
+        Scene.Do("run 3");
+        Assert.Equal(800, owner.GetMoney());
+        Assert.All(property, b => Assert.True(b.forSale || b.primaryOwner != owner.gameObject, b.name));
+        Assert.All(staff, e => Assert.DoesNotContain(e.jobLocWork, owned));
+    }
+
+    [Fact]
+    public void AnOwnerWithUnder300TurnsAJobSeekerAway()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        Work[] works = town.GetComponentsInChildren<Work>();
+        Work butcher = town.transform.Find("Butcher").GetComponent<Work>();
+        List<CharacterBase> adults = town.GetComponentsInChildren<AIManager>().Where(v => v.age >= 16 && v.CompareTag("Character")).Cast<CharacterBase>().ToList();
+        CharacterBase owner = adults.First(v => v.jobTitle == "Merchant");
+        CharacterBase seeker = adults.First(v => v.jobLocWork && v != owner && v != owner.spouse && v.jobTitle != "Monk");
+        butcher.GetComponent<Building>().primaryOwner = owner.gameObject;
+        owner.SetMoney(100);
+        // No other workplace is hiring: the seeker, let go, takes to the street (beggar, minstrel or thief) ...
+        foreach (Work w in works) w.hiring = false;
+        seeker.jobLocWork.Fire(seeker.gameObject);
+        foreach (Work w in works) w.hiring = false;
+
+        // ... and is turned away by the poor owner, not taken on after all.
+        butcher.Hire(seeker.gameObject);
+        Assert.DoesNotContain(seeker.gameObject, butcher.employees);
+        Assert.Null(seeker.jobLocWork);
+    }
+
+    [Fact]
+    public void VillagersAtLeisurePrayAtTheirFactionsChurch()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        RunTo(6);
+        AIManager villager = town.GetComponentsInChildren<AIManager>().First(v => v.CompareTag("Character") && v.age >= 16);
+        HashSet<string> chosen = new HashSet<string>();
+        for (int i = 0; i < 100; i++)
+        {
+            villager.hunger = villager.energy = villager.social = 90;
+            villager.ResetCharacter();
+            chosen.Add(villager.action);
+        }
+        Assert.Contains("Pray", chosen);
+    }
+}
