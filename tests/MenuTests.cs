@@ -105,8 +105,6 @@ public class MenuTests
         Scene.Do("click Bakehouse", "run 1", "click InventoryButton(Clone)", "run 1", "click " + workers + "CartSlot(Clone)/Cart", "run 1", "click QuickSend(Clone)");
         Host.Click(GameObject.Find("GUI/SendTo(Clone)/Viewport/Content").transform.Cast<Transform>().First(t => t.GetComponent<Text>().text == "Bakehouse").Find("Offload").gameObject);
         RunUntil(() => GameObject.Find("Other Tutorial/10"), 30);
-        // The recipe data makes bread from wheat flour, which no tutorial step buys.
-        bakehouse.GetComponent<Inventory>().AddItem("Wheat Flour", 4);
         Scene.Do("click Bakehouse", "run 1", "click InventoryButton(Clone)", "run 1", "click " + workers + "CartSlot(Clone)/Slot",
             "click GUI/Selector(Clone)/SelectorButton(Clone)", "run 1", "click " + workers + "WorkerSlot(Clone)/Slot", "click GUI/Selector(Clone)/InventoryIcon(Clone)", "run 1",
             "click Other Tutorial/11/Next", "click Other Tutorial/12/Done", "run 2", "click OK");

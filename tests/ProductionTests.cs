@@ -15,7 +15,7 @@ public class ProductionTests : IDisposable
         Scene.Do("run 15");
         Work work = UnityEngine.Object.FindObjectsOfType<Work>().First(w => w.employees.Count > 0 && w.GetComponent<Building>().forSale && (w.name == "Bakehouse" || w.name == "Tavern"));
         Scene.Do("click " + work.name, "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
-        work.GetComponent<Inventory>().AddItem("Wheat Flour", 10);
+        work.GetComponent<Inventory>().AddItem("Barley Flour", 10);
         work.GetComponent<Inventory>().AddItem("Barley", 10);
         Engine.frameStep = 0.5f;
         return work.GetComponent<Production>();
@@ -25,7 +25,7 @@ public class ProductionTests : IDisposable
     public void J10_AWorkshopTurnsItsInputsIntoGoodsOverAShift()
     {
         Production workshop = BuyStaffedWorkshop();
-        string item = workshop.canProduce[0], input = item == "Bread" ? "Wheat Flour" : "Barley";
+        string item = workshop.canProduce[0], input = item == "Bread" ? "Barley Flour" : "Barley";
         // Into the shift (8:30 is 123 s after the 4:48 start); the worker is set to the item and walks there.
         Scene.Do("run 110");
         workshop.AddWorker(item, workshop.work.employees[0]);

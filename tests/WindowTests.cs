@@ -47,7 +47,7 @@ public class WindowTests
         Work work = Object.FindObjectsOfType<Work>().First(w => w.employees.Count > 0 && w.GetComponent<Building>().forSale && w.GetComponent<Production>());
         Scene.Do("click " + work.name, "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
         // Flour and barley so that a bakehouse or tavern has something to make; opened in working hours.
-        work.GetComponent<Inventory>().AddItem("Wheat Flour", 10);
+        work.GetComponent<Inventory>().AddItem("Barley Flour", 10);
         work.GetComponent<Inventory>().AddItem("Barley", 10);
         Scene.Do("run 150", "click " + work.name, "run 1", "click InventoryButton(Clone)", "run 1");
         GameObject worker = work.employees[0];
