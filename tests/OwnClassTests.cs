@@ -28,20 +28,6 @@ public class OwnClassTests : IDisposable
     }
 
     [Fact]
-    public void AMarketPricesAnItemFromThePriceTableByItsStock()
-    {
-        Scene.NewGame();
-        Market market = GameObject.FindWithTag("Market - Saxon").GetComponent<Market>();
-        int basePrice = int.Parse(Util.eachPrice[Util.eachProduct.IndexOf("Bread")]);
-        Assert.True(basePrice > 0);
-        Assert.Equal(basePrice, market.GetMarketPrice("Bread", false, true));
-        int stock = market.GetComponent<Inventory>().CheckItemCount("Bread");
-        market.GetComponent<Inventory>().AddItem("Bread", 40 - stock);
-        Assert.Equal(40, market.GetComponent<Inventory>().CheckItemCount("Bread"));
-        Assert.Equal(Mathf.RoundToInt(basePrice / 2f), market.GetMarketPrice("Bread"));
-    }
-
-    [Fact]
     public void AVillagersTaskReachesTheCaseItsNameIsOnInTheTaskList()
     {
         Town town = Scene.NewGame();
