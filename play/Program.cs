@@ -88,15 +88,16 @@ public static class Host
     /// <summary>An active object by name or path (as GameObject.Find), else any object at that path, active or not.</summary>
     public static GameObject Object(string path)
     {
-        int cut = path.LastIndexOf('#'), slash = path.LastIndexOf('/'), n;
-        if (cut > slash && slash > 0 && int.TryParse(path.Substring(cut + 1), out n))
+        int cut = path.LastIndexOf('#'), end = cut < 0 ? -1 : path.IndexOf('/', cut), slash = cut < 0 ? -1 : path.LastIndexOf('/', cut), n;
+        if (cut > slash && slash > 0 && int.TryParse(end < 0 ? path.Substring(cut + 1) : path.Substring(cut + 1, end - cut - 1), out n))
         {
-            // "PARENT/NAME#N": the Nth active child of that name, as among the equal icons of a list.
+            // "PARENT/NAME#N[/CHILD]": the Nth active child of that name, as among the equal icons or rows of a list.
             string name = path.Substring(slash + 1, cut - slash - 1);
             GameObject parent = Object(path.Substring(0, slash));
-            GameObject nth = parent.transform.Cast<Transform>().Where(t => t.name == name && t.gameObject.activeSelf).Skip(n - 1).Select(t => t.gameObject).FirstOrDefault();
+            Transform nth = parent.transform.Cast<Transform>().Where(t => t.name == name && t.gameObject.activeSelf).Skip(n - 1).FirstOrDefault();
+            if (nth != null && end >= 0) nth = nth.Find(path.Substring(end + 1));
             if (nth == null) throw new ArgumentException("nothing at " + path);
-            return nth;
+            return nth.gameObject;
         }
         GameObject go = GameObject.Find(path);
         if (go == null) throw new ArgumentException("nothing at " + path);
@@ -151,10 +152,19 @@ public static class Host
         return false;
     }
 
+    /// <summary>The pointer onto a world point "X Y Z", or onto a world object by path (brought into view first).</summary>
     static void PointAt(string xyz)
     {
-        float[] p = xyz.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+        float x;
         EventSystem.SetHovered(null);
+        if (!float.TryParse(xyz.Split(' ')[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x))
+        {
+            GameObject go = Object(xyz);
+            InView(go);
+            Input.mousePosition = Camera.main.WorldToScreenPoint(go.transform.position);
+            return;
+        }
+        float[] p = xyz.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
         Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(p[0], p[1], p[2]));
     }
 
@@ -171,6 +181,10 @@ public static class Host
             string shown = text != null && text.enabled ? text.text : tmp != null ? tmp.text : null;
             if (t.GetComponent<Button>() != null) lines.Add("[" + t.name + "]" + (shown != null ? " " + shown : ""));
             else if (!string.IsNullOrEmpty(shown)) lines.Add(t.name + ": " + shown);
+            // In the world (no UI): the particles playing and the sounds heard there.
+            var fx = t.GetComponent<ParticleSystem>(); var au = t.GetComponent<AudioSource>();
+            if (root.GetComponent<RectTransform>() == null && (fx != null && fx.isPlaying || au != null && au.isPlaying))
+                lines.Add(t.name + ":" + (fx != null && fx.isPlaying ? " particles" : "") + (au != null && au.isPlaying ? " sound" + (au.clip != null ? " " + au.clip.name : "") : ""));
         }
         return lines;
     }

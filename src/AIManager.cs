@@ -2277,7 +2277,7 @@ public class AIManager : CharacterNav
             }
 
             //Player controls this thief
-            if(lawBreaker.jobTitle == "Career Theif" && lawBreaker.jobLocWork.workStarted
+            if(lawBreaker.jobTitle == "Career Thief" && lawBreaker.jobLocWork.workStarted
                 && lawBreaker.jobLocation.GetComponent<Building>().primaryOwner.CompareTag("Player"))
             {
                 Notifications.HiddenNotification("Fined", followTarget.name + " has been caught breaking the law while working for you. A fine of " + fineAmount + " has been passed on to you.",

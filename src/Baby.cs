@@ -31,19 +31,24 @@ public class Baby : CharacterBase
 	{
 		if (age > 5)
 		{
-			// The child is created and linked to both parents before this object is destroyed;
-			// Destroy takes effect after the frame, so position is still valid for the notice.
+			// The child is created and linked to its living parents before this object is destroyed
+			// (a baby born after its father's death has none); Destroy takes effect after the
+			// frame, so position is still valid for the notice.
 			GameObject child 										= family.CreateMember (firstName, gender, age, 500, house.GetComponent <Building> ());
 			family.familyMembers.Remove (GetComponent <CharacterBase>());
-			mother.children.Remove (GetComponent <CharacterBase>());
-			father.children.Remove (GetComponent <CharacterBase>());
-			mother.children.Add (child.GetComponent <CharacterBase>());
-			father.children.Add (child.GetComponent <CharacterBase>());
+			foreach (CharacterBase parent in new CharacterBase[] { mother, father })
+			{
+				if (parent)
+				{
+					parent.children.Remove (GetComponent <CharacterBase>());
+					parent.children.Add (child.GetComponent <CharacterBase>());
+				}
+			}
 			child.GetComponent <CharacterBase>().mother 			= mother;
 			child.GetComponent <CharacterBase>().father 			= father;
 			Destroy (gameObject);
 			
-			if(mother.CompareTag ("Player") || father.CompareTag ("Player"))
+			if((mother && mother.CompareTag ("Player")) || (father && father.CompareTag ("Player")))
 				Notifications.HiddenNotification ("FAMILY", "Your baby, " + firstName + " has grown into a beautiful child.", transform.position);
 		}
 	}

@@ -18,11 +18,10 @@ public class Beggar : MonoBehaviour
 
     private Vector3 newRotation = new Vector3();
 
-    private void Start()
+    private void OnEnable()
     {
         cBase = GetComponent<CharacterBase>();
-        // The ray origin is fixed at the start position, so moving the beggar does not move where
-        // it looks from.
+        // The ray origin is taken each time the beggar is sent out, where it stands.
         begRay = transform.position;
 
         StartCoroutine(Beg());

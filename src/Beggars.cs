@@ -21,9 +21,9 @@ public class Beggars : MonoBehaviour {
 
     // Update is called once per frame
     void Update() {
-		// currentTime advances by one per pass, so each game hour triggers one decision round; if
-		// the clock jumps ahead, later frames catch up one hour at a time.
-		if (time.GetHour () >= currentTime) {
+		// currentTime keeps the hour last checked, so each game hour triggers one decision round,
+		// past midnight too.
+		if (time.GetHour () != currentTime) {
 			if(time.GetHour() > 8 && time.GetHour() < 17) { // only begging during daytime
 				SendBeggars();
 			} else {
@@ -32,7 +32,7 @@ public class Beggars : MonoBehaviour {
 					StopBegging();
 				}
 			}
-			currentTime ++;
+			currentTime = time.GetHour ();
 		}
 	}
 

@@ -1242,7 +1242,11 @@ public class Building : MonoBehaviour
                 }
             }
 
-            primaryOwner.GetComponent<CharacterBase>().ResetCharacter("All");
+            // A city-owned building's owner is its town, which has no CharacterBase to reset.
+            if (primaryOwner.GetComponent<CharacterBase>())
+            {
+                primaryOwner.GetComponent<CharacterBase>().ResetCharacter("All");
+            }
         }
 
         if (GetComponent<Work>())

@@ -312,6 +312,7 @@ public class Cart : MonoBehaviour
       if(checkStuck != null) {
         StopCoroutine(checkStuck);
       }
+      attempts = 0;
       
       // Stop agent and reset
       agent.ResetPath();
@@ -440,6 +441,7 @@ public class Cart : MonoBehaviour
     goingHome = false;
     inUse = false;
     toBuy.Clear();
+    attempts = 0;
     
     // If driver, release driver
     if(driver) {
@@ -810,9 +812,9 @@ public class Cart : MonoBehaviour
   
   /* Check if stuck then warp to navmesh by disabling and re-enabling */
   IEnumerator CheckStuck() {
-    // Any earlier check was stopped in NavigateTo, so attempts restarts at 0 for each new route.
+    // Any earlier check was stopped in NavigateTo; attempts counts on until the cart arrives or is
+    // released, so a stuck cart gives up after 8 tries.
     Vector3 lastPos = transform.position;
-    attempts = 0;
 
     // Loop while still navigating
     while(!agent.pathPending && agent.hasPath && agent.enabled && agent.remainingDistance > agent.stoppingDistance) {

@@ -1215,16 +1215,15 @@ public class CharacterBase : MonoBehaviour
             voice.StopSpeak();
         }
 
-        // Runs before any other reset work, so a character who dies here skips the coat handling,
-        // tag freeing and task selection below, and DoDeath performs its own reset.
-        if (age >= 45)
+        // Every reset from age 45 rolls for death of old age. The kill flag lets Update call Die
+        // once the caller of this reset is done with the character.
+        if (age >= 45 && !dead)
         {
             // Integer division: age / 100 is 0 for ages 45 to 99, so the chance is negative and no
             // death roll can pass until age reaches 100. At 100 the chance is 1 - 0.35 = 0.65.
             if (UnityEngine.Random.value <= (age / 100 - 0.35f))
             {
-                Die();
-                return;
+                kill = true;
             }
         }
 
@@ -1398,8 +1397,10 @@ public class CharacterBase : MonoBehaviour
 
     private IEnumerator DoDeath()
     {
-        // Cleared first so that a pending kill request does not trigger a second death.
+        // Cleared and marked dead first so that a pending kill request or the old-age roll in the
+        // reset below does not trigger a second death.
         kill = false;
+        dead = true;
         ResetCharacter("Actions Only");
 
         if (interaction && interaction.CompareTag("Cart"))
@@ -1409,7 +1410,9 @@ public class CharacterBase : MonoBehaviour
 
         Debug.Log(name + " has died");
 
-        CharacterBase playerChar = GameObject.FindGameObjectWithTag("Player").GetComponent<CharacterBase>();
+        // The last CharacterBase is the Player, also in the frame the player's AIManager is still
+        // being destroyed.
+        CharacterBase playerChar = GameObject.FindGameObjectWithTag("Player").GetComponents<CharacterBase>().Last();
 
         // The notice shows for the player, for anyone the player's relationship manager scores
         // above 70, or for a member of the player's family.
@@ -1443,7 +1446,6 @@ public class CharacterBase : MonoBehaviour
         Destroy(GetComponent<SetLayer>());
 
         dod = time.year.ToString();
-        dead = true;
         CharacterBase heir = null;
 
         // Heir order: a living spouse first, then the first living child aged 16 or over in list
@@ -1549,7 +1551,9 @@ public class CharacterBase : MonoBehaviour
 
         if (jobTitle == "Monk")
         {
-            family.GetComponentInParent<Work>().Hire(family.CreateMember(FindObjectOfType<Util>().RandomName("first_m"), "Male", Random.Range(17, 50), 400, house, "Other/Monk_A"));
+            // The dead monk leaves his place first, so the church has room to hire the new one.
+            jobLocWork.Fire(gameObject);
+            house.GetComponent<Work>().Hire(family.CreateMember(FindObjectOfType<Util>().RandomName("first_m"), "Male", Random.Range(17, 50), 400, house, "Other/Monk_A"));
         }
 
         // Changing the tag takes the corpse out of tag-based searches such as the snowball targets
@@ -1614,11 +1618,11 @@ public class CharacterBase : MonoBehaviour
                 {
                     if (heir.jobLocWork)
                     {
-                        heir.jobLocWork.Fire(gameObject);
+                        heir.jobLocWork.Fire(heir.gameObject);
                     }
                     else
                     {
-                        heir.jobLocation.GetComponentInParent<Work>().Fire(gameObject);
+                        heir.jobLocation.GetComponentInParent<Work>().Fire(heir.gameObject);
                     }
                 }
 
@@ -2504,7 +2508,7 @@ public class CharacterBase : MonoBehaviour
     {
         Debug.Log(uniqueID + " is going to grow up to an adult");
 
-        if (mother.CompareTag("Player") || father.CompareTag("Player"))
+        if ((mother && mother.CompareTag("Player")) || (father && father.CompareTag("Player")))
         {
             Notifications.PopupNotification("FAMILY", "Your child, " + firstName + " has now reached the age of 16 and will now go out on their own to build their own life.", transform.position);
         }
@@ -2516,12 +2520,17 @@ public class CharacterBase : MonoBehaviour
 
         GameObject newAdult = family.CreateMember(firstName, gender, age, 1500, town.transform.Find("Bunkhouse").GetComponent<Building>());
         family.familyMembers.Remove(this);
-        mother.children.Remove(this);
-        father.children.Remove(this);
         newAdult.GetComponent<RelationshipManager>().relationships.AddRange(gameObject.GetComponent<RelationshipManager>().relationships);
 
-        mother.children.Add(newAdult.GetComponent<CharacterBase>());
-        father.children.Add(newAdult.GetComponent<CharacterBase>());
+        // A parent who died before (or a father who died before the birth) is no longer linked.
+        foreach (CharacterBase parent in new CharacterBase[] { mother, father })
+        {
+            if (parent)
+            {
+                parent.children.Remove(this);
+                parent.children.Add(newAdult.GetComponent<CharacterBase>());
+            }
+        }
         newAdult.GetComponent<CharacterBase>().mother = mother;
         newAdult.GetComponent<CharacterBase>().father = father;
         newAdult.GetComponent<CharacterBase>().property.AddRange(property);
@@ -2533,7 +2542,7 @@ public class CharacterBase : MonoBehaviour
 
         bool children = false;
 
-        foreach (CharacterBase child in mother.children)
+        foreach (CharacterBase child in mother ? mother.children : new List<CharacterBase>())
         {
             if (child.age <= 5)
             {

@@ -573,28 +573,28 @@ public class CustomCharacter : MonoBehaviour
             // Reading .materials returns instances owned by this renderer, so the texture change
             // affects only this character.
             bodies[0].materials[LOD0MatIndex[0]].SetTexture("_BumpMap", ageMaps[0]);
-			bodies[0].materials[LOD1MatIndex[0]].SetTexture("_BumpMap", ageMaps[0]);
-			bodies[0].materials[LOD2MatIndex[0]].SetTexture("_BumpMap", ageMaps[0]);
-			bodies[0].materials[LOD3MatIndex[0]].SetTexture("_BumpMap", ageMaps[0]);
+			bodies[1].materials[LOD1MatIndex[0]].SetTexture("_BumpMap", ageMaps[0]);
+			bodies[2].materials[LOD2MatIndex[0]].SetTexture("_BumpMap", ageMaps[0]);
+			bodies[3].materials[LOD3MatIndex[0]].SetTexture("_BumpMap", ageMaps[0]);
 		}
         else if (age >= 30 && age < 40)
         {
             bodies[0].materials[LOD0MatIndex[0]].SetTexture("_BumpMap", ageMaps[1]);
-			bodies[0].materials[LOD1MatIndex[0]].SetTexture("_BumpMap", ageMaps[1]);
-			bodies[0].materials[LOD2MatIndex[0]].SetTexture("_BumpMap", ageMaps[1]);
-			bodies[0].materials[LOD3MatIndex[0]].SetTexture("_BumpMap", ageMaps[1]);
+			bodies[1].materials[LOD1MatIndex[0]].SetTexture("_BumpMap", ageMaps[1]);
+			bodies[2].materials[LOD2MatIndex[0]].SetTexture("_BumpMap", ageMaps[1]);
+			bodies[3].materials[LOD3MatIndex[0]].SetTexture("_BumpMap", ageMaps[1]);
 		} else if(age >= 40 && age < 50)
         {
             bodies[0].materials[LOD0MatIndex[0]].SetTexture("_BumpMap", ageMaps[2]);
-			bodies[0].materials[LOD1MatIndex[0]].SetTexture("_BumpMap", ageMaps[2]);
-			bodies[0].materials[LOD2MatIndex[0]].SetTexture("_BumpMap", ageMaps[2]);
-			bodies[0].materials[LOD3MatIndex[0]].SetTexture("_BumpMap", ageMaps[2]);
+			bodies[1].materials[LOD1MatIndex[0]].SetTexture("_BumpMap", ageMaps[2]);
+			bodies[2].materials[LOD2MatIndex[0]].SetTexture("_BumpMap", ageMaps[2]);
+			bodies[3].materials[LOD3MatIndex[0]].SetTexture("_BumpMap", ageMaps[2]);
 		} else if(age >= 50)
         {
             bodies[0].materials[LOD0MatIndex[0]].SetTexture("_BumpMap", ageMaps[3]);
-			bodies[0].materials[LOD1MatIndex[0]].SetTexture("_BumpMap", ageMaps[3]);
-			bodies[0].materials[LOD2MatIndex[0]].SetTexture("_BumpMap", ageMaps[3]);
-			bodies[0].materials[LOD3MatIndex[0]].SetTexture("_BumpMap", ageMaps[3]);
+			bodies[1].materials[LOD1MatIndex[0]].SetTexture("_BumpMap", ageMaps[3]);
+			bodies[2].materials[LOD2MatIndex[0]].SetTexture("_BumpMap", ageMaps[3]);
+			bodies[3].materials[LOD3MatIndex[0]].SetTexture("_BumpMap", ageMaps[3]);
 		}
     }
 

@@ -31,6 +31,15 @@ public class DynamicWeather : MonoBehaviour
     public AudioSource thunder;
     bool thundering;
 
+    // A loaded game goes on in the season it was saved in.
+    void Awake()
+    {
+        if (Util.loading)
+        {
+            Load(Util.gameToLoad + "?tag=_Weather_");
+        }
+    }
+
     void Start()
     {
         rainChance = seasonRainChance[(int)season];
@@ -61,6 +70,31 @@ public class DynamicWeather : MonoBehaviour
     {
         season = (seasons)(((int)season + 1) % 4);
         rainChance = seasonRainChance[(int)season];
+
+        // Fruit trees bear fruit in spring and summer, when villagers forage them.
+        foreach (FruitTree tree in FindObjectsOfType<FruitTree>())
+        {
+            if (season == seasons.Spring)
+            {
+                tree.StartCoroutine(tree.EnableFruit());
+            }
+            else if (season == seasons.Autumn)
+            {
+                tree.StartCoroutine(tree.DisableFruit());
+            }
+        }
+    }
+
+    public void Save(string _toSave)
+    {
+        ES2.Save(season, _toSave + "Season");
+        ES2.Save(AccumulatedSnow, _toSave + "AccumulatedSnow");
+    }
+
+    void Load(string _toLoad)
+    {
+        season = ES2.Load<seasons>(_toLoad + "Season");
+        AccumulatedSnow = ES2.Load<float>(_toLoad + "AccumulatedSnow");
     }
 
     public void ChangeCloudColour(Color32 _colour)

@@ -584,7 +584,13 @@ public class Family : MonoBehaviour
                     
                     // The start house is passed as null, so restored members do not claim house
                     // ownership again.
-                    CreateMember(util.RandomName("Load", loadedMember.firstName), loadedMember.gender, loadedMember.age, loadedMember.GetMoney(), null, loadedMember.baseChar, loadedMember.player);
+                    GameObject member = CreateMember(util.RandomName("Load", loadedMember.firstName), loadedMember.gender, loadedMember.age, loadedMember.GetMoney(), null, loadedMember.baseChar, loadedMember.player);
+                    // The saved birth year gives the member the ID it was saved under, also once
+                    // the year is held at its end while ages still rise.
+                    foreach (CharacterBase memberBase in member.GetComponents<CharacterBase>())
+                    {
+                        memberBase.dob = loadedMember.dob;
+                    }
 
                 }
                 else

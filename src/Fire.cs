@@ -21,9 +21,9 @@ public class Fire : MonoBehaviour {
         burnable.AddRange(GetComponentsInChildren<Burnable>() as Burnable[]);
 
         if (burnable.Count == 0) {
-            // With nothing to burn the component removes itself; Destroy takes effect later, so
-            // the rest of Start still runs.
+            // With nothing to burn the component removes itself.
             Destroy(this);
+            return;
         }
 
         foreach (Burnable burn in burnable) {

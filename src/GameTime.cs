@@ -253,7 +253,7 @@ public class GameTime : MonoBehaviour
 				Fire[] array = Object.FindObjectsOfType<Fire>();
 				foreach (Fire fire in array)
 				{
-					if (fire.intensity > 0 && fire.name != "Pyre")
+					if (fire.intensity > 0 && fire.name != "Pyre Burning")
 					{
 						fire.ExtinguishFire(-1);
 					}
@@ -546,6 +546,9 @@ public class GameTime : MonoBehaviour
 		daysPerSeason = ES2.Load<int>(_toLoad + "DaysPerSeason");
 		yearsPerRound = ES2.Load<int>(_toLoad + "YearsPerRound");
 		year = ES2.Load<int>(_toLoad + "Year");
+		// The sun's speed and the year's length follow the saved day and season lengths.
+		rotationSpeed = 1f / dayLength * 360f;
+		daysPerYear = daysPerSeason * 4;
 		GetComponentInChildren<VolumetricLight>().ScatteringCoef = ES2.Load<float>(_toLoad + "VogIntensitySun");
 		currColourSun = ES2.Load<Color32>(_toLoad + "CurrentSunColour");
 		newColourSun = ES2.Load<Color32>(_toLoad + "NewSunColour");

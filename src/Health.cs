@@ -73,8 +73,8 @@ public class Health : MonoBehaviour {
     }
 
     /// <summary>
-    /// Each cure removes only its matching affliction; Miracle removes all of them. These paths
-    /// change the list directly and do not clear unwell or the animator flag the way Remove does.
+    /// Each cure removes only its matching affliction; Miracle removes all of them. Remove clears
+    /// unwell and the animator flag once none is left.
     /// </summary>
     public void ApplyCure(Cure _cure) {
         if (_cure.cure == Cure.cures.Water) {
@@ -82,28 +82,28 @@ public class Health : MonoBehaviour {
             // enumeration.
             foreach (var affliction in new List<Affliction>(appliedAfflictions)) {
                 if (affliction.affliction == Affliction.afflictions.Broken_Bone) {
-                    appliedAfflictions.Remove(affliction);
+                    Remove(affliction);
                 }
             }
         }
         if (_cure.cure == Cure.cures.Balm) {
             foreach (var affliction in new List<Affliction>(appliedAfflictions)) {
                 if (affliction.affliction == Affliction.afflictions.Mild_Illness) {
-                    appliedAfflictions.Remove(affliction);
+                    Remove(affliction);
                 }
             }
         }
         if (_cure.cure == Cure.cures.Herbal_Tea) {
             foreach (var affliction in new List<Affliction>(appliedAfflictions)) {
                 if (affliction.affliction == Affliction.afflictions.Violent_Illness) {
-                    appliedAfflictions.Remove(affliction);
+                    Remove(affliction);
                 }
             }
         }
         if (_cure.cure == Cure.cures.Miracle) {
             foreach (var affliction in new List<Affliction>(appliedAfflictions)) {
                 Debug.Log("It's a miracle! I'm cured!");
-                appliedAfflictions.Remove(affliction);
+                Remove(affliction);
             }
         }
     }

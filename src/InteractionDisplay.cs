@@ -217,13 +217,13 @@ public class InteractionDisplay : AbstractHoverHandler
 
                     // Yell and Punch stay usable on busy characters doing one of the listed
                     // actions, as long as the talk timeout has run out.
-                    if(player.talkTimeOut > 0 || (character.busy && character.action != "Entertain" && character.action != "Pickpocket" && character.action != "Beg" && character.action != "BreakIn" && character.action != "Patrol" && character.action != "Waylay"))
+                    if(player.talkTimeOut > 0 || (character.busy && character.action != "Entertain" && character.action != "Pickpocket" && character.action != "Beg" && character.action != "Break In" && character.action != "Patrol" && character.action != "Waylay"))
                     {
                         options[options.IndexOf(Resources.Load<GameObject>("GUI/Buttons/Action-Yell"))].GetComponent<Button>().interactable = false;
                         options[options.IndexOf(Resources.Load<GameObject>("GUI/Buttons/Action-Punch"))].GetComponent<Button>().interactable = false;
                     }
 
-                    else if(player.talkTimeOut  <= 0 && (!character.busy || character.action == "Entertain" || character.action == "Patrol" || character.action == "Beg" || (character.jobTitle != "Career Thief" && (character.action == "BreakIn" || character.action == "Pickpocket" || character.action == "Waylay"))))
+                    else if(player.talkTimeOut  <= 0 && (!character.busy || character.action == "Entertain" || character.action == "Patrol" || character.action == "Beg" || (character.jobTitle != "Career Thief" && (character.action == "Break In" || character.action == "Pickpocket" || character.action == "Waylay"))))
                     {
                         options[options.IndexOf(Resources.Load<GameObject>("GUI/Buttons/Action-Yell"))].GetComponent<Button>().interactable = true;
                         options[options.IndexOf(Resources.Load<GameObject>("GUI/Buttons/Action-Punch"))].GetComponent<Button>().interactable = true;

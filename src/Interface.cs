@@ -2190,8 +2190,8 @@ public class Interface : MonoBehaviour {
 
 	public void ManualSave() {
 		GameTime time = FindObjectOfType<GameTime>();
-		// The default name is "0", then the hour and minute without padding, then the player's
-		// name, with "&" replaced by "and". For example, 9:05 gives "095 Name".
+		// The default name is "0", then the hour and the zero-padded minute, then the player's
+		// name, with "&" replaced by "and". For example, 9:05 gives "0905 Name".
 		string id = "0" + time.GetHour() + time.GetMinute() + " " + player.name;
 		id = id.Replace("&", "and");
 

@@ -693,10 +693,11 @@ public class Inventory : MonoBehaviour
         if (ES2.Exists(_toLoad + loadID + "_InventoryLevel"))
         {
             int loadedLevel = ES2.Load<int>(_toLoad + loadID + "_InventoryLevel");
-            // Replays each upgrade step from level 1 so maxStack, maxInventory, upgrade cost and
-            // cart size match the saved level. E.g. a saved level of 3 runs UpgradeInventory
-            // twice, giving maxStack +20 and maxInventory +1.
-            for (int i = 1; i < loadedLevel; i++)
+            // Replays each upgrade step from the level already reached so maxStack, maxInventory,
+            // upgrade cost and cart size match the saved level. E.g. a saved level of 3 runs
+            // UpgradeInventory twice from level 1, and not at all on a cart the building's loaded
+            // "Horse Cart" upgrade has already raised to 3.
+            for (int i = inventoryLevel; i < loadedLevel; i++)
             {
                 UpgradeInventory();
             }

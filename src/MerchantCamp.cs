@@ -8,12 +8,19 @@ public class MerchantCamp : MonoBehaviour
     private DynamicWeather weather;
     public string closingSeason;
 
-    private void Awake()
+    private void OnEnable()
     {
         weather = FindObjectOfType<DynamicWeather>();
-        // A new camp picks its closing season; a loaded camp restores the saved one instead.
+        // Each opening picks its closing season; a loaded camp restores the saved one instead.
         if (!Util.loading)
         {
+            // Reopened after CloseCamp: Start of the market's stock and of the town's people ran
+            // only at the first opening, so they run again.
+            if (!string.IsNullOrEmpty(closingSeason))
+            {
+                GetComponentInChildren<Market>().GetComponent<Inventory>().Start();
+                GetComponent<Town>().Invoke("Start", 0);
+            }
             if (weather.season.ToString() == "Summer")
             {
                 closingSeason = "Winter";
@@ -58,6 +65,11 @@ public class MerchantCamp : MonoBehaviour
             Destroy(fam.gameObject);
         }
         GetComponent<Town>().families.Clear();
+        // The camp's workplaces let go of the removed people, so the next opening can hire again.
+        foreach (Work work in GetComponentsInChildren<Work>())
+        {
+            work.employees.Clear();
+        }
         // Trading posts pointing at this camp are cleared so they stop sending traders here.
         foreach (TradingPost trader in FindObjectsOfType<TradingPost>())
         {

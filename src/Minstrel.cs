@@ -13,11 +13,10 @@ public class Minstrel : MonoBehaviour
     ArrayList paid = new ArrayList();
     Vector3 newRotation = new Vector3();
 
-    void Start()
+    void OnEnable()
     {
         cBase = GetComponent<CharacterBase>();
-        // The ray starts half a unit above the position taken at start, so it does not follow
-        // later moves.
+        // The ray starts half a unit above where the minstrel stands each time it is sent out.
         minstrelRay = transform.position;
         minstrelRay.y += 0.5f;
         StartCoroutine(Entertain());

@@ -29,8 +29,8 @@ public class Minstrels : MonoBehaviour
 
     void Update()
     {
-        // Checks run at most once per game hour, tracked by incrementing currentTime.
-        if (time.GetHour() >= currentTime)
+        // Checks run once per game hour, past midnight too: currentTime keeps the hour last checked.
+        if (time.GetHour() != currentTime)
         {
             // Playing hours are 10 through 19 and only without a storm.
             if (time.GetHour() > 9 && time.GetHour() < 20  && !weather.storm)
@@ -41,7 +41,7 @@ public class Minstrels : MonoBehaviour
             {
                 StopPlaying();
             }
-            currentTime++;
+            currentTime = time.GetHour();
         }
     }
 

@@ -77,10 +77,10 @@ public class Notifications : MonoBehaviour
     public static void PopupNotification(string _title, string _text, Vector3 _showMe = new Vector3(), Inventory _open = null, bool _pause = false, bool _log = true)
     {
         // Only one popup shows at a time; a second call while one is open retries after one
-        // second, but the retry drops the inventory, pause and log arguments.
+        // second with the same arguments.
         if (currentPopup != null)
         {
-            FindObjectOfType<Notifications>().DelayPopup(_title, _text, _showMe);
+            FindObjectOfType<Notifications>().DelayPopup(_title, _text, _showMe, _open, _pause, _log);
             return;
         }
 
@@ -196,15 +196,15 @@ public class Notifications : MonoBehaviour
             Destroy(GameObject.FindGameObjectWithTag("LocationMarkerSub"));
     }
 
-    void DelayPopup(string _title, string _text, Vector3 _showMe = new Vector3())
+    void DelayPopup(string _title, string _text, Vector3 _showMe = new Vector3(), Inventory _open = null, bool _pause = false, bool _log = true)
     {
-        StartCoroutine(DelayPopupT(_title, _text, _showMe));
+        StartCoroutine(DelayPopupT(_title, _text, _showMe, _open, _pause, _log));
     }
 
-    IEnumerator DelayPopupT(string _title, string _text, Vector3 _showMe = new Vector3())
+    IEnumerator DelayPopupT(string _title, string _text, Vector3 _showMe = new Vector3(), Inventory _open = null, bool _pause = false, bool _log = true)
     {
         yield return new WaitForSeconds(1);
-        PopupNotification(_title, _text, _showMe);
+        PopupNotification(_title, _text, _showMe, _open, _pause, _log);
     }
 
     #region Load & Save

@@ -8,10 +8,10 @@ public class Thief : MonoBehaviour {
     CharacterBase cBase;
     ArrayList paid = new ArrayList();
     Vector3 newRotation = new Vector3();
-    void Start(){
+    void OnEnable(){
         cBase = GetComponent<CharacterBase>();
-        // The ray origin is captured once here, half a unit above the start position, and does not
-        // follow later movement.
+        // The ray origin is taken each time the thief is sent out, half a unit above where it
+        // stands.
         pickRay = transform.position;
         pickRay.y += 0.5f;
         StartCoroutine(Steal());

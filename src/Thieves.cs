@@ -20,16 +20,16 @@ public class Thieves : MonoBehaviour {
 		UpdateThievingLocations();
 	}
 	void Update(){
-		// currentTime is bumped after each check, so this body runs once per hour rather than
-		// every frame.
-		if(time.GetHour() >= currentTime){
+		// currentTime keeps the hour last checked, so this body runs once per hour rather than
+		// every frame, and on past midnight.
+		if(time.GetHour() != currentTime){
 			if(time.GetHour() > 10 && time.GetHour() < 21){
 				SendThieves();
 			} else if (started){
 				// started makes the recall run only once after a thieving period.
 				StopThief();
 			}
-			currentTime++;
+			currentTime = time.GetHour();
 		}
 	}
 	void SendThieves(){
@@ -40,7 +40,7 @@ public class Thieves : MonoBehaviour {
 			CharacterBase cBase = thiefy.GetComponent<CharacterBase>();
 			if(cBase.jobTitle == "Thief" && !cBase.health.unwell){
 				string _action = string.Empty;
-				if(!cBase.busy && cBase.action != "Pickpocket" && cBase.action != "BreakIn"){
+				if(!cBase.busy && cBase.action != "Pickpocket" && cBase.action != "Break In"){
 					// An idle thief acts only half the hours it is checked.
 					if(Random.value <= 0.5f){
 						float randomAction = Random.value;
@@ -63,7 +63,7 @@ public class Thieves : MonoBehaviour {
                                     targetBuilding.primaryOwner != thiefy.gameObject))
                                 {
 									if(!targetBuilding.destroyed){
-										_action = "BreakIn";
+										_action = "Break In";
 										cBase.jobLocation = targetBuilding.transform;
 										break;
 									}
@@ -84,13 +84,13 @@ public class Thieves : MonoBehaviour {
 								}
 							}
 						}
-						// If every pick failed, _action stays empty and the thief is marked busy
-						// without navigating.
+						// If every pick failed, _action stays empty and the thief stays free for
+						// the next hour.
 						cBase.ResetCharacter("ActionsOnly");
-						cBase.busy = true;
+						cBase.busy = _action != string.Empty;
 						if (_action == "Pickpocket"){
 							thiefy.GetComponent<CharacterNav>().NavigateTo(cBase.jobLocation.position, 5f, _action);
-						} else if (_action == "BreakIn"){
+						} else if (_action == "Break In"){
 							// navigate to window
 							if (cBase.jobLocation.Find("WindowSpot")){
 								thiefy.GetComponent<CharacterNav>().NavigateTo(cBase.jobLocation.Find("WindowSpot").position, 0f, _action);
@@ -103,7 +103,7 @@ public class Thieves : MonoBehaviour {
 							cBase.interaction = cBase.jobLocation;
 						}
 					}
-				} else if (cBase.action == "Pickpocket" || cBase.action == "BreakIn" || cBase.action == "Waylay"){
+				} else if (cBase.action == "Pickpocket" || cBase.action == "Break In" || cBase.action == "Waylay"){
 					// Thieves already out have an even chance each hour of being reset.
 					if(Random.value <= 0.5f){
 						thiefy.GetComponent<CharacterBase>().ResetCharacter("All");

@@ -129,7 +129,7 @@ public class TradingPost : MonoBehaviour {
 						// Deal format is "marketIndex_quantity_itemName"; a market with 40 of an
 						// item yields a buy of 20, half its stock.
 						string toAdd = markets.IndexOf (mkt) + "_" + i.quantity / 2 + "_" + i.itemName;
-						if (!goodBuyingDeals.Contains (toAdd) && !dealsInPrgress.Contains (i))
+						if (!goodBuyingDeals.Contains (toAdd) && !dealsInPrgress.Exists (d => d.itemName == i.itemName))
 							goodBuyingDeals.Add (toAdd);
 					}
 				}
@@ -147,7 +147,7 @@ public class TradingPost : MonoBehaviour {
 						// The full held quantity is offered, to every market holding fewer than
 						// sellTrigger of that item.
 						string toAdd = markets.IndexOf (mkt) + "_" + i.quantity + "_" + i.itemName;
-						if (!goodSellingDeals.Contains (toAdd) && !dealsInPrgress.Contains (i))
+						if (!goodSellingDeals.Contains (toAdd) && !dealsInPrgress.Exists (d => d.itemName == i.itemName))
 							goodSellingDeals.Add (toAdd);
 					}
 				}

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Shared game state and helpers. Lives on the BASE/Util prefab (tagged Utility, with the title
@@ -214,26 +215,95 @@ public class Util : MonoBehaviour
         return ".sav";
     }
 
-    // To do (save/load issue): write every Save(string) of the world under _saveName + SaveVersion().
+    /// <summary>
+    /// Writes the world to _saveName + SaveVersion() (a slot of that name is overwritten): the map,
+    /// the clock and season, the camera, each town with its families, people and buildings, the
+    /// owners of the buildings, trading posts, merchant camps, carts, inventories, fields, animals
+    /// and the logbook, each under the keys its Load reads back. The tutorial keeps no saves.
+    /// </summary>
     public static void SaveGame(string _saveName)
     {
-        Debug.Log("Saving is not written yet: " + _saveName);
+        if (SceneManager.GetActiveScene().name == "Tutorial")
+        {
+            return;
+        }
+        string file = _saveName + SaveVersion();
+        Interface gui = FindObjectOfType<Interface>();
+        gui.Saving(true);
+        ES2.Delete(file);
+
+        // People save their relatives by ID, so every ID is made before anyone is saved.
+        foreach (CharacterBase person in FindObjectsOfType<CharacterBase>())
+        {
+            person.GetID();
+        }
+        ES2.Save(SceneManager.GetActiveScene().name, file + "?tag=_Scene");
+        FindObjectOfType<GameTime>().Save(file + "?tag=_GameTime_");
+        FindObjectOfType<DynamicWeather>().Save(file + "?tag=_Weather_");
+        FindObjectOfType<GhostFreeRoamCamera>().Save(file + "?tag=_Camera_");
+        foreach (Town town in FindObjectsOfType<Town>())
+        {
+            town.Save(file + "?tag=_");
+        }
+        foreach (Building building in FindObjectsOfType<Building>())
+        {
+            if (building.primaryOwner && building.primaryOwner.GetComponent<CharacterBase>())
+            {
+                ES2.Save(building.primaryOwner.GetComponent<CharacterBase>().GetID(), file + "?tag=_" + building.buildingID + "_Owner");
+            }
+        }
+        foreach (TradingPost post in FindObjectsOfType<TradingPost>())
+        {
+            post.Save(file + "?tag=_" + post.GetComponent<Building>().buildingID + "_");
+        }
+        foreach (MerchantCamp camp in FindObjectsOfType<MerchantCamp>())
+        {
+            camp.Save(file + "?tag=_" + camp.name + "_");
+        }
+        foreach (Cart cart in FindObjectsOfType<Cart>())
+        {
+            cart.Save(file);
+        }
+        foreach (Inventory inventory in FindObjectsOfType<Inventory>())
+        {
+            inventory.Save(file + "?tag=_");
+        }
+        foreach (Field field in FindObjectsOfType<Field>())
+        {
+            field.Save(file + "?tag=_" + field.GetComponent<ObjectID>().objectID + "_");
+        }
+        foreach (AnimalManager animal in FindObjectsOfType<AnimalManager>())
+        {
+            if (animal.uniqueID != string.Empty)
+            {
+                animal.Save(file + "?tag=_" + animal.uniqueID + "_");
+            }
+        }
+        ES2.Save(FindObjectOfType<Notifications>().logBook, file + "?tag=_Logbook");
+        gui.Saving(false);
     }
 
-    // To do (save/load issue): set gameToLoad and loading, then open the saved map.
+    /// <summary>
+    /// Opens the map a save was made on (_fileName with its extension); each part of the world then
+    /// restores itself from gameToLoad while loading is set, and Interface clears it afterwards.
+    /// </summary>
     public static void LoadGame(string _fileName)
     {
-        Debug.Log("Loading is not written yet: " + _fileName);
+        gameToLoad = _fileName;
+        loading = true;
+        names.Clear();
+        SceneManager.LoadScene(ES2.Load<string>(_fileName + "?tag=_Scene"));
     }
 
     // After a load step, the objects Easy Save made to read saved components into are not needed.
+    // Once they are gone a repeat finds nothing to do.
     public static void LoadedGameCleanup()
     {
-        foreach (Transform t in FindObjectsOfType<Transform>())
+        foreach (GameObject obj in Resources.FindObjectsOfTypeAll<GameObject>())
         {
-            if (t.name.Contains("Easy Save"))
+            if (obj.name.Contains("Easy Save"))
             {
-                Destroy(t.gameObject);
+                Destroy(obj);
             }
         }
     }

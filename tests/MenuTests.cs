@@ -9,18 +9,12 @@ public class MenuTests
 {
     static bool Shown(string path) { return GameObject.Find(path) != null && GameObject.Find(path).GetComponent<Image>().enabled; }
 
-    // A person's or cart's section of the Small Inventory panel, and the stack of an item in a list of slots.
-    static Transform Section(string name)
-    {
-        return GameObject.Find("GUI/Inventory(Clone)/Small Inventory(Clone)/Viewport/Content").transform.Cast<Transform>()
-            .First(s => s.Find("Text").GetComponent<Text>().text == name);
-    }
-
     static void RunUntil(System.Func<bool> done, int seconds)
     {
         for (int i = 0; i < seconds && !done(); i++) Scene.Do("run 1");
     }
 
+    // The stack of an item in a list of slots.
     static GameObject Slot(Transform slots, string item)
     {
         return slots.Cast<Transform>().First(s => s.Find("Detail/Text").GetComponent<Text>().text == item).gameObject;
@@ -101,34 +95,31 @@ public class MenuTests
         RunUntil(() => GameObject.Find("Other Tutorial/8"), 20);
         Scene.Do("click Tutshire Market", "run 1", "click InventoryButton(Clone)", "run 1");
         Host.Click(Slot(GameObject.Find("GUI/Inventory(Clone)/Viewport/Content").transform, "Barley Flour"));
-        Host.Click(Section(bakehouse.GetComponentInChildren<Cart>().name).Find("View").GetChild(0).gameObject);
-        Scene.Do("click Bakehouse", "run 1", "click InventoryButton(Clone)", "run 1", "click " + workers + "CartSlot(Clone)/Cart", "run 1", "click QuickSend(Clone)");
-        Host.Click(GameObject.Find("GUI/SendTo(Clone)/Viewport/Content").transform.Cast<Transform>().First(t => t.GetComponent<Text>().text == "Bakehouse").Find("Offload").gameObject);
+        Scene.Do("click GUI/Inventory(Clone)/Small Inventory(Clone)/Viewport/Content/Small Inventory Section(Clone)/View/InventoryIcon(Clone)#1",
+            "click Bakehouse", "run 1", "click InventoryButton(Clone)", "run 1", "click " + workers + "CartSlot(Clone)/Cart", "run 1", "click QuickSend(Clone)",
+            "click GUI/SendTo(Clone)/Viewport/Content/TravelOption(Clone)#3/Offload");
         RunUntil(() => GameObject.Find("Other Tutorial/10"), 30);
         Scene.Do("click Bakehouse", "run 1", "click InventoryButton(Clone)", "run 1", "click " + workers + "CartSlot(Clone)/Slot",
             "click GUI/Selector(Clone)/SelectorButton(Clone)", "run 1", "click " + workers + "WorkerSlot(Clone)/Slot", "click GUI/Selector(Clone)/InventoryIcon(Clone)", "run 1",
             "click Other Tutorial/11/Next", "click Other Tutorial/12/Done", "run 2", "click OK");
 
-        // The character walks, supervises, talks, picks fruit and sells it, and plays the lute.
+        // The character walks, then through right-click menus supervises, chats, picks fruit; sells it and plays the lute.
         Player player = GameObject.FindWithTag("Player").GetComponent<Player>();
         Scene.Do("rclick -20 0 20");
         RunUntil(() => Shown("Other Tutorial/13/Next"), 10);
-        Scene.Do("click Other Tutorial/13/Next");
-        player.SetTask(bakehouse.transform, "Supervise");
+        Scene.Do("click Other Tutorial/13/Next", "rclick -40 3 5", "run 0.3", "click Action-Supervise(Clone)");
         RunUntil(() => Shown("Other Tutorial/14/Next"), 20);
+        AIManager other = Object.FindObjectsOfType<AIManager>().First(c => c.age > 15 && c.jobTitle == "");
         Scene.Do("click Other Tutorial/14/Next", "click Other Tutorial/15/Next");
-        player.SetTask(Object.FindObjectsOfType<AIManager>().First(c => c.age > 15).transform, "Chat");
+        RunUntil(() => !Object.FindObjectsOfType<Building>().Any(b => b.GetComponent<Collider>().bounds.Contains(other.transform.position + Vector3.up)), 30);
+        Scene.Do("rclick " + other.name, "run 0.3", "click Action-Chat(Clone)");
         RunUntil(() => Shown("Other Tutorial/16/Next"), 20);
-        Scene.Do("click Other Tutorial/16/Next", "click Other Tutorial/17/Next");
-        player.SetTask(GameObject.Find("Fruit Tree").transform, "Forage");
+        Scene.Do("click Other Tutorial/16/Next", "click Other Tutorial/17/Next", "rclick Fruit Tree", "run 0.3", "click Action-Forage(Clone)");
         RunUntil(() => player.inventory.CheckItemCount("Fruit") > 0, 60);
-        Transform market = GameObject.Find("Tutshire Market").transform;
-        player.transform.position = market.position + new Vector3(3, 0, 0);
-        Scene.Do("click Tutshire Market", "run 1", "click InventoryButton(Clone)", "run 1");
-        Host.Click(Slot(Section(player.name).Find("View"), "Fruit"));
-        Host.Click(GameObject.Find("GUI/Inventory(Clone)/Viewport/Content").transform.GetChild(0).gameObject);
-        Scene.Do("run 1", "click Other Tutorial/18/Next", "click Other Tutorial/19/Next");
-        player.SetTask(GameObject.Find("Terrain").transform, "Entertain", market.position + new Vector3(8, 0, 0));
+        Scene.Do("rclick 0 0 9", "run 10", "click Tutshire Market", "run 1", "click InventoryButton(Clone)", "run 1",
+            "click GUI/Inventory(Clone)/Small Inventory(Clone)/Viewport/Content/Small Inventory Section(Clone)/View/InventoryIcon(Clone)#1",
+            "click GUI/Inventory(Clone)/Viewport/Content/InventoryIcon(Clone)#1", "run 1", "click Other Tutorial/18/Next", "click Other Tutorial/19/Next",
+            "point 8 0 0", "hold Mouse1", "run 0.8", "release Mouse1", "run 0.3", "click Action-Entertain(Clone)");
         RunUntil(() => Shown("Other Tutorial/20/Next"), 15);
         Scene.Do("click Other Tutorial/20/Next", "click Other Tutorial/21/Done");
         Assert.Equal("Menu", SceneManager.GetActiveScene().name);
@@ -149,9 +140,29 @@ public class MenuTests
     {
         Scene.NewGame("choose StartMoney 3");
         SteamUserStats.achievements.Clear();
-        Scene.Do("run 5", "click Bakehouse", "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
+        Scene.Do("run 5");
+        // Two buildings on sale that the start money pays for, each the only one of its name.
+        string[] onSale = Object.FindObjectsOfType<Building>().Where(b => b.forSale && b.price <= 4000 && GameObject.Find(b.name) == b.gameObject)
+            .Select(b => b.name).Take(2).ToArray();
+        Scene.Do("click " + onSale[0], "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
         Assert.DoesNotContain("Realestate", SteamUserStats.achievements);
-        Scene.Do("click Tavern", "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
+        Scene.Do("click " + onSale[1], "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
         Assert.Contains("Realestate", SteamUserStats.achievements);
+    }
+
+    [Fact]
+    public void J33_TheFishingRodSplashesInTheWaterAndTheCameraStartlesTheBirds()
+    {
+        Scene.NewGame();
+        CharacterBase player = GameObject.FindWithTag("Player").GetComponent<CharacterBase>();
+        Scene.Do("run 5", "rclick Fishing Spot", "run 0.3", "click Action-Fish(Clone)");
+        RunUntil(() => player.currentToolRight && player.currentToolRight.GetComponent<AudioSource>().isPlaying, 60);
+        Assert.NotNull(GameObject.Find("Fishing Splash(Clone)"));
+
+        ParticleSystem birds = GameObject.Find("Bird Flock").GetComponent<ParticleSystem>();
+        Scene.Do("click Farm", "run 1");
+        Assert.False(birds.isPlaying);
+        Scene.Do("hold A", "run 1", "release A", "run 0.1");
+        Assert.True(birds.isPlaying);
     }
 }

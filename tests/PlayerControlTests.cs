@@ -17,12 +17,12 @@ public class PlayerControlTests
         return string.Format(CultureInfo.InvariantCulture, "rclick {0} {1} {2}", at.x, height, at.z);
     }
 
-    // A grown villager of the other sex, not a guard, standing in the open in front of the player's house.
+    // A grown villager of the other sex, not a guard, standing in the open beside the player's house.
     static AIManager Villager(Player player)
     {
         AIManager villager = Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && !a.dead && a.gender != player.gender && !a.CompareTag("Guard") && !a.spouse);
         villager.ResetCharacter("Actions Only");
-        villager.nav.Warp(player.house.transform.position + new Vector3(3, 0, 8));
+        villager.nav.Warp(player.house.transform.position + new Vector3(player.house.transform.position.x < 0 ? -8 : 8, 0, -8));
         return villager;
     }
 
@@ -52,7 +52,7 @@ public class PlayerControlTests
         // A villager's menu; a chat raises the relationship by 2.
         AIManager villager = Villager(player);
         int relation = player.GetComponent<RelationshipManager>().GetRelationship(villager.gameObject);
-        Scene.Do(RclickOn(villager.transform.position, 1), "run 0.3");
+        Scene.Do("rclick " + villager.name, "run 0.3");
         Assert.Contains("Title: " + villager.name.ToUpper(), Host.Show(GameObject.Find("GUI/DynamicUI/RadialMenu")));
         Assert.Contains("[Action-Flirt(Clone)]", Host.Show(GameObject.Find("GUI/DynamicUI/RadialMenu")));
         Scene.Do("click Action-Chat(Clone)", "run 10");
@@ -64,7 +64,7 @@ public class PlayerControlTests
         Scene.Do("click Action-Sleep(Clone)", "run 10");
         Assert.Equal("Bed", player.interaction.name);
         Assert.Equal(3, Time.timeScale);
-        Scene.Do("rclick 0 0 5", "run 1");
+        Scene.Do(RclickOn(player.house.transform.position + new Vector3(player.house.transform.position.x < 0 ? -8 : 8, 0, -4), 0), "run 1");
         Assert.Equal(1, Time.timeScale);
     }
 

@@ -1,22 +1,162 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class SaveTests
 {
-    [Fact]
-    public void AWorkplaceLoadsTheValuesItSaved()
+    static string Shown(string path, string name)
     {
-        Scene.Start();
-        Work saved = new GameObject("Mill").AddComponent<Work>();
-        saved.wage = 130;
-        saved.workSpaceLevel = 2;
-        saved.workStarted = true;
-        saved.Save("Slot?tag=_Mill_Work");
+        return Host.Show(GameObject.Find(path)).FirstOrDefault(l => l.StartsWith(name + ": "));
+    }
 
-        Work loaded = new GameObject("Mill").AddComponent<Work>();
-        loaded.Load("Slot?tag=_Mill_Work");
-        Assert.Equal(130, loaded.wage);
-        Assert.Equal(2, loaded.workSpaceLevel);
-        Assert.True(loaded.workStarted);
+    // What a save must bring back: families and their members' money, homes, spouses and work,
+    // buildings and their owners, every inventory, the time and the season. (A load rolls the old-age
+    // death of those 45 and older again, so whether one is dead is not compared.)
+    static List<string> World()
+    {
+        List<string> world = new List<string>();
+        foreach (Family f in Object.FindObjectsOfType<Family>())
+            world.Add(f.name + " " + f.socialClass + ": " + string.Join(", ", f.familyMembers.Where(m => m).Select(m =>
+                m.name + " " + m.age + " " + m.GetMoney() + " " + (m.house ? m.house.buildingID : "-") + " " + (m.spouse ? m.spouse.name : "-") + " " + (m.jobLocation && !m.dead ? m.jobLocation.name : "-"))));
+        foreach (Building b in Object.FindObjectsOfType<Building>())
+            world.Add(b.buildingID + " owner " + (b.primaryOwner ? b.primaryOwner.name : "-") + " " + b.forSale + " " + string.Join(",", b.activeUpgrades));
+        // (A market's stock is left out: it trades in the frames the load takes.)
+        foreach (Inventory i in Object.FindObjectsOfType<Inventory>().Where(i => !i.GetComponent<Market>()))
+            world.Add((i.GetComponent<CharacterBase>() ? i.GetComponent<CharacterBase>().GetID() : i.transform.parent.name + "/" + i.name) + ": "
+                + string.Join(",", i.inventory.Select(x => x.itemName + " " + x.quantity)) + " level " + i.inventoryLevel);
+        GameTime time = Object.FindObjectOfType<GameTime>();
+        world.Add(time.year + " " + time.GetHour() + " " + Object.FindObjectOfType<DynamicWeather>().season);
+        return world.OrderBy(l => l).ToList();
+    }
+
+    static void RunToMidnight()
+    {
+        // The short day (800 s) starts at 4.8 h: midnight comes after 640 s, run in larger frames.
+        Engine.frameStep = 0.5f;
+        try { Scene.Do("run 650"); }
+        finally { Engine.frameStep = 0.1f; }
+    }
+
+    [Fact]
+    public void J22_APlayedGameSavedFromThePauseMenuLoadsBackFromTheMenuTheSame()
+    {
+        Town town = Scene.NewGame("choose DayLength 1", "choose SeasonLength 2", "choose StartMoney 3");
+        Scene.Do("run 15");
+        // A workshop still for sale is bought through its selection panel.
+        string bought = town.businesses.First(b => b.forSale && b.price <= 10000).name;
+        Scene.Do("click Ashford/" + bought, "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
+        Player player = GameObject.FindWithTag("Player").GetComponent<Player>();
+        player.GetComponent<Inventory>().AddItem("Bread", 3);
+        RunToMidnight();
+        Assert.Equal("Season: SUMMER", Shown("GUI/Interface/TopMenu", "Season"));
+
+        Scene.Do("click Pause", "click Save");
+        string name = GameObject.Find("GUI/Save(Clone)/Save Header/InputField").GetComponent<UnityEngine.UI.InputField>().text;
+        Assert.Equal("Text: AUTO " + player.name, Shown("GUI/Save(Clone)/Viewport/Content", "Text"));
+        Scene.Do("click GUI/Save(Clone)/Save Header/Save");
+        List<string> saved = World();
+        Scene.Do("click Pause", "click Quit", "run 2", "click Load Game");
+        // Newest first: the save just made, then the midnight autosave.
+        Assert.StartsWith("Text: " + name + " (", Shown("GUI/Load(Clone)/Viewport/Content", "Text"));
+        Scene.Do("click GUI/Load(Clone)/Viewport/Content/Load Slot(Clone)#1", "run 2");
+
+        Assert.Equal(saved, World());
+        Assert.True(Util.loading);
+        Scene.Do("run 10");
+        Assert.False(Util.loading);
+        Assert.DoesNotContain(Resources.FindObjectsOfTypeAll<GameObject>(), g => g.name.Contains("Easy Save"));
+        Assert.Equal("Season: SUMMER", Shown("GUI/Interface/TopMenu", "Season"));
+        Assert.Contains(Host.Show(GameObject.Find("GUI/Interface/MyBuildings")), l => l.StartsWith("Text: " + bought));
+    }
+
+    [Fact]
+    public void J21_PopupsShowOneAtATimeWorldTextsShowANewbornIsNamedAndTheLogbookIsKeptAcrossSaveAndLoad()
+    {
+        Scene.NewGame();
+        Scene.Do("run 15");
+        Notifications.PopupNotification("First", "The first notice.");
+        Notifications.PopupNotification("Second", "The second notice.", Vector3.zero, null, true);
+        Assert.Single(GameObject.Find("GUI/Interface").transform.Cast<Transform>(), t => t.name == "PopupNotification(Clone)");
+        Assert.Equal("Text: The first notice.", Shown("GUI/Interface/PopupNotification(Clone)", "Text"));
+        Scene.Do("click GUI/Interface/PopupNotification(Clone)/OK", "run 1.5");
+        // The delayed popup keeps its arguments: it pauses the game as asked.
+        Assert.Equal("Text: The second notice.", Shown("GUI/Interface/PopupNotification(Clone)", "Text"));
+        Assert.Equal(0, Time.timeScale);
+        Scene.Do("click GUI/Interface/PopupNotification(Clone)/OK");
+
+        CharacterBase player = GameObject.FindWithTag("Player").GetComponent<CharacterBase>();
+        Notifications.CharacterNotification("+5", player.transform);
+        TMPro.TextMeshPro worldText = GameObject.Find("WorldSpace(Clone)").GetComponent<TMPro.TextMeshPro>();
+        Assert.Equal("+5", worldText.text);
+        Assert.Equal(Color.green, worldText.color);
+
+        player.CreateChild(0);
+        Scene.Do("run 1.5", "type GUI/Interface/BirthNotification(Clone)/InputField Aelfgifu", "click GUI/Interface/BirthNotification(Clone)/OK", "run 1");
+        Assert.Equal("Aelfgifu", player.children[0].name);
+
+        List<string> log = new List<string>(Object.FindObjectOfType<Notifications>().logBook);
+        Assert.Equal(3, log.Count);
+        Util.SaveGame("Log");
+        Util.LoadGame("Log" + Util.SaveVersion());
+        Scene.Do("run 2");
+        Assert.Equal(log, Object.FindObjectOfType<Notifications>().logBook);
+    }
+
+    [Fact]
+    public void TheMidnightAutosaveIsListedOverwrittenFromItsSlotAndDeletedFromTheLoadWindow()
+    {
+        Scene.NewGame("choose DayLength 1");
+        RunToMidnight();
+        string auto = "AUTO " + GameObject.FindWithTag("Player").name;
+        Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, auto + Util.SaveVersion())));
+
+        // Picking the autosave's slot in the save window and saving overwrites it.
+        Scene.Do("click Pause", "click Save", "click GUI/Save(Clone)/Viewport/Content/Save Slot(Clone)");
+        Assert.Equal(auto, GameObject.Find("GUI/Save(Clone)/Save Header/InputField").GetComponent<UnityEngine.UI.InputField>().text);
+        Scene.Do("click GUI/Save(Clone)/Save Header/Save", "run 0.1");
+        Assert.Single(Directory.GetFiles(Application.persistentDataPath, "*" + Util.SaveVersion()));
+
+        Scene.Do("click Pause", "click Load");
+        Assert.StartsWith("Text: " + auto + " (", Shown("GUI/Load(Clone)/Viewport/Content", "Text"));
+        Scene.Do("click GUI/Load(Clone)/Viewport/Content/Load Slot(Clone)/Delete", "run 0.1");
+        Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, auto + Util.SaveVersion())));
+        Assert.Empty(GameObject.Find("GUI/Load(Clone)/Viewport/Content").transform.Cast<Transform>());
+    }
+
+    static Inventory BakehouseCart()
+    {
+        return Object.FindObjectsOfType<Cart>().First(c => c.transform.parent.name == "Bakehouse").GetComponent<Inventory>();
+    }
+
+    [Fact]
+    public void ALoadedGameKeepsItsDayLengthItsPeopleOnceTheYearIsHeldAt1066AndItsCartLevels()
+    {
+        Scene.NewGame("choose DayLength 1");
+        Scene.Do("run 15");
+        BakehouseCart().UpgradeInventory();
+        BakehouseCart().UpgradeInventory();
+        // Birth year and age no longer add up to the year, as once the year is held at 1066 while ages rise.
+        GameTime time = Object.FindObjectOfType<GameTime>();
+        time.year = 1066;
+        int people = Object.FindObjectsOfType<CharacterBase>().Length;
+        Util.SaveGame("Late");
+
+        // A later new game with the long day leaves its choice behind when the save is loaded.
+        Scene.Do("scene Menu", "run 1", "click New Game", "run 1", "choose DayLength 2", "click Ashford", "click Valley", "run 2", "scene Menu", "run 1");
+        Util.LoadGame("Late" + Util.SaveVersion());
+        Scene.Do("run 0.1");
+        // As a loaded "Horse Cart" upgrade raises its building's cart before the cart's own inventory loads.
+        BakehouseCart().UpgradeInventory();
+        BakehouseCart().UpgradeInventory();
+        Scene.Do("run 12");
+        Assert.Equal(3, BakehouseCart().inventoryLevel);
+        time = Object.FindObjectOfType<GameTime>();
+        Assert.Equal(800, time.dayLength);
+        Assert.Equal(people, Object.FindObjectsOfType<CharacterBase>().Length);
+        // The sun turns with the saved day: its angle gives the clock's hour.
+        float sunHour = (360 - time.transform.eulerAngles.z) % 360 / 15;
+        Assert.Equal(time.GetHour(), (int)sunHour);
     }
 }

@@ -66,8 +66,10 @@ public class VillagerTests
         // At hour 23 an owner pays each worker of each of its workplaces the wage.
         RunTo(22);
         CharacterBase owner = town.GetComponentsInChildren<Work>().Where(w => w.employees.Count > 0).Select(w => w.GetComponent<Building>().primaryOwner)
-            .Where(o => o && o.GetComponent<AIManager>()).Select(o => o.GetComponent<CharacterBase>()).First(o => !o.spouse);
-        List<Work> owned = town.GetComponentsInChildren<Work>().Where(w => w.GetComponent<Building>().primaryOwner == owner.gameObject).ToList();
+            .Where(o => o && o.GetComponent<AIManager>()).Select(o => o.GetComponent<CharacterBase>()).First();
+        // Spouses share their money, so the couple pays for the workplaces of both.
+        List<Work> owned = town.GetComponentsInChildren<Work>().Where(w => w.GetComponent<Building>().primaryOwner == owner.gameObject
+            || (owner.spouse && w.GetComponent<Building>().primaryOwner == owner.spouse.gameObject)).ToList();
         List<CharacterBase> staff = owned.SelectMany(w => w.employees).Select(e => e.GetComponent<CharacterBase>()).ToList();
         Assert.NotEmpty(staff);
         Dictionary<CharacterBase, int> before = null;
@@ -83,11 +85,13 @@ public class VillagerTests
 
         // An owner out of money lets the staff go, puts all property up for sale and starts again with 800.
         List<Building> property = new List<Building>(owner.property);
+        List<Work> own = owned.Where(w => w.GetComponent<Building>().primaryOwner == owner.gameObject).ToList();
+        List<CharacterBase> ownStaff = own.SelectMany(w => w.employees).Select(e => e.GetComponent<CharacterBase>()).ToList();
         owner.SetMoney(0);
         Scene.Do("run 3");
         Assert.Equal(800, owner.GetMoney());
         Assert.All(property, b => Assert.True(b.forSale || b.primaryOwner != owner.gameObject, b.name));
-        Assert.All(staff, e => Assert.DoesNotContain(e.jobLocWork, owned));
+        Assert.All(ownStaff, e => Assert.DoesNotContain(e.jobLocWork, own));
     }
 
     [Fact]

@@ -1,6 +1,6 @@
 // Stand-in for Easy Save 2 (ES2): keys "file?tag=name", one JSON file (tag -> value) per file name under
 // Application.persistentDataPath. Components are written as their serializable fields and loaded onto new
-// "Easy Save" GameObjects, as the game expects.
+// inactive "Easy Save" GameObjects, as the game expects.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -143,7 +143,11 @@ public static class ES2
         object value;
         if (typeof(Component).IsAssignableFrom(type))
         {
-            value = new GameObject("Easy Save " + type.Name).AddComponent(type);
+            // The holder stays inactive: it only carries the saved values (no Awake, Start or Update runs on it,
+            // and searches by tag do not find it) until the game destroys it.
+            GameObject holder = new GameObject("Easy Save " + type.Name);
+            holder.SetActive(false);
+            value = holder.AddComponent(type);
             if (token["$tag"] != null) ((Component)value).tag = (string)token["$tag"];
         }
         else if (type.IsValueType || type.GetConstructor(Declared & ~BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null) != null)

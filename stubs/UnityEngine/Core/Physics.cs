@@ -72,7 +72,8 @@ namespace UnityEngine
             bool found = false;
             foreach (Collider c in Object.FindObjectsOfType<Collider>())
             {
-                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+                // As the engine: a collider the ray starts inside is not detected.
+                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0 || c.bounds.Contains(origin)) continue;
                 float d;
                 if (Intersect(c.bounds, origin, dir, out d) && d <= best) { best = d; found = true; hit = Hit(c.transform, c, origin + dir * d, d, Vector3.up); }
             }
@@ -100,14 +101,19 @@ namespace UnityEngine
                 bool has;
                 System.Type t = c.GetType();
                 if (!listeners.TryGetValue(t, out has))
-                    listeners[t] = has = t.GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null
-                        || t.GetMethod("OnCollisionEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null;
+                {
+                    // Up the class hierarchy, private ones too (a private GetMethod sees only the type's own).
+                    for (System.Type b = t; b != null && !has; b = b.BaseType)
+                        has = b.GetMethod("OnTriggerEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null
+                            || b.GetMethod("OnCollisionEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic) != null;
+                    listeners[t] = has;
+                }
                 if (has) return true;
             }
             return false;
         }
 
-        // Slab test of a ray against an axis-aligned box; a ray starting inside hits at once.
+        // Slab test of a ray against an axis-aligned box.
         static bool Intersect(Bounds b, Vector3 o, Vector3 d, out float dist)
         {
             float tmin = 0, tmax = float.MaxValue;

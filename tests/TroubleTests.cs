@@ -1,0 +1,177 @@
+// J18 crime and law, J19 fire, J20 church: street workers, guards, fires, rain and the sermon bell.
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class TroubleTests : IDisposable
+{
+    public void Dispose() { Engine.frameStep = 0.1f; }
+
+    static GameTime Clock() { return GameObject.Find("Game").GetComponent<GameTime>(); }
+
+    static DynamicWeather Dry()
+    {
+        DynamicWeather weather = GameObject.Find("Game").GetComponent<DynamicWeather>();
+        weather.rainChance = 2f;
+        for (int i = 0; i < 40 && weather.RainIntensity > 0; i++) Scene.Do("run 5");
+        return weather;
+    }
+
+    static void RunTo(int hour) { for (int i = 0; i < 400 && Clock().GetHour() != hour; i++) Scene.Do("run 5"); }
+
+    // With no job open in the town, a villager let go makes its own job (AIManager.JobCreation): beggar, minstrel
+    // or thief.
+    static AIManager StreetWorker(Town town, string job)
+    {
+        foreach (AIManager v in UnityEngine.Object.FindObjectsOfType<AIManager>().Where(a => a.jobLocWork && a.jobTitle != "Monk" && a.age >= 16).ToList())
+        {
+            town.jobPositions.Clear();
+            v.jobLocWork.Fire(v.gameObject);
+            if (job == null || v.jobTitle == job) return v;
+        }
+        return null;
+    }
+
+    [Fact]
+    public void J18_AVillagerWithNoJobToFindPlaysMusicInItsHoursAndListenersPay()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        Engine.frameStep = 0.2f;
+        Dry();
+        AIManager minstrel = StreetWorker(town, "Minstrel");
+        Assert.Contains(minstrel.transform, town.GetComponent<Minstrels>().minstrels.Cast<Transform>());
+
+        // Minstrels go out from 10:00 (rain sends them home), each hour with an even chance, to play at a market,
+        // tavern or social place.
+        for (int i = 0; i < 600 && (minstrel.action != "Entertain" || !minstrel.GetComponent<Minstrel>().enabled); i++) Scene.Do("run 1");
+        Assert.InRange(Clock().GetHour(), 10, 19);
+        Assert.Contains(minstrel.jobLocation, town.GetComponent<Minstrels>().playingLocations);
+        Assert.Equal("Lute", minstrel.currentToolRight.name.Replace("(Clone)", ""));
+
+        // Passers-by who walk into the music may pay.
+        int earned = 0, paid = 0;
+        foreach (AIManager p in UnityEngine.Object.FindObjectsOfType<AIManager>().Where(a => a != minstrel && a.age >= 16 && !a.CompareTag("Guard")))
+        {
+            if (p.GetMoney() <= 200 || p.anim.GetBool("Sitting") || p.anim.GetBool("Sleeping")) continue;
+            int before = minstrel.GetMoney(), theirs = p.GetMoney();
+            p.GetComponent<CharacterNav>().nav.Warp(minstrel.transform.position + minstrel.transform.forward * 0.6f);
+            Scene.Do("run 0.2");
+            earned += minstrel.GetMoney() - before;
+            paid += theirs - p.GetMoney();
+        }
+        Assert.True(earned > 0);
+        Assert.Equal(paid, earned);
+    }
+
+    [Fact]
+    public void StreetWorkersAreSentOutAgainAfterMidnight()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        Dry();
+        AIManager[] workers = { StreetWorker(town, null), StreetWorker(town, null), StreetWorker(town, null) };
+        Engine.frameStep = 1f;
+        RunTo(21);
+        RunTo(2);
+        // The hourly check counts on past midnight, so the second day's hours send the workers out again.
+        string[] street = { "Beg", "Entertain", "Pickpocket", "Break In", "Waylay" };
+        bool out2 = false;
+        for (int i = 0; i < 200 && Clock().GetHour() != 20; i++) { Scene.Do("run 3"); out2 |= workers.Any(w => street.Contains(w.action)); }
+        Assert.True(out2);
+    }
+
+    [Fact]
+    public void J18_AGuardWhoSeesABreakInFinesTheBurglar()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        Building house = town.houses.First(h => h.primaryOwner);
+        AIManager burglar = UnityEngine.Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && a.jobTitle != "Monk" && !a.CompareTag("Guard") && a.gameObject != house.primaryOwner && a.spouse != house.primaryOwner);
+        int money = burglar.GetMoney();
+        // As Thieves sends a thief: the target building is the interaction, the action "Break In".
+        burglar.interaction = house.transform;
+        burglar.NavigateTo(house.transform.position, 0, "Break In");
+        for (int i = 0; i < 120 && !burglar.los.enabled; i++) Scene.Do("run 0.5");
+        AIManager guard = GameObject.FindGameObjectsWithTag("Guard")[0].GetComponent<AIManager>();
+        guard.GetComponent<CharacterNav>().nav.Warp(burglar.transform.position + burglar.transform.forward * 4);
+        guard.transform.LookAt(burglar.transform);
+        Scene.Do("run 0.1");
+        Assert.Equal("Break In", burglar.criminalRecord.Last());
+        Assert.Equal("Keep Peace", Util.FindClosest(GameObject.FindGameObjectsWithTag("Guard"), burglar.transform).GetComponent<AIManager>().action);
+        for (int i = 0; i < 60 && burglar.GetMoney() == money; i++) Scene.Do("run 0.5");
+        Assert.Equal(money - 200, burglar.GetMoney());
+        Assert.NotEqual("Break In", burglar.action);
+    }
+
+    [Fact]
+    public void J19_VillagersFetchWaterFromTheWellAndPutOutABurningHouse()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        Dry();
+        Building house = town.houses[0];
+        house.LightOnFire();
+        Fire fire = house.GetComponent<Fire>();
+        bool bucket = false;
+        for (int i = 0; i < 120 && fire; i++)
+        {
+            Scene.Do("run 1");
+            bucket |= UnityEngine.Object.FindObjectsOfType<AIManager>().Any(a => a.action == "Extinguish Fire" && a.currentToolRight && a.currentToolRight.name.StartsWith("Bucket"));
+        }
+        Assert.True(bucket);
+        Assert.False(fire);
+        Assert.True(house.damagedState > 0 && house.useless && !house.destroyed);
+    }
+
+    [Fact]
+    public void J19_AFireNoOneFightsBurnsTheHouseDownToRubble()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        Dry();
+        Building house = town.houses[0];
+        // A fire that raises no alarm and does not spread (so no villager comes with water).
+        Fire fire = house.gameObject.AddComponent<Fire>();
+        fire.NoExtinguish();
+        fire.NoSpread();
+        Scene.Do("run 160");
+        Assert.True(house.destroyed);
+        Assert.NotNull(house.transform.Find("Rubble(Clone)"));
+    }
+
+    [Fact]
+    public void RainPutsOutABurningHouseButNotABurningPyre()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        DynamicWeather weather = Dry();
+        Building house = town.houses[0];
+        house.gameObject.AddComponent<Fire>().NoExtinguish();
+        // The pyre is lit as Graveyard lights it.
+        Transform pyre = town.GetComponentInChildren<Graveyard>().transform.Find("Pyre");
+        pyre.gameObject.AddComponent<Fire>().NoExtinguish();
+        pyre.GetComponent<Fire>().NoSpread();
+        pyre.name = "Pyre Burning";
+        weather.rainChance = 0f;
+        int hour = Clock().GetHour();
+        for (int i = 0; i < 40 && Clock().GetHour() == hour; i++) Scene.Do("run 1");
+        Scene.Do("run 25");
+        Assert.Null(house.GetComponent<Fire>());
+        Assert.NotNull(pyre.GetComponent<Fire>());
+    }
+
+    [Fact]
+    public void J20_TheBellAtElevenGathersVillagersToTheChurchSeatsAndAMonkPreaches()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        Church church = town.GetComponentInChildren<Church>();
+        Engine.frameStep = 0.2f;
+        RunTo(11);
+        Scene.Do("run 0.2");
+        Assert.Equal("Sermon", church.bell.GetComponent<EventTrig>().GetEvent());
+        Assert.Equal(0, church.GetComponent<Inventory>().CheckItemCount("Sermon Materials"));
+        Scene.Do("run 25");
+        AIManager preacher = church.GetComponent<Work>().employees.Select(e => e.GetComponent<AIManager>()).Single(m => m.action == "Do Sermon");
+        Assert.True(Vector3.Distance(preacher.transform.position, church.transform.Find("Sermon Spot").position) < 2);
+        Assert.Equal("Talking", preacher.anim.state);
+        var seated = UnityEngine.Object.FindObjectsOfType<AIManager>().Where(a => a.action == "Attend Sermon" && a.jobTitle != "Monk" && a.interaction && a.interaction.name == "Seat").ToList();
+        Assert.NotEmpty(seated);
+        Assert.All(seated, a => Assert.True(a.interaction.CompareTag("InUse")));
+    }
+}
