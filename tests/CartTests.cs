@@ -166,4 +166,38 @@ public class CartTests : IDisposable
         Assert.NotEmpty(stock.inventory);
         Assert.NotEmpty(camp.GetComponent<Town>().families);
     }
+
+    [Fact]
+    public void AWaylayerByTheRoadRobsALoadedCartThatPasses()
+    {
+        Scene.NewGame();
+        Scene.Do("run 5");
+        Cart cart = CartOf("Tavern");
+        Player player = GameObject.FindWithTag("Player").GetComponent<Player>();
+        Vector3 road = Vector3.Lerp(cart.homePos, Market().transform.position, 0.5f);
+
+        // The player lies in wait half way along the tavern cart's road to the market (Waylay in the anywhere menu).
+        Scene.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "point {0} 0 {1}", road.x, road.z),
+            "hold Mouse1", "run 0.8", "release Mouse1", "run 0.3", "click Action-Waylay(Clone)", "run 20");
+        Assert.Equal("Waylay", player.action);
+
+        // The cart sets off loaded with bread: it is stopped, its driver cowers and the bread goes into the player's pack.
+        int stock = Market().CheckItemCount("Bread");
+        cart.AssignDriver(Driver());
+        cart.GetComponent<Inventory>().AddItem("Bread", 6);
+        cart.TradeWith(Market().transform);
+        Scene.Do("run 6");
+        Assert.True(cart.beingWaylayed);
+        Assert.Equal("Scared", cart.driver.GetComponent<CharacterBase>().anim.state);
+        Assert.Empty(cart.GetComponent<Inventory>().inventory);
+        Assert.Equal(6, player.currentPack.GetComponent<Inventory>().CheckItemCount("Bread"));
+        Assert.Null(player.GetComponent<Waylay>());
+
+        // Let go after 20 s, the empty cart turns home without reaching the market.
+        Scene.Do("run 30");
+        Assert.False(cart.beingWaylayed);
+        Assert.True(Vector3.Distance(cart.transform.position, cart.homePos) <= 10);
+        Assert.Null(cart.driver);
+        Assert.Equal(stock, Market().CheckItemCount("Bread"));
+    }
 }
