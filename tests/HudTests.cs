@@ -12,7 +12,7 @@ public class HudTests
     [Fact]
     public void J23_HudShowsMoneyAndItsNoticesHidesWithHAndPauses()
     {
-        Scene.NewGame("choose DayLength 1", "choose StartMoney 3");
+        Town town = Scene.NewGame("choose DayLength 1", "choose StartMoney 3");
         Scene.Do("run 15");
         Assert.Equal("Money: 10000", Shown("GUI/Interface/StatsBar", "Money"));
         Assert.Equal("Season: SPRING", Shown("GUI/Interface/TopMenu", "Season"));
@@ -20,11 +20,12 @@ public class HudTests
         Scene.Do("run 30");
         Assert.NotEqual(clock, Shown("GUI/Interface/TopMenu", "Clock"));
 
-        // Buying the Bakehouse through its selection pays 2000: the label follows and a "-2000" notice pops up.
-        Scene.Do("click Bakehouse", "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
-        Assert.Equal("Money: 8000", Shown("GUI/Interface/StatsBar", "Money"));
-        Assert.Contains("MoneyNotification(Clone): -2000", Host.Show(GameObject.Find("GUI/Interface/StatsBar")));
-        Assert.Contains(Host.Show(GameObject.Find("GUI/Interface/MyBuildings")), l => l.StartsWith("Text: Bakehouse"));
+        // Buying a business for sale through its selection pays its price: the label follows and a notice pops up.
+        Building shop = town.businesses.First(b => b.forSale && b.price <= 10000);
+        Scene.Do("click " + shop.name, "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
+        Assert.Equal("Money: " + (10000 - shop.price), Shown("GUI/Interface/StatsBar", "Money"));
+        Assert.Contains("MoneyNotification(Clone): -" + shop.price, Host.Show(GameObject.Find("GUI/Interface/StatsBar")));
+        Assert.Contains(Host.Show(GameObject.Find("GUI/Interface/MyBuildings")), l => l.StartsWith("Text: " + shop.name));
 
         Scene.Do("key H");
         Assert.Empty(Host.Show(GameObject.Find("GUI/Interface/TopMenu")));
@@ -98,7 +99,9 @@ public class EmployerTests
     {
         Scene.NewGame("choose StartMoney 3");
         Scene.Do("run 15");
-        Work bakehouse = Object.FindObjectsOfType<Work>().First(w => w.employees.Count > 0 && w.GetComponent<Building>().forSale);
+        Work bakehouse = Object.FindObjectsOfType<Work>().First(w => w.employees.Count > 0 && w.GetComponent<Building>().buildingType == Building.types.Business);
+        // Its owner puts it up for sale.
+        bakehouse.GetComponent<Building>().forSale = true;
         Scene.Do("click " + bakehouse.name, "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
         GameObject worker = bakehouse.employees[0];
 

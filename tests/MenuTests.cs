@@ -111,7 +111,9 @@ public class MenuTests
         RunUntil(() => Shown("Other Tutorial/14/Next"), 20);
         AIManager other = Object.FindObjectsOfType<AIManager>().First(c => c.age > 15 && c.jobTitle == "");
         Scene.Do("click Other Tutorial/14/Next", "click Other Tutorial/15/Next");
-        RunUntil(() => !Object.FindObjectsOfType<Building>().Any(b => b.GetComponent<Collider>().bounds.Contains(other.transform.position + Vector3.up)), 30);
+        // Not inside a building nor at the fruit tree, whose menu a click there would open.
+        Transform tree = GameObject.Find("Fruit Tree").transform;
+        RunUntil(() => Vector3.Distance(other.transform.position, tree.position) > 3 && !Object.FindObjectsOfType<Building>().Any(b => b.GetComponent<Collider>().bounds.Contains(other.transform.position + Vector3.up)), 30);
         Scene.Do("rclick " + other.name, "run 0.3", "click Action-Chat(Clone)");
         RunUntil(() => Shown("Other Tutorial/16/Next"), 20);
         Scene.Do("click Other Tutorial/16/Next", "click Other Tutorial/17/Next", "rclick Fruit Tree", "run 0.3", "click Action-Forage(Clone)");

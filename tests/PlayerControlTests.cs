@@ -73,14 +73,18 @@ public class PlayerControlTests
     {
         Player player = NewGame();
         Building house = player.house;
-        // The one jobless grown-up is made poor enough to be listed for hire.
-        AIManager jobless = Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && !a.dead && a.jobTitle == "");
-        jobless.SetMoney(500);
+        AIManager jobless = Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && !a.dead && a.jobLocWork && a.jobLocWork.GetComponent<Building>().buildingType == Building.types.Business);
         Host.Click(house.gameObject);
         Scene.Do("run 1", "click Upgrades(Clone)", "click GUI/Upgrades(Clone)/Sections/Building/Scroll View/Viewport/Content/UpgradeBuilding(Clone)/Upgrade",
             "click GUI/Upgrades(Clone)/UpgradeConfirm/Panel/Yes", "run 1", "click GUI/Upgrades(Clone)/Cancel");
         Host.Click(house.gameObject);
-        Scene.Do("run 1", "click HireEmployee(Clone)", "click GUI/Hire(Clone)/Workers/WorkerHire(Clone)/Hire", "run 1");
+        Scene.Do("run 1");
+        // A grown-up laid off from a business while no workplace is hiring (the town may have no jobless one), made
+        // poor enough to be listed for hire.
+        foreach (Work w in jobless.town.jobPositions) w.hiring = false;
+        jobless.SetMoney(500);
+        jobless.jobLocWork.Fire(jobless.gameObject);
+        Scene.Do("click HireEmployee(Clone)", "click GUI/Hire(Clone)/Workers/WorkerHire(Clone)/Hire", "run 1");
         Assert.Equal("Career Thief", jobless.jobTitle);
         Work den = house.GetComponent<Work>();
         for (int i = 0; i < 40 && !den.workStarted; i++) Scene.Do("run 5");

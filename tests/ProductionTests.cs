@@ -7,13 +7,15 @@ public class ProductionTests : IDisposable
 {
     public void Dispose() { Engine.frameStep = 0.1f; }
 
-    // A staffed workshop for sale (the Bakehouse or the Tavern) bought by the player, with the short day and
+    // A staffed workshop (the Bakehouse or the Tavern) put up for sale and bought by the player, with the short day and
     // 10000 start money, and flour and barley in its storage for bread or ale; then longer frames to keep it fast.
     static Production BuyStaffedWorkshop()
     {
         Scene.NewGame("choose DayLength 1", "choose StartMoney 3");
         Scene.Do("run 15");
-        Work work = UnityEngine.Object.FindObjectsOfType<Work>().First(w => w.employees.Count > 0 && w.GetComponent<Building>().forSale && (w.name == "Bakehouse" || w.name == "Tavern"));
+        Work work = UnityEngine.Object.FindObjectsOfType<Work>().First(w => w.employees.Count > 0 && (w.name == "Bakehouse" || w.name == "Tavern"));
+        // Its owner puts it up for sale.
+        work.GetComponent<Building>().forSale = true;
         Scene.Do("click " + work.name, "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
         work.GetComponent<Inventory>().AddItem("Barley Flour", 10);
         work.GetComponent<Inventory>().AddItem("Barley", 10);

@@ -86,6 +86,8 @@ public class TroubleTests : IDisposable
         Town town = Scene.NewGame("choose DayLength 1");
         Building house = town.houses.First(h => h.primaryOwner);
         AIManager burglar = UnityEngine.Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && a.jobTitle != "Monk" && !a.CompareTag("Guard") && a.gameObject != house.primaryOwner && a.spouse != house.primaryOwner);
+        // Enough for the fine but for no house or business, so only the fine takes money.
+        burglar.SetMoney(1000);
         int money = burglar.GetMoney();
         // As Thieves sends a thief: the target building is the interaction, the action "Break In".
         burglar.interaction = house.transform;
@@ -100,6 +102,17 @@ public class TroubleTests : IDisposable
         for (int i = 0; i < 60 && burglar.GetMoney() == money; i++) Scene.Do("run 0.5");
         Assert.Equal(money - 200, burglar.GetMoney());
         Assert.NotEqual("Break In", burglar.action);
+    }
+
+    [Fact]
+    public void J19_AHouseCatchesFireByChanceInDryWeather()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        Dry();
+        Engine.frameStep = 1f;
+        // Each house's Ignition rolls a 1 in 149 chance every 30 to 299 s; no one sets a fire here.
+        for (int i = 0; i < 600 && !town.houses.Any(h => h.onFire); i++) Scene.Do("run 1");
+        Assert.Contains(town.houses, h => h.onFire && h.GetComponent<Fire>());
     }
 
     [Fact]
@@ -131,7 +144,7 @@ public class TroubleTests : IDisposable
         Fire fire = house.gameObject.AddComponent<Fire>();
         fire.NoExtinguish();
         fire.NoSpread();
-        Scene.Do("run 160");
+        for (int i = 0; i < 160 && !house.destroyed; i++) Scene.Do("run 1");
         Assert.True(house.destroyed);
         Assert.NotNull(house.transform.Find("Rubble(Clone)"));
     }

@@ -44,7 +44,9 @@ public class WindowTests
     {
         Scene.NewGame("choose DayLength 1", "choose StartMoney 3");
         Scene.Do("run 15");
-        Work work = Object.FindObjectsOfType<Work>().First(w => w.employees.Count > 0 && w.GetComponent<Building>().forSale && w.GetComponent<Production>());
+        Work work = Object.FindObjectsOfType<Work>().First(w => w.employees.Count > 0 && w.GetComponent<Building>().buildingType == Building.types.Business && w.GetComponent<Production>());
+        // Its owner puts it up for sale.
+        work.GetComponent<Building>().forSale = true;
         Scene.Do("click " + work.name, "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
         // Flour and barley so that a bakehouse or tavern has something to make; opened in working hours.
         work.GetComponent<Inventory>().AddItem("Barley Flour", 10);
