@@ -81,8 +81,10 @@ public class AIPlayerControl : MonoBehaviour
 	{
 		actionLocation = marker.transform.position;
 		
-		// Clears current actions before navigating so the new task is not mixed with an old one.
+		// Clears current actions before navigating so the new task is not mixed with an old one;
+		// busy, as a thief sent out by Thieves, so no one stops the thief on the way for a talk.
 		GetComponent<CharacterBase>().ResetCharacter("Actions Only");
+		GetComponent<CharacterBase>().busy = true;
 		GetComponent<CharacterNav>().NavigateTo(actionLocation, 0, action);
 		
 		Destroy (marker);

@@ -181,12 +181,13 @@ public class CartTests : IDisposable
             "hold Mouse1", "run 0.8", "release Mouse1", "run 0.3", "click Action-Waylay(Clone)", "run 20");
         Assert.Equal("Waylay", player.action);
 
-        // The cart sets off loaded with bread: it is stopped, its driver cowers and the bread goes into the player's pack.
+        // The cart sets off loaded with bread (no guard on the rounds in sight to stop it): it is stopped, its driver cowers and the bread goes into the player's pack.
         int stock = Market().CheckItemCount("Bread");
+        foreach (GameObject guard in GameObject.FindGameObjectsWithTag("Guard")) guard.GetComponent<CharacterNav>().nav.Warp(new Vector3(100, 0, -90));
         cart.AssignDriver(Driver());
         cart.GetComponent<Inventory>().AddItem("Bread", 6);
         cart.TradeWith(Market().transform);
-        Scene.Do("run 6");
+        for (int i = 0; i < 30 && cart.GetComponent<Inventory>().inventory.Count > 0; i++) Scene.Do("run 0.5");
         Assert.True(cart.beingWaylayed);
         Assert.Equal("Scared", cart.driver.GetComponent<CharacterBase>().anim.state);
         Assert.Empty(cart.GetComponent<Inventory>().inventory);

@@ -14,8 +14,8 @@ public class LandTests : IDisposable
         Scene.Do("click " + building, "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
     }
 
-    // A short day and a season a day long; the player buys the farm and hires a worker let go from another workshop
-    // (no other workplace hiring meanwhile, so that none takes him first).
+    // A short day and a season a day long; the player buys the farm, lets its staff go and hires a worker let go from
+    // another workshop (no other workplace hiring meanwhile, so that none takes him first).
     static Work StaffedFarm()
     {
         Town town = Scene.NewGame("choose DayLength 1", "choose StartMoney 3", "choose SeasonLength 2");
@@ -25,6 +25,7 @@ public class LandTests : IDisposable
         Work other = town.GetComponentsInChildren<Work>().First(w => w != farm && w.GetComponent<Production>() && w.employees.Count > 0);
         GameObject worker = other.employees[0];
         foreach (Work w in town.GetComponentsInChildren<Work>()) w.hiring = false;
+        foreach (GameObject e in farm.employees.ToList()) farm.Fire(e);
         other.Fire(worker);
         farm.Hire(worker);
         return farm;

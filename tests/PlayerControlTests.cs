@@ -73,19 +73,17 @@ public class PlayerControlTests
     {
         Player player = NewGame();
         Building house = player.house;
-        AIManager jobless = Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && !a.dead && a.jobLocWork && a.jobLocWork.GetComponent<Building>().buildingType == Building.types.Business);
         Host.Click(house.gameObject);
         Scene.Do("run 1", "click Upgrades(Clone)", "click GUI/Upgrades(Clone)/Sections/Building/Scroll View/Viewport/Content/UpgradeBuilding(Clone)/Upgrade",
             "click GUI/Upgrades(Clone)/UpgradeConfirm/Panel/Yes", "run 1", "click GUI/Upgrades(Clone)/Cancel");
         Host.Click(house.gameObject);
         Scene.Do("run 1");
-        // A grown-up laid off from a business while no workplace is hiring (the town may have no jobless one), made
-        // poor enough to be listed for hire.
-        foreach (Work w in jobless.town.jobPositions) w.hiring = false;
-        jobless.SetMoney(500);
-        jobless.jobLocWork.Fire(jobless.gameObject);
-        Scene.Do("click HireEmployee(Clone)", "click GUI/Hire(Clone)/Workers/WorkerHire(Clone)/Hire", "run 1");
-        Assert.Equal("Career Thief", jobless.jobTitle);
+        // The first listed for hire, a street worker of the town (with more grown-ups than jobs), becomes a career thief.
+        Scene.Do("click HireEmployee(Clone)");
+        string listed = GameObject.Find("GUI/Hire(Clone)/Workers/WorkerHire(Clone)/Name").GetComponent<UnityEngine.UI.Text>().text.Split('\n')[0];
+        Scene.Do("click GUI/Hire(Clone)/Workers/WorkerHire(Clone)/Hire", "run 1");
+        AIManager jobless = Object.FindObjectsOfType<AIManager>().Single(a => a.jobTitle == "Career Thief");
+        Assert.Equal(listed, jobless.name);
         Work den = house.GetComponent<Work>();
         for (int i = 0; i < 40 && !den.workStarted; i++) Scene.Do("run 5");
 

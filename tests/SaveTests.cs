@@ -13,13 +13,15 @@ public class SaveTests
 
     // What a save must bring back: families and their members' money, homes, spouses and work,
     // buildings and their owners, every inventory, the time and the season. (A load rolls the old-age
-    // death of those 45 and older again, so whether one is dead is not compared.)
+    // death of those 45 and older again, so whether one is dead is not compared; a street worker's spot for the
+    // day is dropped.)
     static List<string> World()
     {
+        string[] street = { "Minstrel", "Beggar", "Thief" };
         List<string> world = new List<string>();
         foreach (Family f in Object.FindObjectsOfType<Family>())
             world.Add(f.name + " " + f.socialClass + ": " + string.Join(", ", f.familyMembers.Where(m => m).Select(m =>
-                m.name + " " + m.age + " " + m.GetMoney() + " " + (m.house ? m.house.buildingID : "-") + " " + (m.spouse ? m.spouse.name : "-") + " " + (m.jobLocation && !m.dead ? m.jobLocation.name : "-"))));
+                m.name + " " + m.age + " " + m.GetMoney() + " " + (m.house ? m.house.buildingID : "-") + " " + (m.spouse ? m.spouse.name : "-") + " " + (m.jobLocation && !m.dead && !street.Contains(m.jobTitle) ? m.jobLocation.name : "-"))));
         foreach (Building b in Object.FindObjectsOfType<Building>())
             world.Add(b.buildingID + " owner " + (b.primaryOwner ? b.primaryOwner.name : "-") + " " + b.forSale + " " + string.Join(",", b.activeUpgrades));
         // (A market's stock is left out: it trades in the frames the load takes.)

@@ -21,9 +21,9 @@ public class TownTests
         Assert.Equal(10000, player.GetMoney());
         Assert.Equal(1500, player.house.price);
 
-        // The player, 1-2 dynasties, 4-6 families, the Church and the Town Watch, each classed by wealth;
-        // a housed family owns its house, and every member lives in the family's home.
-        Assert.InRange(town.families.Count, 8, 11);
+        // The player, 2-4 dynasties, 16-20 families, the Church and the Town Watch, each classed by wealth;
+        // a housed family owns its house (the rest live in the bunkhouse), and every member lives in the family's home.
+        Assert.InRange(town.families.Count, 21, 27);
         foreach (Family f in town.families)
         {
             Assert.Equal(f.startWealth >= 15000 ? "Geneat" : f.startWealth >= 10000 ? "Kotsetla" : "Gebura", f.socialClass);

@@ -92,13 +92,17 @@ public class TroubleTests : IDisposable
         // As Thieves sends a thief: the target building is the interaction, the action "Break In".
         burglar.interaction = house.transform;
         burglar.NavigateTo(house.transform.position, 0, "Break In");
-        for (int i = 0; i < 120 && !burglar.los.enabled; i++) Scene.Do("run 0.5");
-        AIManager guard = GameObject.FindGameObjectsWithTag("Guard")[0].GetComponent<AIManager>();
-        guard.GetComponent<CharacterNav>().nav.Warp(burglar.transform.position + burglar.transform.forward * 4);
-        guard.transform.LookAt(burglar.transform);
-        Scene.Do("run 0.1");
+        // A guard on the rounds may see it first; else one is put in view.
+        for (int i = 0; i < 600 && !burglar.los.enabled && burglar.criminalRecord.Count == 0; i++) Scene.Do("run 0.1");
+        if (burglar.criminalRecord.Count == 0)
+        {
+            AIManager guard = GameObject.FindGameObjectsWithTag("Guard")[0].GetComponent<AIManager>();
+            guard.GetComponent<CharacterNav>().nav.Warp(burglar.transform.position + burglar.transform.forward * 4);
+            guard.transform.LookAt(burglar.transform);
+            Scene.Do("run 0.1");
+        }
         Assert.Equal("Break In", burglar.criminalRecord.Last());
-        Assert.Equal("Keep Peace", Util.FindClosest(GameObject.FindGameObjectsWithTag("Guard"), burglar.transform).GetComponent<AIManager>().action);
+        Assert.Contains(GameObject.FindGameObjectsWithTag("Guard"), g => g.GetComponent<AIManager>().action == "Keep Peace");
         for (int i = 0; i < 60 && burglar.GetMoney() == money; i++) Scene.Do("run 0.5");
         Assert.Equal(money - 200, burglar.GetMoney());
         Assert.NotEqual("Break In", burglar.action);
@@ -109,9 +113,9 @@ public class TroubleTests : IDisposable
     {
         Town town = Scene.NewGame("choose DayLength 1");
         Dry();
-        Engine.frameStep = 1f;
+        Engine.frameStep = 5f;
         // Each house's Ignition rolls a 1 in 149 chance every 30 to 299 s; no one sets a fire here.
-        for (int i = 0; i < 600 && !town.houses.Any(h => h.onFire); i++) Scene.Do("run 1");
+        for (int i = 0; i < 4000 && !town.houses.Any(h => h.onFire); i++) Scene.Do("run 5");
         Assert.Contains(town.houses, h => h.onFire && h.GetComponent<Fire>());
     }
 

@@ -50,16 +50,16 @@ public class VillagerTests
         List<Work> works = town.GetComponentsInChildren<Work>().Where(w => w.employees.Count > 0).ToList();
         Assert.NotEmpty(works);
 
-        // From startHour (8) the staff, unless unwell, are at their workplace, busy with its work ...
+        // From startHour (8) the staff, unless unwell, are busy with its work: at the workplace, its fields or deposit, or hauling ...
+        string[] shift = { "Work", "Work Sit", "MarketStall", "Fireman" };
         RunTo(9);
         Scene.Do("run 5");
         foreach (Work w in works)
             Assert.All(w.employees.Where(e => !e.GetComponent<Health>().unwell), e => Assert.True(e.GetComponent<AIManager>().busy
-                && Vector3.Distance(e.transform.position, e.GetComponent<AIManager>().jobLocation.position) < 6, e.name));
+                && (e.GetComponent<AIManager>().atWork || shift.Append("Hauling").Contains(e.GetComponent<AIManager>().action)), e.name));
 
         // ... and at finishHour (17) they are let go to their own needs.
         RunTo(18);
-        string[] shift = { "Work", "Work Sit", "MarketStall", "Fireman" };
         foreach (Work w in works)
             Assert.All(w.employees, e => Assert.False(e.GetComponent<AIManager>().atWork || shift.Contains(e.GetComponent<AIManager>().action), e.name));
 
@@ -88,10 +88,12 @@ public class VillagerTests
         List<Work> own = owned.Where(w => w.GetComponent<Building>().primaryOwner == owner.gameObject).ToList();
         List<CharacterBase> ownStaff = own.SelectMany(w => w.employees).Select(e => e.GetComponent<CharacterBase>()).ToList();
         owner.SetMoney(0);
-        Scene.Do("run 3");
+        Dictionary<CharacterBase, int> regard = ownStaff.ToDictionary(e => e, e => e.GetComponent<RelationshipManager>().GetRelationship(owner.gameObject));
+        for (int i = 0; i < 30 && owner.GetMoney() == 0; i++) Scene.Do("run 0.1");
         Assert.Equal(800, owner.GetMoney());
         Assert.All(property, b => Assert.True(b.forSale || b.primaryOwner != owner.gameObject, b.name));
-        Assert.All(ownStaff, e => Assert.DoesNotContain(e.jobLocWork, own));
+        // Each laid off thinks less of the owner, even one the owner's 800 has hired back at once.
+        Assert.All(ownStaff, e => Assert.True(e.GetComponent<RelationshipManager>().GetRelationship(owner.gameObject) < regard[e], e.name));
     }
 
     [Fact]
