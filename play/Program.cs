@@ -185,6 +185,9 @@ public static class Host
             var fx = t.GetComponent<ParticleSystem>(); var au = t.GetComponent<AudioSource>();
             if (root.GetComponent<RectTransform>() == null && (fx != null && fx.isPlaying || au != null && au.isPlaying))
                 lines.Add(t.name + ":" + (fx != null && fx.isPlaying ? " particles" : "") + (au != null && au.isPlaying ? " sound" + (au.clip != null ? " " + au.clip.name : "") : ""));
+            // ... and how a body stands: the animation played last and its flags on.
+            var an = t.GetComponent<Animator>();
+            if (root.GetComponent<RectTransform>() == null && an != null && an.pose != "") lines.Add(t.name + ": pose " + an.pose);
         }
         return lines;
     }

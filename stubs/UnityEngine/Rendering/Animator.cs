@@ -15,5 +15,17 @@ namespace UnityEngine
         public void SetInteger(string name, int value) { parameters[name] = value; }
         public void Play(string stateName) { state = stateName; }
         public void StopPlayback() { }
+
+        /// <summary>What a renderer would show of it: the state last played and the flags set on, for the host.</summary>
+        public string pose
+        {
+            get
+            {
+                var shown = new List<string>();
+                if (!string.IsNullOrEmpty(state)) shown.Add(state);
+                foreach (var p in parameters) if (p.Value is bool on && on) shown.Add(p.Key);
+                return string.Join(", ", shown);
+            }
+        }
     }
 }
