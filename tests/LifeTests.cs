@@ -63,7 +63,7 @@ public class LifeTests : IDisposable
     [Fact]
     public void J16_ADeadHusbandsWidowInheritsAndHeIsBuriedAMonkIsReplacedAndBurnedOnThePyre()
     {
-        Town town = Scene.NewGame();
+        Town town = Scene.NewGame("choose DayLength 1");
         Engine.frameStep = 0.5f;
         AIManager husband = Villagers().First(v => v.gender == "Male" && v.spouse && v.property.Count > 0 && v.age < 45);
         CharacterBase widow = husband.spouse;
@@ -96,6 +96,12 @@ public class LifeTests : IDisposable
         Assert.False(husband.gameObject.activeSelf);
         Assert.Contains(monk, graveyard.toBurn);
         Assert.Equal(graveyard.transform.Find("Pyre").position, monk.transform.position);
+
+        // In the gravedigger's hours the grave is dug and the funeral held: the widow grieves at the grave.
+        RunUntil(() => !graveyard.toBury.Contains(husband), 300);
+        Assert.True(husband.gameObject.activeSelf);
+        Assert.Same(husband.transform, widow.interaction);
+        Assert.Equal("Grieve", widow.GetComponent<CharacterNav>().onArrival);
     }
 
     [Fact]

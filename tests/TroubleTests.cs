@@ -139,6 +139,35 @@ public class TroubleTests : IDisposable
     }
 
     [Fact]
+    public void J19_AFirePitOutOfWoodGoesOutAndOneWhoSitsByItFetchesFirewoodAndRelightsIt()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        Dry();
+        FirePit pit = town.transform.Find("Fire Pit").GetComponent<FirePit>();
+        Inventory wood = pit.GetComponent<Inventory>(), market = GameObject.Find("Ashford Market").GetComponent<Inventory>();
+        // Out of firewood, with none or wood to chop in the market, the pit goes out.
+        foreach (Inventory i in new[] { wood, market }) { i.RemoveItem("Firewood", i.CheckItemCount("Firewood")); }
+        market.RemoveItem("Wood", market.CheckItemCount("Wood"));
+        for (int i = 0; i < 150 && pit.fireStarted; i++) Scene.Do("run 1");
+        Assert.False(pit.fireStarted);
+
+        // A villager who picks the pit's seat to sit at (as BeHuman picks a "Social" spot) takes half the market's
+        // firewood to it and lights it; it burns a log every 35 s.
+        market.AddItem("Firewood", 10);
+        AIManager sitter = UnityEngine.Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && a.jobTitle != "Monk" && !a.CompareTag("Guard"));
+        sitter.ResetCharacter("ActionsOnly");
+        sitter.interaction = pit.GetComponent<Building>().FindSeat();
+        sitter.NavigateTo(sitter.interaction.Find("Dismount").position, 0, "SocialSit");
+        for (int i = 0; i < 120 && !pit.fireStarted; i++) Scene.Do("run 1");
+        Assert.True(pit.fireStarted);
+        Assert.Equal(5, market.CheckItemCount("Firewood"));
+        Assert.Equal(5, wood.CheckItemCount("Firewood"));
+        Scene.Do("run 45");
+        Assert.Equal(4, wood.CheckItemCount("Firewood"));
+        Assert.True(pit.fireStarted);
+    }
+
+    [Fact]
     public void J19_AFireNoOneFightsBurnsTheHouseDownToRubble()
     {
         Town town = Scene.NewGame("choose DayLength 1");
