@@ -12,10 +12,13 @@ namespace UnityEngine
         float m_RateOverTimeMultiplier = 10f;
         ParticleSystemShapeType m_ShapeType = ParticleSystemShapeType.Cone;
         Mesh m_Mesh;
-        [field: NonSerialized] public bool isPlaying { get; private set; }
+        public bool playOnAwake;
+        [NonSerialized] bool? playing;
+        // One set to play on awake plays from the start until it is stopped.
+        public bool isPlaying { get { return playing ?? playOnAwake; } }
 
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void Play() { playing = true; }
+        public void Stop() { playing = false; }
 
         public MainModule main { get { return new MainModule { ps = this }; } }
         public EmissionModule emission { get { return new EmissionModule { ps = this }; } }
