@@ -2402,9 +2402,8 @@ public class AIManager : CharacterNav
             if(it.item == action) { animalHouse = it.jobLoc; }
         }
 
-        // yield return null only waits one frame, so the code after it still runs with animalHouse
-        // null.
-        if(!animalHouse) { ResetCharacter("All"); yield return null; }
+        // With no corral for this product the worker is reset and the routine ends.
+        if(!animalHouse) { ResetCharacter("All"); yield break; }
 
         if(!weather.storm)
         {

@@ -212,6 +212,15 @@ public class LandTests : IDisposable
         Transform tree = camp.GetTreePos();
         Assert.Equal("Tree Marker", tree.name);
         Assert.InRange(Vector3.Distance(camp.transform.position, tree.position), 5, 20);
+        // A woodcutter sent to the hut's chopping block takes up the axe left in it and chops firewood there.
+        AIManager cutter = camp.GetComponent<Work>().employees[0].GetComponent<AIManager>();
+        Transform block = camp.transform.Find("Workspots/Chopping Block");
+        cutter.ResetCharacter("ActionsOnly");
+        cutter.interaction = block;
+        cutter.NavigateTo(block.Find("Point").position, 1, "Firewood");
+        for (int i = 0; i < 60 && cutter.anim.state != "Swing Axe"; i++) Scene.Do("run 1");
+        Assert.False(block.Find("ToolDynamic").gameObject.activeSelf);
+        Assert.Equal(block.Find("Point").position, cutter.transform.position);
 
         // Fruit trees lose their fruit in autumn (no longer picked) and bear again in spring.
         DynamicWeather weather = UnityEngine.Object.FindObjectOfType<DynamicWeather>();
