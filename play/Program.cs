@@ -16,13 +16,16 @@ public static class Program
     {
         string data = null, script = null;
         int seed = 1;
+        float step = 0;
         for (int i = 0; i + 1 < args.Length; i++)
         {
             if (args[i] == "--data") data = args[++i];
+            else if (args[i] == "--step") step = float.Parse(args[++i], CultureInfo.InvariantCulture);
             else if (args[i] == "--seed") seed = int.Parse(args[++i]);
             else if (args[i] == "--script") script = args[++i];
         }
         Host.Start(data ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "village"), seed);
+        if (step > 0) Engine.frameStep = step;
         TextReader input = script != null ? new StreamReader(script) : Console.In;
         string line;
         while (!Engine.quitRequested && (line = input.ReadLine()) != null)
