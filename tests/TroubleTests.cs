@@ -145,7 +145,7 @@ public class TroubleTests : IDisposable
         Dry();
         FirePit pit = town.transform.Find("Fire Pit").GetComponent<FirePit>();
         Inventory wood = pit.GetComponent<Inventory>(), market = GameObject.Find("Ashford Market").GetComponent<Inventory>();
-        // Out of firewood, with none or wood to chop in the market, the pit goes out.
+        // Out of firewood, with neither firewood nor wood to chop in the market, the pit goes out.
         foreach (Inventory i in new[] { wood, market }) { i.RemoveItem("Firewood", i.CheckItemCount("Firewood")); }
         market.RemoveItem("Wood", market.CheckItemCount("Wood"));
         for (int i = 0; i < 150 && pit.fireStarted; i++) Scene.Do("run 1");
