@@ -191,6 +191,10 @@ public static class Host
             // ... and how a body stands: the animation played last and its flags on.
             var an = t.GetComponent<Animator>();
             if (root.GetComponent<RectTransform>() == null && an != null && an.pose != "") lines.Add(t.name + ": pose " + an.pose);
+            // ... and the tools in its hands.
+            var body = t.GetComponent<CharacterBase>();
+            if (root.GetComponent<RectTransform>() == null && body != null && (body.currentToolRight || body.currentToolLeft))
+                lines.Add(t.name + ": holds " + string.Join(", ", new[] { body.currentToolRight, body.currentToolLeft }.Where(tool => tool).Select(tool => tool.name)));
         }
         return lines;
     }
