@@ -183,6 +183,26 @@ public class TroubleTests : IDisposable
     }
 
     [Fact]
+    public void J19_AFireLeapsToABurnableHouseTenUnitsAway()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        Dry();
+        Engine.frameStep = 1f;
+        Building house = town.houses.First(h => h.GetComponentInChildren<Burnable>() && town.houses.Any(n => n != h && n.GetComponentInChildren<Burnable>() && Vector3.Distance(n.transform.position, h.transform.position) <= 10));
+        Building next = town.houses.First(n => n != house && n.GetComponentInChildren<Burnable>() && Vector3.Distance(n.transform.position, house.transform.position) <= 10);
+        // A 1 in 100 chance each 2 s step while the fire grows; the fire (raising no alarm) is put out and lit again.
+        for (int i = 0; i < 30 && !next.GetComponent<Fire>(); i++)
+        {
+            Fire fire = house.gameObject.AddComponent<Fire>();
+            fire.NoExtinguish();
+            for (int s = 0; s < 60 && fire && !next.GetComponent<Fire>(); s++) Scene.Do("run 1");
+            if (fire) fire.ExtinguishFire();
+            for (int s = 0; s < 60 && fire; s++) Scene.Do("run 1");
+        }
+        Assert.True(next.onFire && next.GetComponent<Fire>());
+    }
+
+    [Fact]
     public void RainPutsOutABurningHouseButNotABurningPyre()
     {
         Town town = Scene.NewGame("choose DayLength 1");
