@@ -365,7 +365,8 @@ public class Work : MonoBehaviour {
     }
 
     public void MakeAllWorkersIdle() {
-        foreach (var employee in employees) {
+        // A copy is walked, as a reset can fire here (as at the end of work).
+        foreach (var employee in new List<GameObject>(employees)) {
             AIManager ai = employee.GetComponent<AIManager>();
 
             // Haulers are left alone; the others go back to work before finishHour and are reset
