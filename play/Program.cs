@@ -110,6 +110,7 @@ public static class Host
     /// <summary>A pointer click: on UI the button, toggle or dropdown; in the world a left click on the object.</summary>
     public static void Click(GameObject go)
     {
+        if (go.GetComponent<RectTransform>() != null && Covering(go) != null) throw new ArgumentException(go.name + " is under " + Covering(go).name + ", which takes the click");
         EventSystem.SetHovered(go.GetComponent<RectTransform>() != null ? go : null);
         var button = go.GetComponent<Button>();
         var toggle = go.GetComponent<Toggle>();
@@ -118,6 +119,23 @@ public static class Host
         else if (go.GetComponent<RectTransform>() == null) { InView(go); Input.mousePosition = Camera.main.WorldToScreenPoint(go.transform.position); Input.ClickMouse(0); }
         Engine.Frame();
         EventSystem.SetHovered(null);
+    }
+
+    /// <summary>An image drawn above a UI object (later in its canvas) that stretches over a parent of it, so the
+    /// engine's UI raycast hits it first (as a full-screen mask); null when none.</summary>
+    static Transform Covering(GameObject go)
+    {
+        Transform canvas = go.transform;
+        while (canvas.parent != null && canvas.parent.GetComponent<RectTransform>() != null) canvas = canvas.parent;
+        bool above = false;
+        foreach (Transform t in canvas.GetComponentsInChildren<Transform>())
+        {
+            if (t == go.transform) above = true;
+            var image = t.GetComponent<Image>(); var rect = t as RectTransform;
+            if (above && !t.IsChildOf(go.transform) && image != null && image.enabled && rect.anchorMin == Vector2.zero && rect.anchorMax == Vector2.one
+                && t.parent != null && go.transform.IsChildOf(t.parent)) return t;
+        }
+        return null;
     }
 
     /// <summary>A Dropdown's option by index, or a Slider dragged to a value.</summary>

@@ -12,6 +12,18 @@ public class Corral : MonoBehaviour
     public ArrayList animals = new ArrayList();
     public bool inUse;
 
+    void Start()
+    {
+        // A loaded corral is stocked again with what it held at the save (its animals then load themselves);
+        // it is in use again only when its job loads.
+        string _toLoad = Util.gameToLoad + "?tag=_" + GetComponentInParent<Building>().buildingID + "_Corral" + transform.GetSiblingIndex() + "_Resource";
+        if (Util.loading && ES2.Exists(_toLoad))
+        {
+            RePopulate(((resources)ES2.Load<int>(_toLoad)).ToString());
+            inUse = false;
+        }
+    }
+
     // Update is called once per frame
     void Update ()
     {

@@ -1293,7 +1293,7 @@ public class Production : MonoBehaviour
                         oldWorkerCount = 0;
                     }
                     ip.StartProduction(ip.item, ip.quantity, ip.baseTime, 
-                        oldWorkerCount, jobLoc, ip.cost, ip.timeLeft, ip.workerName);
+                        oldWorkerCount, jobLoc, ip.cost, ip.timeLeft / (time.dayLength / 1300f), ip.workerName);
 
                     if (work.workStarted && work.productionStarted)
                     {

@@ -155,6 +155,7 @@ public class Util : MonoBehaviour
             oldFamily.familyMembers.Remove(joins);
             if (oldFamily.familyMembers.Count == 0)
             {
+                oldFamily.GetComponentInParent<Town>().families.Remove(oldFamily);
                 Destroy(oldFamily.gameObject);
             }
             else if (oldFamily.familyHead == joins)
@@ -163,6 +164,20 @@ public class Util : MonoBehaviour
             }
             joins.family = stays.family;
             stays.family.familyMembers.Add(joins);
+            // The ID names the family, so the one who joins takes one in the new family (as it loads her),
+            // and those who know her keep their relationship with her.
+            string oldID = joins.GetID();
+            joins.SetID();
+            foreach (RelationshipManager manager in FindObjectsOfType<RelationshipManager>())
+            {
+                foreach (Relationship relation in manager.relationships)
+                {
+                    if (relation.personID == oldID)
+                    {
+                        relation.personID = joins.GetID();
+                    }
+                }
+            }
             foreach (Building building in joins.property)
             {
                 building.family = stays.family.gameObject;
@@ -218,8 +233,8 @@ public class Util : MonoBehaviour
     /// <summary>
     /// Writes the world to _saveName + SaveVersion() (a slot of that name is overwritten): the map,
     /// the clock and season, the camera, each town with its families, people and buildings, the
-    /// owners of the buildings, trading posts, merchant camps, carts, inventories, fields, animals
-    /// and the logbook, each under the keys its Load reads back. The tutorial keeps no saves.
+    /// owners of the buildings, trading posts, merchant camps, carts, inventories, fields, corrals'
+    /// stock, animals and the logbook, each under the keys its Load reads back. The tutorial keeps no saves.
     /// </summary>
     public static void SaveGame(string _saveName)
     {
@@ -271,6 +286,10 @@ public class Util : MonoBehaviour
         foreach (Field field in FindObjectsOfType<Field>())
         {
             field.Save(file + "?tag=_" + field.GetComponent<ObjectID>().objectID + "_");
+        }
+        foreach (Corral corral in FindObjectsOfType<Corral>())
+        {
+            ES2.Save((int)corral.resource, file + "?tag=_" + corral.GetComponentInParent<Building>().buildingID + "_Corral" + corral.transform.GetSiblingIndex() + "_Resource");
         }
         foreach (AnimalManager animal in FindObjectsOfType<AnimalManager>())
         {

@@ -76,6 +76,9 @@ public class MenuTests
     {
         Scene.Start();
         Scene.Do("click Tutorial", "run 10", "click OK");
+        // The walkthrough's mask takes the clicks meant for the buttons under it, such as Pause (whose menu's Save left
+        // the walkthrough without the selection it keeps open).
+        Assert.Throws<System.ArgumentException>(() => Scene.Do("click Pause"));
         for (int i = 1; i <= 6; i++) Scene.Do("click GUI Tutorial/" + i + "/Next");
         Scene.Do("click GUI Tutorial/7/Done", "run 2", "click OK", "click Other Tutorial/1/Next", "click Other Tutorial/2/Next", "run 2", "click OK");
 

@@ -28,6 +28,8 @@ public class SaveTests
         foreach (Inventory i in Object.FindObjectsOfType<Inventory>().Where(i => !i.GetComponent<Market>()))
             world.Add((i.GetComponent<CharacterBase>() ? i.GetComponent<CharacterBase>().GetID() : i.transform.parent.name + "/" + i.name) + ": "
                 + string.Join(",", i.inventory.Select(x => x.itemName + " " + x.quantity)) + " level " + i.inventoryLevel);
+        foreach (Corral corral in Object.FindObjectsOfType<Corral>())
+            world.Add(corral.transform.parent.name + "/" + corral.name + " " + corral.resource + ": " + string.Join(",", corral.GetComponentsInChildren<AnimalManager>().Select(a => a.animalName).OrderBy(n => n)));
         GameTime time = Object.FindObjectOfType<GameTime>();
         world.Add(time.year + " " + time.GetHour() + " " + Object.FindObjectOfType<DynamicWeather>().season);
         return world.OrderBy(l => l).ToList();
@@ -53,6 +55,18 @@ public class SaveTests
         player.GetComponent<Inventory>().AddItem("Bread", 3);
         RunToMidnight();
         Assert.Equal("Season: SUMMER", Shown("GUI/Interface/TopMenu", "Season"));
+        // Into the next day's shift, with the town's workshops at work; the player weds a villager of another
+        // family, and the farm's corral is stocked with sheep.
+        Engine.frameStep = 0.5f;
+        Scene.Do("run 320");
+        Engine.frameStep = 0.1f;
+        AIManager wife = Object.FindObjectsOfType<AIManager>().First(v => v.gender == "Female" && v.age >= 16 && !v.spouse && v.family.familyMembers.Count == 1);
+        Util.Wed(player.gameObject, wife.gameObject);
+        GameObject.Find("Farm/Corral").GetComponent<Corral>().RePopulate("Sheep");
+        Scene.Do("run 1");
+        List<ItemProduction> jobs = Object.FindObjectsOfType<ItemProduction>().Where(j => j.workerCount > 0).ToList();
+        Assert.NotEmpty(jobs);
+        Dictionary<string, float> timeLeft = jobs.ToDictionary(j => j.transform.parent.name + "/" + j.name, j => j.timeLeft);
 
         Scene.Do("click Pause", "click Save");
         string name = GameObject.Find("GUI/Save(Clone)/Save Header/InputField").GetComponent<UnityEngine.UI.InputField>().text;
@@ -65,8 +79,15 @@ public class SaveTests
         Scene.Do("click GUI/Load(Clone)/Viewport/Content/Load Slot(Clone)#1", "run 2");
 
         Assert.Equal(saved, World());
+        Assert.Contains(wife.name, player.family.familyMembers.Select(m => m.name));
+        // The loaded jobs run on from the time they had left.
+        jobs = Object.FindObjectsOfType<ItemProduction>().Where(j => timeLeft.ContainsKey(j.transform.parent.name + "/" + j.name)).ToList();
+        Assert.Equal(timeLeft.Count, jobs.Count);
+        Assert.All(jobs, j => Assert.InRange(j.timeLeft, timeLeft[j.transform.parent.name + "/" + j.name] - 10, timeLeft[j.transform.parent.name + "/" + j.name] + 0.01f));
+        Dictionary<ItemProduction, float> loadedLeft = jobs.ToDictionary(j => j, j => j.timeLeft);
         Assert.True(Util.loading);
         Scene.Do("run 10");
+        Assert.Contains(jobs, j => j.timeLeft < loadedLeft[j] - 5);
         Assert.False(Util.loading);
         Assert.DoesNotContain(Resources.FindObjectsOfTypeAll<GameObject>(), g => g.name.Contains("Easy Save"));
         Assert.Equal("Season: SUMMER", Shown("GUI/Interface/TopMenu", "Season"));

@@ -1,6 +1,6 @@
 // Stand-in for Easy Save 2 (ES2): keys "file?tag=name", one JSON file (tag -> value) per file name under
 // Application.persistentDataPath. Components are written as their serializable fields and loaded onto new
-// inactive "Easy Save" GameObjects, as the game expects.
+// "Easy Save" GameObjects, dormant until the game moves one under a live object, as the game expects.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,6 +15,7 @@ public static class ES2
 {
     // Parsed files, kept while the file on disk is unchanged (stamp = write time and length).
     static readonly Dictionary<string, KeyValuePair<string, JObject>> files = new Dictionary<string, KeyValuePair<string, JObject>>();
+    static GameObject holders;
     const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
     public static void Save<T>(T data, string key) { Put(key, data); }
@@ -143,10 +144,12 @@ public static class ES2
         object value;
         if (typeof(Component).IsAssignableFrom(type))
         {
-            // The holder stays inactive: it only carries the saved values (no Awake, Start or Update runs on it,
-            // and searches by tag do not find it) until the game destroys it.
+            // The holder lies under an inactive root: it only carries the saved values (no Awake, Start or Update
+            // runs on it, and searches by tag do not find it) until the game destroys it, or moves it under a live
+            // object, where it comes to life as a loaded component does.
+            if (holders == null) { holders = new GameObject("Easy Save"); holders.SetActive(false); }
             GameObject holder = new GameObject("Easy Save " + type.Name);
-            holder.SetActive(false);
+            holder.transform.SetParent(holders.transform, false);
             value = holder.AddComponent(type);
             if (token["$tag"] != null) ((Component)value).tag = (string)token["$tag"];
         }
