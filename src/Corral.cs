@@ -16,7 +16,7 @@ public class Corral : MonoBehaviour
     {
         // A loaded corral is stocked again with what it held at the save (its animals then load themselves);
         // it is in use again only when its job loads.
-        string _toLoad = Util.gameToLoad + "?tag=_" + GetComponentInParent<Building>().buildingID + "_Corral" + transform.GetSiblingIndex() + "_Resource";
+        string _toLoad = Util.gameToLoad + "?tag=_" + GetComponent<ObjectID>().objectID + "_Resource";
         if (Util.loading && ES2.Exists(_toLoad))
         {
             RePopulate(((resources)ES2.Load<int>(_toLoad)).ToString());

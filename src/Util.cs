@@ -289,7 +289,7 @@ public class Util : MonoBehaviour
         }
         foreach (Corral corral in FindObjectsOfType<Corral>())
         {
-            ES2.Save((int)corral.resource, file + "?tag=_" + corral.GetComponentInParent<Building>().buildingID + "_Corral" + corral.transform.GetSiblingIndex() + "_Resource");
+            ES2.Save((int)corral.resource, file + "?tag=_" + corral.GetComponent<ObjectID>().objectID + "_Resource");
         }
         foreach (AnimalManager animal in FindObjectsOfType<AnimalManager>())
         {

@@ -15,17 +15,18 @@ public class SaveTests
     // buildings and their owners, every inventory, the time and the season. (A load rolls the old-age
     // death of those 45 and older again, so whether one is dead is not compared; a street worker's spot for the
     // day is dropped.)
-    static List<string> World()
+    static List<string> World(List<string> selling)
     {
         string[] street = { "Minstrel", "Beggar", "Thief" };
         List<string> world = new List<string>();
         foreach (Family f in Object.FindObjectsOfType<Family>())
             world.Add(f.name + " " + f.socialClass + ": " + string.Join(", ", f.familyMembers.Where(m => m).Select(m =>
-                m.name + " " + m.age + " " + m.GetMoney() + " " + (m.house ? m.house.buildingID : "-") + " " + (m.spouse ? m.spouse.name : "-") + " " + (m.jobLocation && !m.dead && !street.Contains(m.jobTitle) ? m.jobLocation.name : "-"))));
+                m.name + " " + m.age + " " + (selling.Contains(m.GetID()) ? "" : "" + m.GetMoney()) + " " + (m.house ? m.house.buildingID : "-") + " " + (m.spouse ? m.spouse.name : "-") + " " + (m.jobLocation && !m.dead && !street.Contains(m.jobTitle) ? m.jobLocation.name : "-"))));
         foreach (Building b in Object.FindObjectsOfType<Building>())
             world.Add(b.buildingID + " owner " + (b.primaryOwner ? b.primaryOwner.name : "-") + " " + b.forSale + " " + string.Join(",", b.activeUpgrades));
-        // (A market's stock is left out: it trades in the frames the load takes.)
-        foreach (Inventory i in Object.FindObjectsOfType<Inventory>().Where(i => !i.GetComponent<Market>()))
+        // (A market's stock is left out: it trades in the frames the load takes, as do those on their way to sell, whose
+        // goods and money are left out too.)
+        foreach (Inventory i in Object.FindObjectsOfType<Inventory>().Where(i => !i.GetComponent<Market>() && !(i.GetComponent<CharacterBase>() && selling.Contains(i.GetComponent<CharacterBase>().GetID()))))
             world.Add((i.GetComponent<CharacterBase>() ? i.GetComponent<CharacterBase>().GetID() : i.transform.parent.name + "/" + i.name) + ": "
                 + string.Join(",", i.inventory.Select(x => x.itemName + " " + x.quantity)) + " level " + i.inventoryLevel);
         foreach (Corral corral in Object.FindObjectsOfType<Corral>())
@@ -46,23 +47,25 @@ public class SaveTests
     [Fact]
     public void J22_APlayedGameSavedFromThePauseMenuLoadsBackFromTheMenuTheSame()
     {
-        Town town = Scene.NewGame("choose DayLength 1", "choose SeasonLength 2", "choose StartMoney 3");
+        Scene.NewGame("choose DayLength 1", "choose SeasonLength 2", "choose StartMoney 3");
         Scene.Do("run 15");
-        // A workshop still for sale is bought through its selection panel.
-        string bought = town.businesses.First(b => b.forSale && b.price <= 10000).name;
+        // The farm is bought through its selection panel.
+        string bought = "Farm";
         Scene.Do("click Ashford/" + bought, "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
         Player player = GameObject.FindWithTag("Player").GetComponent<Player>();
         player.GetComponent<Inventory>().AddItem("Bread", 3);
         RunToMidnight();
         Assert.Equal("Season: SUMMER", Shown("GUI/Interface/TopMenu", "Season"));
         // Into the next day's shift, with the town's workshops at work; the player weds a villager of another
-        // family, and the farm's corral is stocked with sheep.
+        // family, and the farm's corral is stocked with sheep (as from its panel) and a worker set to wool.
         Engine.frameStep = 0.5f;
         Scene.Do("run 320");
         Engine.frameStep = 0.1f;
         AIManager wife = Object.FindObjectsOfType<AIManager>().First(v => v.gender == "Female" && v.age >= 16 && !v.spouse && v.family.familyMembers.Count == 1);
         Util.Wed(player.gameObject, wife.gameObject);
+        Production farm = GameObject.Find("Farm").GetComponent<Production>();
         GameObject.Find("Farm/Corral").GetComponent<Corral>().RePopulate("Sheep");
+        farm.AddWorker("Wool", farm.work.employees[0]);
         Scene.Do("run 1");
         List<ItemProduction> jobs = Object.FindObjectsOfType<ItemProduction>().Where(j => j.workerCount > 0).ToList();
         Assert.NotEmpty(jobs);
@@ -72,13 +75,14 @@ public class SaveTests
         string name = GameObject.Find("GUI/Save(Clone)/Save Header/InputField").GetComponent<UnityEngine.UI.InputField>().text;
         Assert.Equal("Text: AUTO " + player.name, Shown("GUI/Save(Clone)/Viewport/Content", "Text"));
         Scene.Do("click GUI/Save(Clone)/Save Header/Save");
-        List<string> saved = World();
+        List<string> selling = Object.FindObjectsOfType<CharacterBase>().Where(c => c.action == "Sell").Select(c => c.GetID()).ToList();
+        List<string> saved = World(selling);
         Scene.Do("click Pause", "click Quit", "run 2", "click Load Game");
         // Newest first: the save just made, then the midnight autosave.
         Assert.StartsWith("Text: " + name + " (", Shown("GUI/Load(Clone)/Viewport/Content", "Text"));
         Scene.Do("click GUI/Load(Clone)/Viewport/Content/Load Slot(Clone)#1", "run 2");
 
-        Assert.Equal(saved, World());
+        Assert.Equal(saved, World(selling));
         Assert.Contains(wife.name, player.family.familyMembers.Select(m => m.name));
         // The loaded jobs run on from the time they had left.
         jobs = Object.FindObjectsOfType<ItemProduction>().Where(j => timeLeft.ContainsKey(j.transform.parent.name + "/" + j.name)).ToList();
