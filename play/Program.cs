@@ -111,6 +111,9 @@ public static class Host
     public static void Click(GameObject go)
     {
         if (go.GetComponent<RectTransform>() != null && Covering(go) != null) throw new ArgumentException(go.name + " is under " + Covering(go).name + ", which takes the click");
+        // As the engine's UI raycast: a control whose images and texts are all hidden is not hit.
+        Graphic[] drawn = go.GetComponentsInChildren<Graphic>();
+        if (drawn.Length > 0 && drawn.All(g => !g.enabled)) throw new ArgumentException(go.name + " is hidden and takes no click");
         EventSystem.SetHovered(go.GetComponent<RectTransform>() != null ? go : null);
         var button = go.GetComponent<Button>();
         var toggle = go.GetComponent<Toggle>();
@@ -149,6 +152,7 @@ public static class Host
     /// or behind another object.</summary>
     static void InView(GameObject go)
     {
+        NeedCamera();
         Vector3 screen = Camera.main.WorldToScreenPoint(go.transform.position);
         RaycastHit hit;
         bool seen = screen.z > 0 && screen.x >= 0 && screen.x <= Screen.width && screen.y >= 0 && screen.y <= Screen.height
@@ -159,10 +163,16 @@ public static class Host
         Engine.Frame();
     }
 
+    // The world is pointed at through the main camera, which is off while a scene loads.
+    static void NeedCamera()
+    {
+        if (Camera.main == null) throw new ArgumentException("no camera to point with yet: the scene is loading");
+    }
+
     public static void Hover(GameObject go)
     {
         if (go.GetComponent<RectTransform>() != null) EventSystem.SetHovered(go);
-        else { EventSystem.SetHovered(null); Input.mousePosition = Camera.main.WorldToScreenPoint(go.transform.position); }
+        else { NeedCamera(); EventSystem.SetHovered(null); Input.mousePosition = Camera.main.WorldToScreenPoint(go.transform.position); }
         Engine.Frame();
     }
 
@@ -185,6 +195,7 @@ public static class Host
             Input.mousePosition = Camera.main.WorldToScreenPoint(go.transform.position);
             return;
         }
+        NeedCamera();
         float[] p = xyz.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
         Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(p[0], p[1], p[2]));
     }

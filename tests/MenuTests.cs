@@ -30,7 +30,10 @@ public class MenuTests
         {
             Scene.Start();
             string data = Application.persistentDataPath;
-            Scene.Do("click Options", "choose Resolution 1", "click Apply", "choose Quality 5", "choose ShadowDistance 75",
+            // The current mode is selected and shown, so Apply keeps it.
+            Scene.Do("click Options", "click Apply");
+            Assert.Equal(current.width, Screen.width);
+            Scene.Do("choose Resolution 1", "click Apply", "choose Quality 5", "choose ShadowDistance 75",
                 "choose MusicVolume 0.25", "choose OverallVolume 0.5", "click Back");
             Assert.Equal(1280, Screen.width);
 
@@ -84,6 +87,7 @@ public class MenuTests
 
         // Buying the bakehouse shows panel 3's Next; hiring shows panel 4's; its storage opens the second walkthrough.
         Building bakehouse = GameObject.Find("Bakehouse").GetComponent<Building>();
+        Assert.Throws<System.ArgumentException>(() => Scene.Do("click Other Tutorial/3/Next"));
         Scene.Do("click Bakehouse", "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
         Assert.True(Shown("Other Tutorial/3/Next"));
         Scene.Do("click Other Tutorial/3/Next", "click HireEmployee(Clone)", "click GUI/Hire(Clone)/Workers/WorkerHire(Clone)/Hire", "run 1",
@@ -162,12 +166,35 @@ public class MenuTests
         CharacterBase player = GameObject.FindWithTag("Player").GetComponent<CharacterBase>();
         Scene.Do("run 5", "rclick Fishing Spot", "run 0.3", "click Action-Fish(Clone)");
         RunUntil(() => player.currentToolRight && player.currentToolRight.GetComponent<AudioSource>().isPlaying, 60);
-        Assert.NotNull(GameObject.Find("Fishing Splash(Clone)"));
+        Assert.True(GameObject.Find("Fishing Splash(Clone)").GetComponent<ParticleSystem>().isPlaying);
 
         ParticleSystem birds = GameObject.Find("Bird Flock").GetComponent<ParticleSystem>();
         Scene.Do("click Farm", "run 1");
         Assert.False(birds.isPlaying);
         Scene.Do("hold A", "run 1", "release A", "run 0.1");
         Assert.True(birds.isPlaying);
+    }
+
+    [Fact]
+    public void J33_OnASnowyWinterDayVillagersThrowSnowballsThatFlyAndBurst()
+    {
+        Scene.NewGame();
+        DynamicWeather weather = Object.FindObjectOfType<DynamicWeather>();
+        weather.season = DynamicWeather.seasons.Winter;
+        weather.AccumulatedSnow = 1;
+        RunUntil(() => Object.FindObjectsOfType<AIManager>().Any(v => v.action == "Snowballs"), 300);
+        // A thrown ball leaves the hand and flies on; where it meets someone or the ground it bursts.
+        Snowball ball = null;
+        for (int i = 0; i < 3000 && !ball; i++)
+        {
+            Scene.Do("run 0.1");
+            ball = Object.FindObjectsOfType<Snowball>().FirstOrDefault(b => b.transform.parent == null);
+        }
+        Vector3 thrownAt = ball.transform.position;
+        Scene.Do("run 0.1");
+        Assert.True(Vector3.Distance(thrownAt, ball.transform.position) > 0.5f);
+        for (int i = 0; i < 50 && ball; i++) Scene.Do("run 0.1");
+        Assert.False(ball);
+        Assert.True(GameObject.Find("Snowball Burst(Clone)").GetComponent<ParticleSystem>().isPlaying);
     }
 }

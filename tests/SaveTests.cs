@@ -90,6 +90,8 @@ public class SaveTests
         Assert.All(jobs, j => Assert.InRange(j.timeLeft, timeLeft[j.transform.parent.name + "/" + j.name] - 10, timeLeft[j.transform.parent.name + "/" + j.name] + 0.01f));
         Dictionary<ItemProduction, float> loadedLeft = jobs.ToDictionary(j => j, j => j.timeLeft);
         Assert.True(Util.loading);
+        // The loading screen has the camera off: the host cannot point into the world yet, and says so.
+        Assert.Throws<System.ArgumentException>(() => Scene.Do("click Farm"));
         Scene.Do("run 10");
         Assert.Contains(jobs, j => j.timeLeft < loadedLeft[j] - 5);
         Assert.False(Util.loading);

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's colliders, Physics and Camera: raycasts against collider bounds and the terrain
-// as the ground plane, trigger and collision messages on overlap, mouse messages, a simple camera projection.
+// as the ground plane, bodies moved by velocity and gravity, trigger and collision messages on overlap, mouse
+// messages, a simple camera projection.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -38,8 +39,9 @@ namespace UnityEngine
     public class Collision
     {
         public Collider collider { get; internal set; }
-        public Transform transform { get { return collider.transform; } }
-        public GameObject gameObject { get { return collider.gameObject; } }
+        internal Transform ground;
+        public Transform transform { get { return collider != null ? collider.transform : ground; } }
+        public GameObject gameObject { get { return transform.gameObject; } }
     }
 
     public struct RaycastHit
@@ -132,9 +134,39 @@ namespace UnityEngine
             return true;
         }
 
+        // Bodies that are not kinematic move by their velocity and gravity. One whose enabled collider meets another on
+        // the way stops at it (a trigger is passed through), and the overlap below sends the messages; the terrain, the
+        // ground plane, stops a body, and one with an enabled collider is told of it as a collision.
+        static void Move()
+        {
+            Terrain terrain = Object.FindObjectOfType<Terrain>();
+            foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>().Where(b => !b.isKinematic))
+            {
+                if (body.useGravity) body.velocity += new Vector3(0, -9.81f, 0) * Time.deltaTime;
+                Vector3 move = body.velocity * Time.deltaTime;
+                float length = move.magnitude, at = length;
+                if (length < 1e-6f) continue;
+                Collider own = body.GetComponent<Collider>(), met = null;
+                Vector3 from = own != null ? own.bounds.center : body.transform.position;
+                if (own != null && own.enabled)
+                    foreach (Collider c in Object.FindObjectsOfType<Collider>())
+                    {
+                        Bounds reach = new Bounds(c.bounds.center, c.bounds.size + own.bounds.size);
+                        float d;
+                        if (c.enabled && c != own && !c.transform.IsChildOf(body.transform) && !reach.Contains(from) && Intersect(reach, from, move / length, out d) && d < at) { at = d; met = c; }
+                    }
+                bool landed = terrain != null && move.y < 0 && from.y >= terrain.transform.position.y && (terrain.transform.position.y - from.y) / (move.y / length) < at;
+                if (landed) { at = (terrain.transform.position.y - from.y) / (move.y / length); met = null; }
+                body.transform.position += move / length * at;
+                if (met != null && !met.isTrigger && !own.isTrigger || landed) body.velocity = Vector3.zero;
+                if (landed && own != null && own.enabled) Engine.SendToObject(body.gameObject, "OnCollisionEnter", new Collision { ground = terrain.transform });
+            }
+        }
+
         // Trigger and collision messages when bounds start to overlap; mouse messages for the object under the pointer.
         internal static void Step()
         {
+            Move();
             Collider[] all = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).ToArray();
             Bounds[] bounds = all.Select(c => c.bounds).ToArray();
             bool[] listens = all.Select(c => Listens(c.gameObject)).ToArray();

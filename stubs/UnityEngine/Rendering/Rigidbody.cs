@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Rigidbody: a plain holder of what is set; there is no physics simulation.
+// Stand-in for the Unity engine's Rigidbody: one that is not kinematic is moved by Physics (velocity and gravity).
 namespace UnityEngine
 {
     public class Rigidbody : Component

@@ -107,6 +107,9 @@ namespace UnityEngine.UI
             }
         }
 
+        // As Unity: the caption shows the selected option once the dropdown starts (options filled in before then).
+        void Start() { RefreshShownValue(); }
+
         public void AddOptions(List<string> texts) { foreach (string t in texts) options.Add(new OptionData(t)); RefreshShownValue(); }
         public void AddOptions(List<OptionData> list) { options.AddRange(list); RefreshShownValue(); }
 
