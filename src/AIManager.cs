@@ -1007,7 +1007,7 @@ public class AIManager : CharacterNav
                     hatesAv.AddRange(GetComponent<RelationshipManager>().LowestRelationshipts());
 
                     // The ID of a disliked person is looked up among all characters. With no
-                    // match, id stays null and the next step throws.
+                    // match (the person is gone), id stays null and nothing is sabotaged.
                     string hatedNPC = hatesAv[Random.Range(0, hatesAv.Count)];
                     CharacterBase id = null;
                     foreach(CharacterBase c in FindObjectsOfType<CharacterBase>())
@@ -1020,7 +1020,7 @@ public class AIManager : CharacterNav
 
                     // Only 20% of sabotage picks go ahead; otherwise the task does nothing and the
                     // next tick chooses again.
-                    if(Random.value <= 0.2f && id.property.Count > 0)
+                    if(Random.value <= 0.2f && id && id.property.Count > 0)
                     {
                         interaction = id.property[Random.Range(0, id.property.Count)].transform;
                         if(interaction.Find("WindowSpot"))
@@ -1840,6 +1840,13 @@ public class AIManager : CharacterNav
                 else { ResetCharacter("All"); }
                 break;
             case 50: //Grieve
+                // A body burned before the mourner came leaves nothing to grieve at.
+                if(!interaction)
+                {
+                    ResetCharacter("All");
+                    return;
+                }
+
                 anim.SetBool("Sitting", true);
                 transform.eulerAngles = interaction.eulerAngles;
                 transform.position = interaction.position;
@@ -2319,7 +2326,6 @@ public class AIManager : CharacterNav
         }
         else if(_fire.burnsWood && _fire.GetComponent<Inventory>().CheckItemCount("Firewood") <= 0)
         {
-            interaction = null;
             Market market = null;
             if(town.transform.GetComponentInChildren<Market>())
             {
@@ -2331,7 +2337,7 @@ public class AIManager : CharacterNav
             }
 
             // Half the market's firewood moves to the pit, rounded down; with 5 in stock, 2 move.
-            // Needs more than 1 in stock. The task then restarts to light the pit.
+            // Needs more than 1 in stock. The task then restarts at the seat, kept, to light the pit.
             if(market.GetComponent<Inventory>().CheckItemCount("Firewood") > 1)
             {
                 _fire.GetComponent<Inventory>().AddItem("Firewood", market.GetComponent<Inventory>().CheckItemCount("Firewood") / 2, market.transform);
@@ -2670,12 +2676,12 @@ public class AIManager : CharacterNav
                     {
                         if(jobLocWork)
                         {
-                            jobLocWork.Fire(gameObject);
                             if(jobLocWork.GetComponent<Building>().primaryOwner == GameObject.FindGameObjectWithTag("Player"))
                             {
                                 Notifications.HiddenNotification("Worker", "One of your " + jobLocWork.name.ToUpper()
                                     + " workers has bought their own business and has quit working for you.", transform.position);
                             }
+                            jobLocWork.Fire(gameObject);
                         }
                         else if(jobLocation.GetComponentInParent<Work>())
                         {

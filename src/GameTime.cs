@@ -31,7 +31,7 @@ public class GameTime : MonoBehaviour
 
 	private Light dayLight;
 
-	private int yearCount = 1;
+	private int yearCount;
 
 	private int daysPerYear;
 
@@ -87,8 +87,11 @@ public class GameTime : MonoBehaviour
 			daysPerSeason = int.Parse(ES2.Load<string>("CharacterCreator?tag=_SeasonLength"));
 			yearsPerRound = int.Parse(ES2.Load<string>("CharacterCreator?tag=_YearTurn"));
 		}
-		// Seasons are counted as four per year, so a year is daysPerSeason * 4 midnights.
+		// Seasons are counted as four per year, so a year is daysPerSeason * 4 midnights. The game
+		// starts on the first day of spring and the year turns as winter begins, so the count starts
+		// one season in (Load restores a saved count).
 		daysPerYear = daysPerSeason * 4;
+		yearCount = daysPerSeason;
 		if (SceneManager.GetActiveScene().name != "Tutorial")
 		{
 			// Outside the Tutorial scene the clock starts a fifth of the way through the day. That

@@ -1340,6 +1340,8 @@ public class Interface : MonoBehaviour {
 								}
 								if(openWindow) {
 									CloseWindow();
+									// Destroyed only at the frame's end: the cart's LateUpdate must not see it open.
+									openWindow = null;
 								}
 								_toDisplay.GetComponent<Cart>().PlotRoute();
 								noSelect = true;

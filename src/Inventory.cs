@@ -267,6 +267,10 @@ public class Inventory : MonoBehaviour
                 }
             }
         }
+        if (gui.openInventory == this)
+        {
+            gui.RefreshInvUI();
+        }
         // A disposable pack deletes itself once emptied. The tag is cleared first so that tag
         // searches made before Destroy takes effect at frame end skip it.
         if (name == "Disposable Pack" && inventory.Count == 0)

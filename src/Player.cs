@@ -314,7 +314,8 @@ public class Player : CharacterNav
                 }
             }
 
-            if (action == "Eat")
+            // Food bought at a tavern is eaten there, as food at home is.
+            if (action == "Eat" || action == "Buy Food")
                 GetFoodToEat();
 
             if (action == "Beg")

@@ -5,7 +5,7 @@ using UnityEngine;
 /// Carried by a villager lying in wait by a road (action "Waylay"). Once a second it looks for a
 /// driven, loaded cart within range that is not already being waylaid and not its own; the first
 /// one found becomes the interaction and the villager goes for it as "Waylay Target", which starts
-/// CharacterBase.Waylay. The component is removed when the character is reset.
+/// CharacterBase.Waylay. The component is removed then, or when the character is reset.
 /// </summary>
 public class Waylay : MonoBehaviour
 {
@@ -36,6 +36,8 @@ public class Waylay : MonoBehaviour
                         GetComponent<CharacterBase>().interaction = cart.transform;
                         GetComponent<CharacterNav>().NavigateTo(cart.transform.position, 1, "Waylay Target");
                     }
+                    // Its watch is over: a new one is set when the villager is back at the spot.
+                    Destroy(this);
                     yield break;
                 }
             }

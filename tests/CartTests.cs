@@ -40,6 +40,11 @@ public class CartTests : IDisposable
             "click GUI/Inventory(Clone)/Small Inventory(Clone)/Viewport/Content/Small Inventory Section(Clone)/View/InventoryIcon(Clone)#1", "run 1");
         Assert.Equal(8, cart.GetComponent<Inventory>().CheckItemCount(item));
 
+        // Send from the cart's panel closes the storage window and shows the route marker; Escape drops it.
+        Scene.Do("click " + Workers + "CartSlot(Clone)/Cart", "run 1", "click Send(Clone)", "run 1");
+        Assert.NotNull(GameObject.Find("LocationMarkerSub(Clone)"));
+        Scene.Do("key Escape", "run 1", "click " + work.name, "run 1", "click InventoryButton(Clone)", "run 3");
+
         // The cart's selection panel: Quick Send, Offload & Return at the market.
         int money = player.GetMoney(), stock = Market().CheckItemCount(item);
         Scene.Do("click " + Workers + "CartSlot(Clone)/Cart", "run 1", "click QuickSend(Clone)", "run 1", "click TravelOption(Clone)/OffloadReturn");

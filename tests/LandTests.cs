@@ -126,6 +126,33 @@ public class LandTests : IDisposable
     }
 
     [Fact]
+    public void TheMillHorseTheMinesSurveyingRangeAndTheStorageCellarAreOfferedAndDoTheirWork()
+    {
+        Scene.NewGame("choose DayLength 1", "choose StartMoney 3");
+        Scene.Do("run 15");
+        GameObject.FindWithTag("Player").GetComponent<Player>().SetMoney(50000);
+        string upgrade = "GUI/Upgrades(Clone)/Sections/Building/Scroll View/Viewport/Content/UpgradeBuilding(Clone)#";
+        string[] buy = { "Flour Mill 1", "Mine 1", "House 3" };
+        foreach (string b in buy)
+        {
+            string name = b.Substring(0, b.LastIndexOf(' '));
+            // (A house whose family puts it up for sale.)
+            GameObject.Find(name).GetComponent<Building>().forSale = true;
+            Buy(name);
+            Scene.Do("click Upgrades(Clone)", "click " + upgrade + b.Substring(b.LastIndexOf(' ') + 1) + "/Upgrade", "click GUI/Upgrades(Clone)/UpgradeConfirm/Panel/Yes", "run 1",
+                "click GUI/Upgrades(Clone)/Cancel");
+        }
+        // The horse turns the mill with one miller; the mine finds ore four times as far; the cellar stores more.
+        Building mill = GameObject.Find("Flour Mill").GetComponent<Building>();
+        Assert.NotNull(mill.transform.Find("Horse"));
+        Assert.Equal(1, mill.GetComponent<Work>().employeeLimit);
+        Assert.Equal(80, GameObject.Find("Mine").GetComponent<Mine>().miningRange);
+        Building house = GameObject.Find("House").GetComponent<Building>();
+        Assert.Contains("Storage Cellar", house.activeUpgrades);
+        Assert.Equal(5, house.GetComponent<Inventory>().maxInvLevel);
+    }
+
+    [Fact]
     public void AHouseThePlayerPutsUpForSaleIsBoughtByAVillagerAndThePlayerMovesToTheBunkhouse()
     {
         Scene.NewGame();

@@ -69,6 +69,20 @@ public class PlayerControlTests
     }
 
     [Fact]
+    public void ThePlayerBuysFoodAtTheTavernAndEatsIt()
+    {
+        Player player = NewGame();
+        Inventory tavern = GameObject.Find("Tavern").GetComponent<Inventory>();
+        tavern.AddItem("Ale", 5);
+        int money = player.GetMoney();
+        Scene.Do(RclickOn(tavern.transform.position, 3), "run 0.3", "click Action-Buy Food(Clone)");
+        for (int i = 0; i < 60 && player.GetMoney() == money; i++) Scene.Do("run 1");
+        Assert.True(player.GetMoney() < money);
+        Assert.Equal(4, tavern.CheckItemCount("Ale"));
+        Assert.Equal(0, player.inventory.CheckItemCount("Ale"));
+    }
+
+    [Fact]
     public void J29_CareerThiefIsSentToPickpocketWhereTheMarkerIsClickedAndEscCancels()
     {
         Player player = NewGame();

@@ -92,6 +92,22 @@ public class ProductionTests : IDisposable
     }
 
     [Fact]
+    public void AnOpenMarketWindowDropsAStackThatAVillagerBuysOut()
+    {
+        Town town = Scene.NewGame();
+        Scene.Do("run 5");
+        Market market = town.GetComponentInChildren<Market>();
+        Inventory stock = market.GetComponent<Inventory>();
+        Scene.Do("click " + market.name, "run 1", "click InventoryButton(Clone)", "run 1");
+        string item = stock.inventory[0].itemName;
+        Assert.Contains("Text: " + item, Host.Show(GameObject.Find("GUI/Inventory(Clone)/Viewport/Content")));
+        AIManager villager = UnityEngine.Object.FindObjectsOfType<AIManager>().OrderBy(a => a.GetMoney()).Last();
+        villager.GetComponent<Inventory>().BuyGoods(item, stock.CheckItemCount(item), market.transform);
+        Scene.Do("run 0.1");
+        Assert.DoesNotContain("Text: " + item, Host.Show(GameObject.Find("GUI/Inventory(Clone)/Viewport/Content")));
+    }
+
+    [Fact]
     public void MarketPricesFollowStockAndASoldOutItemCostsItsScarcityPrice()
     {
         Market market = Scene.NewGame().GetComponentInChildren<Market>();

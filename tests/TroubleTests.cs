@@ -156,10 +156,14 @@ public class TroubleTests : IDisposable
         market.AddItem("Firewood", 10);
         AIManager sitter = UnityEngine.Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && a.jobTitle != "Monk" && !a.CompareTag("Guard"));
         sitter.ResetCharacter("ActionsOnly");
-        sitter.interaction = pit.GetComponent<Building>().FindSeat();
+        Transform seat = pit.GetComponent<Building>().FindSeat();
+        sitter.interaction = seat;
         sitter.NavigateTo(sitter.interaction.Find("Dismount").position, 0, "SocialSit");
         for (int i = 0; i < 120 && !pit.fireStarted; i++) Scene.Do("run 1");
         Assert.True(pit.fireStarted);
+        // It is the one who fetched the wood who lights it, back in the seat; no seat is left taken with no one in it.
+        Assert.Same(seat, sitter.interaction);
+        Assert.All(pit.GetComponent<Building>().seats.Where(s => s.CompareTag("InUse")), s => Assert.Contains(UnityEngine.Object.FindObjectsOfType<CharacterBase>(), c => c.interaction == s));
         Assert.Equal(5, market.CheckItemCount("Firewood"));
         Assert.Equal(5, wood.CheckItemCount("Firewood"));
         Scene.Do("run 45");

@@ -52,6 +52,19 @@ public class WorldTests : IDisposable
     }
 
     [Fact]
+    public void WithThreeDaySeasonsTooTheYearTurnsAsWinterStartsAsABabysDueDateCountsOnIt()
+    {
+        GameTime time = NewGame(1, 1, 0, 25f);
+        // The ninth midnight (7040 s in, from the start at 160 s) begins winter.
+        Scene.Do("run 7000");
+        Assert.Equal("AUTUMN", Shown("Clock/Season"));
+        Assert.Equal("880AD", Shown("Clock/Year"));
+        Scene.Do("run 100");
+        Assert.Equal("WINTER", Shown("Clock/Season"));
+        Assert.Equal((880 + time.yearsPerRound) + "AD", Shown("Clock/Year"));
+    }
+
+    [Fact]
     public void J7_HourlyRainReachesRainIntensityAndStormsThunder()
     {
         NewGame(0, 0, 0, 2f);
