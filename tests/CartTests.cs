@@ -173,6 +173,31 @@ public class CartTests : IDisposable
     }
 
     [Fact]
+    public void AVillagerWaylayingByTheRoadStopsWatchingWhenHeGoesForACart()
+    {
+        Scene.NewGame();
+        Scene.Do("run 5");
+        Cart cart = CartOf("Tavern");
+        Vector3 road = Vector3.Lerp(cart.homePos, Market().transform.position, 0.5f);
+        foreach (GameObject guard in GameObject.FindGameObjectsWithTag("Guard")) guard.GetComponent<CharacterNav>().nav.Warp(new Vector3(100, 0, -90));
+        // A villager under orders (as a career thief's) lies in wait by the road; a loaded cart passes.
+        GameObject driver = Driver();
+        AIManager thief = Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && !a.CompareTag("Guard") && !a.jobLocWork && a.gameObject != driver
+            && a.property.Count == 0);
+        thief.ResetCharacter("All");
+        thief.gameObject.AddComponent<AIPlayerControl>().actionLocation = road;
+        thief.NavigateTo(road, 0, "Waylay");
+        Scene.Do("run 10");
+        cart.AssignDriver(driver);
+        cart.GetComponent<Inventory>().AddItem("Bread", 6);
+        cart.TradeWith(Market().transform);
+        for (int i = 0; i < 20 && !cart.beingWaylayed; i++) Scene.Do("run 0.5");
+        // He is on the cart, and his watch is over (a new one starts when he is back at the spot): watches do not pile up.
+        Assert.Equal("Waylay Target", thief.action);
+        Assert.Empty(thief.GetComponents<Waylay>());
+    }
+
+    [Fact]
     public void AWaylayerByTheRoadRobsALoadedCartThatPasses()
     {
         Scene.NewGame();
