@@ -224,6 +224,9 @@ public static class Host
             var body = t.GetComponent<CharacterBase>();
             if (root.GetComponent<RectTransform>() == null && body != null && (body.currentToolRight || body.currentToolLeft))
                 lines.Add(t.name + ": holds " + string.Join(", ", new[] { body.currentToolRight, body.currentToolLeft }.Where(tool => tool).Select(tool => tool.name)));
+            // ... and each watch it keeps on a road (Waylay).
+            int watches = t.GetComponents<Waylay>().Length;
+            if (root.GetComponent<RectTransform>() == null && watches > 0) lines.Add(t.name + ": watches the road" + (watches > 1 ? " x" + watches : ""));
         }
         return lines;
     }

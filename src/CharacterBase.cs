@@ -2731,6 +2731,8 @@ public class CharacterBase : MonoBehaviour
     /// </summary>
     public IEnumerator AnimalPlanet()
     {
+        // The spouse's link to this character is dropped first, so her reset does not reset this one.
+        spouse.interaction = null;
         spouse.ResetCharacter("Actions Only");
         busy = true;
         spouse.busy = true; 

@@ -61,6 +61,19 @@ public class LifeTests : IDisposable
     }
 
     [Fact]
+    public void WhenHisWifeLiesDownWithHimTheHusbandKeepsToTheAct()
+    {
+        Scene.NewGame("choose DayLength 1");
+        Engine.frameStep = 0.5f;
+        AIManager man = Villagers().First(v => v.gender == "Male" && v.spouse is AIManager && v.age < 45);
+        Animator hers = man.spouse.GetComponent<Animator>();
+        // Spouses who talk may go to bed: as she is laid down, he is not reset with her and goes on.
+        RunUntil(() => { if (!man.busy && !man.talking && man.action != "TalkInitiate") man.SetupTalkTo(man.spouse.transform); return hers.pose.StartsWith("Sex"); }, 600, "run 1");
+        Assert.Equal("Reproduce", man.action);
+        Assert.True(man.busy);
+    }
+
+    [Fact]
     public void J16_ADeadHusbandsWidowInheritsAndHeIsBuriedAMonkIsReplacedAndBurnedOnThePyre()
     {
         Town town = Scene.NewGame("choose DayLength 1");
