@@ -13,7 +13,7 @@ public static class Scenes
         Engine.RegisterScene(2, "MapSelect", () => Load("Scenes/Menu/Main Camera", "Scenes/MapSelect/MapSelect"));
         Engine.RegisterScene(3, "Valley", () => Load("Scenes/Valley/Game", "Scenes/Valley/Sky", "Scenes/Valley/Sundial",
             "Scenes/Valley/AmbianceDay", "Scenes/Valley/AmbianceNight", "Scenes/Valley/Terrain", "Scenes/Valley/Camera Rig",
-            "Scenes/Valley/GUI", "Scenes/Valley/Ashford"));
+            "Scenes/Valley/GUI", "Scenes/Valley/Ashford", "Scenes/Valley/Camp"));
     }
 
     /// <summary>Instantiates each prefab as a scene object, keeping its own name.</summary>

@@ -979,7 +979,7 @@ public class AIManager : CharacterNav
                     }
 
                     if(practiceSpots.Count > 0) { interaction = practiceSpots[Random.Range(0, practiceSpots.Count)]; }
-                    else { ResetCharacter("All"); }
+                    else { ResetCharacter("All"); break; }
 
                     if(interaction)
                     {

@@ -2125,13 +2125,13 @@ public class CharacterBase : MonoBehaviour
             }
         }
                 
-        // Soldiers are rehired through the Work found on a parent, even with no job location.
+        // Soldiers are rehired through the Work found on a parent, even with no job location, and
+        // only there: the hire makes that Work their job location.
         if (jobTitle == "Soldier")
         {
             GetComponentInParent<Work>().Hire(gameObject);
         }
-
-        if (jobLocation)
+        else if (jobLocation)
         {
             if (jobTitle != "Minstrel" && jobTitle != "Thief" && jobTitle != "Beggar")
             {

@@ -297,7 +297,7 @@ public class LandTests : IDisposable
         burglar.GetComponentInChildren<LineOfSight>().enabled = true;
         house.StartCoroutine(house.Alert(burglar.transform));
         Assert.Equal("Alert", dog.onArrival);
-        for (int i = 0; i < 30 && burglar.criminalRecord.Count == 0; i++) Scene.Do("run 0.5");
+        for (int i = 0; i < 30 && !dog.GetComponent<AudioSource>().isPlaying; i++) Scene.Do("run 0.5");
         Assert.Contains("Break In", burglar.criminalRecord);
         Assert.True(dog.GetComponent<AudioSource>().isPlaying);
     }

@@ -34,10 +34,12 @@ public class LifeTests : IDisposable
         Assert.DoesNotContain(woman, hers.familyMembers);
         Assert.Same(man.house, woman.house);
 
-        // Spouses who talk go to bed; she conceives and is due two seasons on.
-        RunUntil(() => { if (!man.busy && !man.talking && man.action != "TalkInitiate") man.SetupTalkTo(woman.transform); return woman.pregnant; }, 400);
+        // Spouses who talk go to bed; she conceives and is due two seasons on. (He is in want of company, so the talk and
+        // the act do not fill his need, which would end the act once met.)
+        RunUntil(() => { if (!man.busy && !man.talking && man.action != "TalkInitiate") { man.social = 20; man.SetupTalkTo(woman.transform); } return woman.pregnant; }, 400);
         Assert.Matches("^(Spring|Summer|Autumn|Winter) - \\d+ - \\d+$", woman.babyDue);
         RunUntil(() => !woman.pregnant, 800, "run 5");
+        Scene.Do("run 1");
         Baby baby = woman.children.OfType<Baby>().Single();
         Assert.Same(man, baby.father);
         Assert.Contains(baby, man.children);

@@ -24,9 +24,9 @@ public class SaveTests
                 m.name + " " + m.age + " " + (selling.Contains(m.GetID()) ? "" : "" + m.GetMoney()) + " " + (m.house ? m.house.buildingID : "-") + " " + (m.spouse ? m.spouse.name : "-") + " " + (m.jobLocation && !m.dead && !street.Contains(m.jobTitle) ? m.jobLocation.name : "-"))));
         foreach (Building b in Object.FindObjectsOfType<Building>())
             world.Add(b.buildingID + " owner " + (b.primaryOwner ? b.primaryOwner.name : "-") + " " + b.forSale + " " + string.Join(",", b.activeUpgrades));
-        // (A market's stock is left out: it trades in the frames the load takes, as do those on their way to sell, whose
-        // goods and money are left out too.)
-        foreach (Inventory i in Object.FindObjectsOfType<Inventory>().Where(i => !i.GetComponent<Market>() && !(i.GetComponent<CharacterBase>() && selling.Contains(i.GetComponent<CharacterBase>().GetID()))))
+        // (A market's stock and a cart's load are left out: they trade in the frames the load takes, as do those on their way
+        // to sell or looking over their property to upgrade it, whose goods and money (shared with a spouse) are left out too.)
+        foreach (Inventory i in Object.FindObjectsOfType<Inventory>().Where(i => !i.GetComponent<Market>() && !i.GetComponent<Cart>() && !(i.GetComponent<CharacterBase>() && selling.Contains(i.GetComponent<CharacterBase>().GetID()))))
             world.Add((i.GetComponent<CharacterBase>() ? i.GetComponent<CharacterBase>().GetID() : i.transform.parent.name + "/" + i.name) + ": "
                 + string.Join(",", i.inventory.Select(x => x.itemName + " " + x.quantity)) + " level " + i.inventoryLevel);
         foreach (Corral corral in Object.FindObjectsOfType<Corral>())
@@ -67,6 +67,8 @@ public class SaveTests
         GameObject.Find("Farm/Corral").GetComponent<Corral>().RePopulate("Sheep");
         farm.AddWorker("Wool", farm.work.employees[0]);
         Scene.Do("run 1");
+        // Saved when no job is about to end (one would end in the frames the load takes).
+        for (int i = 0; i < 40 && Object.FindObjectsOfType<ItemProduction>().Any(j => j.workerCount > 0 && j.timeLeft < 5); i++) Scene.Do("run 0.5");
         List<ItemProduction> jobs = Object.FindObjectsOfType<ItemProduction>().Where(j => j.workerCount > 0).ToList();
         Assert.NotEmpty(jobs);
         Dictionary<string, float> timeLeft = jobs.ToDictionary(j => j.transform.parent.name + "/" + j.name, j => j.timeLeft);
@@ -75,7 +77,8 @@ public class SaveTests
         string name = GameObject.Find("GUI/Save(Clone)/Save Header/InputField").GetComponent<UnityEngine.UI.InputField>().text;
         Assert.Equal("Text: AUTO " + player.name, Shown("GUI/Save(Clone)/Viewport/Content", "Text"));
         Scene.Do("click GUI/Save(Clone)/Save Header/Save");
-        List<string> selling = Object.FindObjectsOfType<CharacterBase>().Where(c => c.action == "Sell").Select(c => c.GetID()).ToList();
+        List<string> selling = Object.FindObjectsOfType<CharacterBase>().Where(c => c.action == "Sell" || c.action == "InspectProperty")
+            .SelectMany(c => new[] { c, c.spouse }).Where(c => c).Select(c => c.GetID()).ToList();
         List<string> saved = World(selling);
         Scene.Do("click Pause", "click Quit", "run 2", "click Load Game");
         // Newest first: the save just made, then the midnight autosave.

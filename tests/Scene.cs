@@ -22,7 +22,7 @@ public static class Scene
         Do("click New Game", "run 1");
         Do(choices);
         Do("click Ashford", "click Valley", "run 1");
-        return UnityEngine.Object.FindObjectOfType<Town>();
+        return GameObject.Find("Ashford").GetComponent<Town>();
     }
 
     public static void Do(params string[] commands)

@@ -85,7 +85,8 @@ public class TroubleTests : IDisposable
     {
         Town town = Scene.NewGame("choose DayLength 1");
         Building house = town.houses.First(h => h.primaryOwner);
-        AIManager burglar = UnityEngine.Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && a.jobTitle != "Monk" && !a.CompareTag("Guard") && a.gameObject != house.primaryOwner && a.spouse != house.primaryOwner);
+        // One in work, whom the town's thieves do not take on (their job would send him to break in again).
+        AIManager burglar = UnityEngine.Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && a.jobTitle != "Monk" && a.jobLocWork && !a.CompareTag("Guard") && a.gameObject != house.primaryOwner && a.spouse != house.primaryOwner);
         // Enough for the fine but for no house or business, so only the fine takes money.
         burglar.SetMoney(1000);
         int money = burglar.GetMoney();
@@ -154,7 +155,7 @@ public class TroubleTests : IDisposable
         // A villager who picks the pit's seat to sit at (as BeHuman picks a "Social" spot) takes half the market's
         // firewood to it and lights it; it burns a log every 35 s.
         market.AddItem("Firewood", 10);
-        AIManager sitter = UnityEngine.Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && a.jobTitle != "Monk" && !a.CompareTag("Guard"));
+        AIManager sitter = UnityEngine.Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && a.jobTitle != "Monk" && a.jobLocWork && !a.CompareTag("Guard"));
         sitter.ResetCharacter("ActionsOnly");
         Transform seat = pit.GetComponent<Building>().FindSeat();
         sitter.interaction = seat;

@@ -43,6 +43,26 @@ public class VillagerTests
     }
 
     [Fact]
+    public void TheCampsSoldiersTrainAtItsSpotsAndThoseWhoFindNoneLeaveTheMarketAlone()
+    {
+        Scene.NewGame("choose DayLength 1");
+        Work camp = GameObject.Find("Saxon Camp").GetComponent<Work>();
+        Assert.Equal(12, camp.employees.Count);
+        Assert.All(camp.employees, s => Assert.Equal("Soldier", s.GetComponent<AIManager>().jobTitle));
+        // Twelve soldiers share four push-up mats: one who finds none free chooses again, and his new errand's
+        // target (such as the market) is not taken for a mat.
+        GameObject market = GameObject.Find("Ashford Market");
+        bool trained = false;
+        for (int i = 0; i < 60; i++)
+        {
+            Scene.Do("run 5");
+            trained |= camp.employees.Any(s => s.GetComponent<Animator>().pose.StartsWith("Push-up"));
+        }
+        Assert.True(trained);
+        Assert.Equal("Market - Saxon", market.tag);
+    }
+
+    [Fact]
     public void J9_StaffWorkTheirShiftAreMadeRedundantByABrokeOwnerAndArePaidAtHour23()
     {
         // Villagers without work were hired when the town was founded.
@@ -53,10 +73,12 @@ public class VillagerTests
         // From startHour (8) the staff, unless unwell, are busy with its work: at the workplace, its fields or deposit, or hauling ...
         string[] shift = { "Work", "Work Sit", "MarketStall", "Fireman" };
         RunTo(9);
-        Scene.Do("run 5");
+        System.Func<GameObject, bool> working = e => e.GetComponent<Health>().unwell || e.GetComponent<AIManager>().busy
+            && (e.GetComponent<AIManager>().atWork || shift.Append("Hauling").Contains(e.GetComponent<AIManager>().action));
+        // (One may still be on the way to a field or deposit.)
+        for (int i = 0; i < 20 && !works.All(w => w.employees.All(working)); i++) Scene.Do("run 1");
         foreach (Work w in works)
-            Assert.All(w.employees.Where(e => !e.GetComponent<Health>().unwell), e => Assert.True(e.GetComponent<AIManager>().busy
-                && (e.GetComponent<AIManager>().atWork || shift.Append("Hauling").Contains(e.GetComponent<AIManager>().action)), e.name));
+            Assert.All(w.employees, e => Assert.True(working(e), e.name));
 
         // ... and at finishHour (17) they are let go to their own needs.
         RunTo(18);
