@@ -197,7 +197,16 @@ public static class Host
         }
         NeedCamera();
         float[] p = xyz.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-        Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(p[0], p[1], p[2]));
+        Vector3 point = new Vector3(p[0], p[1], p[2]), screen = Camera.main.WorldToScreenPoint(point);
+        // As a player would, the camera is first taken to a point it does not show (off screen the pointer would
+        // land on whatever lies behind the screen's edge).
+        if ((screen.z <= 0 || screen.x < 0 || screen.x > Screen.width || screen.y < 0 || screen.y > Screen.height) && Camera.main.name == "Main Camera")
+        {
+            GhostFreeRoamCamera.WarpToLocation(point);
+            Engine.Frame();
+            Engine.Frame();
+        }
+        Input.mousePosition = Camera.main.WorldToScreenPoint(point);
     }
 
     /// <summary>What is shown under an object: each active text, and each active button by name, unless its canvas is

@@ -1839,7 +1839,7 @@ public class AIManager : CharacterNav
                 else { ResetCharacter("All"); }
                 break;
             case 50: //Grieve
-                // A body burned before the mourner came leaves nothing to grieve at.
+                // (Reached for "Work Sit".) A worker whose seat was cleared on the way has nothing to sit on.
                 if(!interaction)
                 {
                     ResetCharacter("All");

@@ -64,7 +64,7 @@ public class PlayerControlTests
         Scene.Do("click Action-Sleep(Clone)", "run 10");
         Assert.Equal("Bed", player.interaction.name);
         Assert.Equal(3, Time.timeScale);
-        Scene.Do(RclickOn(player.house.transform.position + new Vector3(player.house.transform.position.x < 0 ? -8 : 8, 0, -4), 0), "run 1");
+        Scene.Do(RclickOn(player.house.transform.position + new Vector3(player.house.transform.position.x < 0 ? -8 : 8, 0, 12), 0), "run 1");
         Assert.Equal(1, Time.timeScale);
     }
 

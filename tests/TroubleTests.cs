@@ -81,6 +81,21 @@ public class TroubleTests : IDisposable
     }
 
     [Fact]
+    public void AVillagerWhoseFoeIsGoneSetsNoFire()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        Scene.Do("run 45");
+        // Past six, before the day's work: at leisure, the one he hates (dead and burned, so nowhere) may come to mind.
+        AIManager villager = town.GetComponentsInChildren<AIManager>().First(v => v.jobLocWork && v.jobTitle != "Monk" && !v.CompareTag("Guard"));
+        villager.GetComponent<RelationshipManager>().relationships.Add(new Relationship { personID = "Gone_Born:800_To:Nobody", relation = 10 });
+        villager.SetMoney(300);
+        villager.inventory.inventory.Clear();
+        villager.energy = villager.hunger = villager.social = 90;
+        for (int i = 0; i < 200; i++) villager.BeHuman();
+        Assert.NotEqual("Light Fire", villager.GetComponent<CharacterNav>().onArrival);
+    }
+
+    [Fact]
     public void J18_AGuardWhoSeesABreakInFinesTheBurglar()
     {
         Town town = Scene.NewGame("choose DayLength 1");

@@ -141,6 +141,30 @@ public class VillagerTests
     }
 
     [Fact]
+    public void AWorkerWhoBuysABusinessQuitsThePlayersWorkshop()
+    {
+        Scene.NewGame("choose DayLength 1", "choose StartMoney 3");
+        Scene.Do("run 15", "click Ashford/Bakehouse", "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 1");
+        Work bakehouse = GameObject.Find("Ashford/Bakehouse").GetComponent<Work>();
+        AIManager worker = bakehouse.employees[0].GetComponent<AIManager>();
+        // Rich before the day's work, with a business for sale: he buys it and leaves the player's employ (told of it).
+        worker.SetMoney(50000);
+        for (int i = 0; i < 100 && worker.jobTitle != "Business Owner"; i++) worker.BeHuman();
+        Assert.Equal("Business Owner", worker.jobTitle);
+        Assert.DoesNotContain(worker.gameObject, bakehouse.employees);
+    }
+
+    [Fact]
+    public void AMonkWhoseSeatWasClearedOnTheWayDoesNotSitOnNothing()
+    {
+        Scene.NewGame("choose DayLength 1");
+        AIManager monk = Object.FindObjectsOfType<AIManager>().First(v => v.jobTitle == "Monk");
+        monk.interaction = null;
+        monk.SetTask("Work Sit", true);
+        Assert.False(monk.GetComponent<Animator>().GetBool("Sitting"));
+    }
+
+    [Fact]
     public void VillagersAtLeisurePrayAtTheirFactionsChurch()
     {
         Town town = Scene.NewGame("choose DayLength 1");
