@@ -1162,6 +1162,7 @@ public class AIManager : CharacterNav
         // Running and old animations are cleared so no pose from the last task carries over.
         running = false;
         ClearAnimations();
+
         switch(possibleTasks.IndexOf(action))
         {
             case 0: //Work
