@@ -163,10 +163,11 @@ public static class Host
         Engine.Frame();
     }
 
-    // The world is pointed at through the main camera, which is off while a scene loads.
+    // The world is pointed at through the main camera, which is off while a scene loads, and not before a new scene's
+    // first frame has started it.
     static void NeedCamera()
     {
-        if (Camera.main == null) throw new ArgumentException("no camera to point with yet: the scene is loading");
+        if (Camera.main == null || Engine.sceneLoadFrame == Time.frameCount) throw new ArgumentException("no camera to point with yet: the scene is loading");
     }
 
     public static void Hover(GameObject go)

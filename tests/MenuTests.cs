@@ -64,7 +64,10 @@ public class MenuTests
         CustomCharacter creator = GameObject.Find("Creator").GetComponent<CustomCharacter>();
         int top = creator.topMaterial, hair = creator.hairMaterial;
         string topName = creator.transform.Find("Body LOD_0").GetComponent<Renderer>().sharedMaterials[1].name;
-        Scene.Do("click Ashford", "click Valley", "run 5");
+        Scene.Do("click Ashford", "click Valley");
+        // Before the map's first frame has started it (its loading screen is not up yet), the world takes no click.
+        Assert.Throws<System.ArgumentException>(() => Scene.Do("click Bakehouse"));
+        Scene.Do("run 5");
 
         CharacterBase player = GameObject.FindWithTag("Player").GetComponent<CharacterBase>();
         Assert.Equal("Edric", player.firstName);

@@ -163,7 +163,10 @@ public class PlayerControlTests
         Assert.True(map.gameObject.activeSelf);
         Assert.True(cam.position.y > MapOverviewPanel.ActiveHeight);
         Assert.Contains(map.Cast<Transform>(), icons => icons.Cast<Transform>().Any(icon => icon.name == "House - Player"));
-        Scene.Do("key Tab", "run 1");
+        // The map's icons are UI: Pause is clicked over them.
+        Scene.Do("click Pause");
+        Assert.Equal(0, Time.timeScale);
+        Scene.Do("click Resume", "key Tab", "run 1");
         Assert.Equal(0, map.childCount);
         // Closed before its icons are made, the map makes none.
         Scene.Do("key Tab", "run 0.5", "key Tab", "run 2");

@@ -17,6 +17,8 @@ namespace UnityEngine
         static readonly Dictionary<int, KeyValuePair<string, Action>> scenes = new Dictionary<int, KeyValuePair<string, Action>>();
         static List<Component> deferredAwake;
         static object pendingScene;
+        /// <summary>The frame at whose end the current scene was built: until the next frame runs its Starts, no input reaches it.</summary>
+        public static int sceneLoadFrame;
 
         /// <summary>Seconds of game time one frame advances (times Time.timeScale).</summary>
         public static float frameStep = 0.1f;
@@ -166,6 +168,7 @@ namespace UnityEngine
             activeSceneIndex = index;
             activeSceneName = scenes[index].Key;
             Time.levelLoadTime = Time.time;
+            sceneLoadFrame = Time.frameCount;
             Build(scenes[index].Value);
         }
 

@@ -3,6 +3,8 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    // As the engine's: a UI graphic brings a RectTransform with it.
+    [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : UIBehaviour
     {
         public Color color = Color.white;
