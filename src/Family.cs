@@ -546,6 +546,7 @@ public class Family : MonoBehaviour
         ES2.Save<CharacterBase>(familyMembers, _toSave+"FamilyMembers");
 
         ES2.Save<string>(socialClass, _toSave + "Class");
+        ES2.Save<int>(maxProperty, _toSave + "MaxProperty");
     }
 
     void Load(string _toLoad)
@@ -602,6 +603,7 @@ public class Family : MonoBehaviour
         }
 
         socialClass = ES2.Load<string>(_toLoad + "Class");
+        maxProperty = ES2.Load<int>(_toLoad + "MaxProperty");
         Util.LoadedGameCleanup();
     }
 }

@@ -20,7 +20,7 @@ public class SaveTests
         string[] street = { "Minstrel", "Beggar", "Thief" };
         List<string> world = new List<string>();
         foreach (Family f in Object.FindObjectsOfType<Family>())
-            world.Add(f.name + " " + f.socialClass + ": " + string.Join(", ", f.familyMembers.Where(m => m).Select(m =>
+            world.Add(f.name + " " + f.socialClass + " " + f.maxProperty + ": " + string.Join(", ", f.familyMembers.Where(m => m).Select(m =>
                 m.name + " " + m.age + " " + (selling.Contains(m.GetID()) ? "" : "" + m.GetMoney()) + " " + (m.house ? m.house.buildingID : "-") + " " + (m.spouse ? m.spouse.name : "-") + " " + (m.jobLocation && !m.dead && !street.Contains(m.jobTitle) ? m.jobLocation.name : "-"))));
         foreach (Building b in Object.FindObjectsOfType<Building>())
             world.Add(b.buildingID + " owner " + (b.primaryOwner ? b.primaryOwner.name : "-") + " " + b.forSale + " " + string.Join(",", b.activeUpgrades));
@@ -63,6 +63,8 @@ public class SaveTests
         Engine.frameStep = 0.1f;
         AIManager wife = Object.FindObjectsOfType<AIManager>().First(v => v.gender == "Female" && v.age >= 16 && !v.spouse && v.family.familyMembers.Count == 1);
         Util.Wed(player.gameObject, wife.gameObject);
+        // Grown rich, the player's family rises to Geneat, which may own more property.
+        player.AddMoney(15001);
         Production farm = GameObject.Find("Farm").GetComponent<Production>();
         GameObject.Find("Farm/Corral").GetComponent<Corral>().RePopulate("Sheep");
         farm.AddWorker("Wool", farm.work.employees[0]);
