@@ -753,6 +753,7 @@ public class Production : MonoBehaviour
         while (work.productionStarted && manage.action == _item)
         {
             yield return new WaitForSeconds(Random.Range(0.1f, 3f));
+            if (manage.action != _item) break;
             ArrayList locList = new ArrayList();
             Transform trans = null;
             int distance = 1;

@@ -78,6 +78,25 @@ public class CartTests : IDisposable
     }
 
     [Fact]
+    public void AWoodcutterMadeTheCartsDriverBeforeHeSetsOffForATreeStaysOnTheCart()
+    {
+        Scene.NewGame("choose DayLength 1", "choose StartMoney 3");
+        Scene.Do("run 5", "click Woodcutting Hut", "run 1", "click Buy(Clone)", "click GUI/BuyBuilding(Clone)/Yes", "run 120");
+        Production hut = GameObject.Find("Woodcutting Hut").GetComponent<Production>();
+        GameObject cutter = hut.work.employees[0];
+        Cart cart = CartOf("Woodcutting Hut");
+
+        // Set to Wood, he waits a moment before he walks to a tree; taken off it for the cart (as its slot in the
+        // workers panel does) in that moment, he keeps the cart and is not sent to a tree.
+        hut.AddWorker("Wood", cutter);
+        hut.RemoveWorker("Wood", cutter);
+        cart.AssignDriver(cutter);
+        Scene.Do("run 5");
+        Assert.Equal("Hauling", cutter.GetComponent<AIManager>().action);
+        Assert.Same(cart.transform, cutter.GetComponent<AIManager>().interaction);
+    }
+
+    [Fact]
     public void CartTiersBringInThePonyThenTheHorseThatDrivesTheCart()
     {
         Scene.NewGame();
