@@ -188,6 +188,39 @@ public class TroubleTests : IDisposable
     }
 
     [Fact]
+    public void J19_WithNoFirewoodToSpareAtTheMarketOneWhoSitsByTheOutPitChopsSomeAndTheNextLightsIt()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        Dry();
+        FirePit pit = town.transform.Find("Fire Pit").GetComponent<FirePit>();
+        Inventory wood = pit.GetComponent<Inventory>(), market = GameObject.Find("Ashford Market").GetComponent<Inventory>();
+        // The market keeps one firewood, which is none to spare, and has wood to chop.
+        wood.RemoveItem("Firewood", wood.CheckItemCount("Firewood"));
+        market.RemoveItem("Firewood", market.CheckItemCount("Firewood") - 1);
+        for (int i = 0; i < 150 && pit.fireStarted; i++) Scene.Do("run 1");
+        Assert.False(pit.fireStarted);
+        int logs = market.CheckItemCount("Wood");
+        AIManager sitter = UnityEngine.Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && a.jobTitle != "Monk" && a.jobLocWork && !a.CompareTag("Guard"));
+        System.Action sit = () =>
+        {
+            sitter.ResetCharacter("ActionsOnly");
+            sitter.interaction = pit.GetComponent<Building>().FindSeat();
+            sitter.NavigateTo(sitter.interaction.Find("Dismount").position, 0, "SocialSit");
+        };
+        // Who sits by the pit chops firewood for it at the town's chopping block near it: 30 for 3 of the market's wood.
+        sit();
+        for (int i = 0; i < 60 && wood.CheckItemCount("Firewood") == 0; i++) Scene.Do("run 1");
+        Assert.Equal(30, wood.CheckItemCount("Firewood"));
+        Assert.Equal(logs - 3, market.CheckItemCount("Wood"));
+        Assert.Equal(1, market.CheckItemCount("Firewood"));
+        // The next who sits by it lights it.
+        Scene.Do("run 30");
+        sit();
+        for (int i = 0; i < 60 && !pit.fireStarted; i++) Scene.Do("run 1");
+        Assert.True(pit.fireStarted);
+    }
+
+    [Fact]
     public void J19_AFireNoOneFightsBurnsTheHouseDownToRubble()
     {
         Town town = Scene.NewGame("choose DayLength 1");
