@@ -2210,7 +2210,7 @@ public class CharacterBase : MonoBehaviour
                 {
                     // A saved interaction that could not be found again leads to a task reset, so
                     // the character does not resume a task with no target.
-                    if (intID != "None")
+                    if (intID != "None" && intID != string.Empty)
                     {
                         resetTask = true;
                     }

@@ -57,7 +57,8 @@ public class SaveTests
         RunToMidnight();
         Assert.Equal("Season: SUMMER", Shown("GUI/Interface/TopMenu", "Season"));
         // Into the next day's shift, with the town's workshops at work; the player weds a villager of another
-        // family, and the farm's corral is stocked with sheep (as from its panel) and a worker set to wool.
+        // family, and the farm's corral is stocked with sheep (as from its panel) and a worker set to wool; a second
+        // corral holds cows, milked by a worker with no interaction, and a third worker gathers eggs in the coop.
         Engine.frameStep = 0.5f;
         Scene.Do("run 320");
         Engine.frameStep = 0.1f;
@@ -68,7 +69,11 @@ public class SaveTests
         Production farm = GameObject.Find("Farm").GetComponent<Production>();
         GameObject.Find("Farm/Corral").GetComponent<Corral>().RePopulate("Sheep");
         farm.AddWorker("Wool", farm.work.employees[0]);
-        Scene.Do("run 1");
+        farm.GetComponent<Building>().ApplyUpgrade("Additional Corral");
+        farm.GetComponentsInChildren<Corral>()[1].RePopulate("Cows");
+        farm.AddWorker("Milk", farm.work.employees[1]);
+        farm.AddWorker("Eggs", farm.work.employees[2]);
+        Scene.Do("run 15");
         // Saved when no job is about to end (one would end in the frames the load takes).
         for (int i = 0; i < 40 && Object.FindObjectsOfType<ItemProduction>().Any(j => j.workerCount > 0 && j.timeLeft < 5); i++) Scene.Do("run 0.5");
         List<ItemProduction> jobs = Object.FindObjectsOfType<ItemProduction>().Where(j => j.workerCount > 0).ToList();
@@ -99,6 +104,8 @@ public class SaveTests
         Assert.Throws<System.ArgumentException>(() => Scene.Do("click Farm"));
         Scene.Do("run 10");
         Assert.Contains(jobs, j => j.timeLeft < loadedLeft[j] - 5);
+        // The farm's wool, milk and eggs keep their worker (the milker too, loaded with no interaction).
+        Assert.All(jobs.Where(j => j.transform.parent.name == "Farm"), j => Assert.Equal(1, j.workerCount));
         Assert.False(Util.loading);
         Assert.DoesNotContain(Resources.FindObjectsOfTypeAll<GameObject>(), g => g.name.Contains("Easy Save"));
         Assert.Equal("Season: SUMMER", Shown("GUI/Interface/TopMenu", "Season"));
