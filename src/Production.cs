@@ -779,8 +779,7 @@ public class Production : MonoBehaviour
                 {
                     locList.AddRange(transform.Find("WorkPoints").GetComponentsInChildren<Transform>());
                 }
-                // Only free points are kept. locList is empty if none are free, and
-                // Random.Range(0, 0) then gives index 0 on an empty list.
+                // Only free points are kept. With none free the worker stays where he is this round.
                 foreach (Transform point in new ArrayList(locList))
                 {
                     if (!point.CompareTag("Free"))
@@ -788,7 +787,10 @@ public class Production : MonoBehaviour
                         locList.Remove(point);
                     }
                 }
-                trans = locList[Random.Range(0, locList.Count)] as Transform;
+                if (locList.Count > 0)
+                {
+                    trans = locList[Random.Range(0, locList.Count)] as Transform;
+                }
             }
             else if (_item == "Wood")
             {

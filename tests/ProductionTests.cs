@@ -64,6 +64,22 @@ public class ProductionTests : IDisposable
     }
 
     [Fact]
+    public void AWorkerWhoFindsNoFreeWorkPointStaysUntilOneIsFree()
+    {
+        Production workshop = BuyStaffedWorkshop();
+        Scene.Do("run 110");
+        // Every work point taken (as one is left taken when a talk partner's reset clears a worker's hold on it).
+        Transform[] points = workshop.transform.Find("WorkPoints").Cast<Transform>().ToArray();
+        foreach (Transform p in points) p.tag = "InUse";
+        AIManager worker = workshop.work.employees[0].GetComponent<AIManager>();
+        workshop.AddWorker(workshop.canProduce[0], worker.gameObject);
+        Scene.Do("run 5");
+        points[2].tag = "Free";
+        for (int i = 0; i < 40 && worker.interaction != points[2]; i++) Scene.Do("run 1");
+        Assert.Same(points[2], worker.interaction);
+    }
+
+    [Fact]
     public void J11_AVillagerBuysAndSellsAtTheMarketWithMoneyMovingBothWays()
     {
         Town town = Scene.NewGame();
