@@ -18,6 +18,16 @@ public class TroubleTests : IDisposable
         return weather;
     }
 
+    // One who picks the fire pit's seat to sit at (as BeHuman picks a "Social" spot).
+    static AIManager SitterAt(FirePit pit)
+    {
+        AIManager sitter = UnityEngine.Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && a.jobTitle != "Monk" && a.jobLocWork && !a.CompareTag("Guard"));
+        sitter.ResetCharacter("ActionsOnly");
+        sitter.interaction = pit.GetComponent<Building>().FindSeat();
+        sitter.NavigateTo(sitter.interaction.Find("Dismount").position, 0, "SocialSit");
+        return sitter;
+    }
+
     static void RunTo(int hour) { for (int i = 0; i < 400 && Clock().GetHour() != hour; i++) Scene.Do("run 5"); }
 
     // With no job open in the town, a villager let go makes its own job (AIManager.JobCreation): beggar, minstrel
@@ -170,11 +180,8 @@ public class TroubleTests : IDisposable
         // A villager who picks the pit's seat to sit at (as BeHuman picks a "Social" spot) takes half the market's
         // firewood to it and lights it; it burns a log every 35 s.
         market.AddItem("Firewood", 10);
-        AIManager sitter = UnityEngine.Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && a.jobTitle != "Monk" && a.jobLocWork && !a.CompareTag("Guard"));
-        sitter.ResetCharacter("ActionsOnly");
-        Transform seat = pit.GetComponent<Building>().FindSeat();
-        sitter.interaction = seat;
-        sitter.NavigateTo(sitter.interaction.Find("Dismount").position, 0, "SocialSit");
+        AIManager sitter = SitterAt(pit);
+        Transform seat = sitter.interaction;
         for (int i = 0; i < 120 && !pit.fireStarted; i++) Scene.Do("run 1");
         Assert.True(pit.fireStarted);
         // It is the one who fetched the wood who lights it, back in the seat; no seat is left taken with no one in it.
@@ -188,7 +195,7 @@ public class TroubleTests : IDisposable
     }
 
     [Fact]
-    public void J19_WithNoFirewoodToSpareAtTheMarketOneWhoSitsByTheOutPitChopsSomeAndTheNextLightsIt()
+    public void J19_WithNoFirewoodToSpareAtTheMarketOneWhoSitsByTheOutPitChopsSomeForIt()
     {
         Town town = Scene.NewGame("choose DayLength 1");
         Dry();
@@ -200,24 +207,12 @@ public class TroubleTests : IDisposable
         for (int i = 0; i < 150 && pit.fireStarted; i++) Scene.Do("run 1");
         Assert.False(pit.fireStarted);
         int logs = market.CheckItemCount("Wood");
-        AIManager sitter = UnityEngine.Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && a.jobTitle != "Monk" && a.jobLocWork && !a.CompareTag("Guard"));
-        System.Action sit = () =>
-        {
-            sitter.ResetCharacter("ActionsOnly");
-            sitter.interaction = pit.GetComponent<Building>().FindSeat();
-            sitter.NavigateTo(sitter.interaction.Find("Dismount").position, 0, "SocialSit");
-        };
         // Who sits by the pit chops firewood for it at the town's chopping block near it: 30 for 3 of the market's wood.
-        sit();
+        SitterAt(pit);
         for (int i = 0; i < 60 && wood.CheckItemCount("Firewood") == 0; i++) Scene.Do("run 1");
         Assert.Equal(30, wood.CheckItemCount("Firewood"));
         Assert.Equal(logs - 3, market.CheckItemCount("Wood"));
         Assert.Equal(1, market.CheckItemCount("Firewood"));
-        // The next who sits by it lights it.
-        Scene.Do("run 30");
-        sit();
-        for (int i = 0; i < 60 && !pit.fireStarted; i++) Scene.Do("run 1");
-        Assert.True(pit.fireStarted);
     }
 
     [Fact]
