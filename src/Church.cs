@@ -44,6 +44,8 @@ public class Church : MonoBehaviour
         // One random employee leads the sermon after everyone is set idle.
         CharacterBase characterBase = work.employees[Random.Range(0, work.employees.Count)].GetComponent<CharacterBase>();
         inventory.RemoveItem("Sermon Materials");
+        // He leaves his production for the sermon (a load leaves one still at work where he stands).
+        characterBase.atWork = false;
         characterBase.interaction = transform.Find("Sermon Spot");
         characterBase.GetComponent<CharacterNav>().NavigateTo(characterBase.interaction.position, 0f, "Do Sermon");
 

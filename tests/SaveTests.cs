@@ -113,6 +113,25 @@ public class SaveTests
     }
 
     [Fact]
+    public void AMonkSavedOnHisWayToTheSermonLoadsGoingThereAndPreaches()
+    {
+        Scene.NewGame("choose DayLength 1");
+        // Saved as the sermon starts at 11:00, while its monk walks to the Sermon Spot.
+        Scene.Do("run 200");
+        for (int i = 0; i < 40 && !Object.FindObjectsOfType<AIManager>().Any(v => v.action == "Do Sermon"); i++) Scene.Do("run 0.5");
+        AIManager monk = Object.FindObjectsOfType<AIManager>().Single(v => v.action == "Do Sermon");
+        Vector3 spot = GameObject.Find("Church/Sermon Spot").transform.position;
+        Assert.True(Vector3.Distance(monk.transform.position, spot) > 1);
+        Util.SaveGame("Sermon");
+        Util.LoadGame("Sermon" + Util.SaveVersion());
+        Scene.Do("run 40");
+        monk = Object.FindObjectsOfType<AIManager>().Single(v => v.name == monk.name);
+        Assert.Equal("Do Sermon", monk.action);
+        Assert.Equal(spot, monk.transform.position);
+        Assert.Equal("Talking", monk.GetComponent<Animator>().pose);
+    }
+
+    [Fact]
     public void J21_PopupsShowOneAtATimeWorldTextsShowANewbornIsNamedAndTheLogbookIsKeptAcrossSaveAndLoad()
     {
         Scene.NewGame();
