@@ -859,24 +859,24 @@ public class Cart : MonoBehaviour
     agent.isStopped = true;
     beingWaylayed = true;
     
-    if(driver.GetComponent<CharacterBase>()) {
+    if(driver && driver.GetComponent<CharacterBase>()) {
       driver.GetComponent<CharacterBase>().PlayCharAnimation("Scared");
     }
 
     yield return new WaitForSeconds(20);
     
-    if(driver.GetComponent<CharacterBase>()) {
+    if(driver && driver.GetComponent<CharacterBase>()) {
       driver.GetComponent<CharacterBase>().ClearAnimations();
+    }
+
+    // Empty carts or ones whose agent was disabled meanwhile return home (which enables it), and are let go.
+    if(inventory.inventory.Count <= 0 || agent.enabled == false) {
+      GoHome();
     }
 
     if(agent.enabled == true) {
       agent.isStopped = false;
       beingWaylayed = false;
-    }
-
-    // Empty carts or ones whose agent was disabled meanwhile return home.
-    if(inventory.inventory.Count <= 0 || agent.enabled == false) {
-      GoHome();
     }
   }
 }
