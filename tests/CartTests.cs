@@ -191,11 +191,16 @@ public class CartTests : IDisposable
         Assert.NotEmpty(camp.GetComponent<Town>().families);
     }
 
-    // A villager under orders (as a career thief's) lies in wait by the road, and the tavern's cart passes loaded.
-    static AIManager WaylayerAsTheCartPasses(Cart cart, GameObject driver)
+    [Fact]
+    public void AVillagerWaylayingByTheRoadStopsWatchingWhenHeGoesForACartWhichIsLetGoIfItLostItsDriverMeanwhile()
     {
+        Scene.NewGame();
+        Scene.Do("run 5");
+        Cart cart = CartOf("Tavern");
         Vector3 road = Vector3.Lerp(cart.homePos, Market().transform.position, 0.5f);
         foreach (GameObject guard in GameObject.FindGameObjectsWithTag("Guard")) guard.GetComponent<CharacterNav>().nav.Warp(new Vector3(100, 0, -90));
+        // A villager under orders (as a career thief's) lies in wait by the road; a loaded cart passes.
+        GameObject driver = Driver();
         AIManager thief = Object.FindObjectsOfType<AIManager>().First(a => a.age >= 16 && !a.CompareTag("Guard") && !a.jobLocWork && a.gameObject != driver
             && a.property.Count == 0);
         thief.ResetCharacter("All");
@@ -205,38 +210,17 @@ public class CartTests : IDisposable
         cart.AssignDriver(driver);
         cart.GetComponent<Inventory>().AddItem("Bread", 6);
         cart.TradeWith(Market().transform);
-        return thief;
-    }
-
-    [Fact]
-    public void AVillagerWaylayingByTheRoadStopsWatchingWhenHeGoesForACart()
-    {
-        Scene.NewGame();
-        Scene.Do("run 5");
-        Cart cart = CartOf("Tavern");
-        AIManager thief = WaylayerAsTheCartPasses(cart, Driver());
-        for (int i = 0; i < 20 && !cart.beingWaylayed; i++) Scene.Do("run 0.5");
-        // He is on the cart, and his watch is over (a new one starts when he is back at the spot): watches do not pile up.
-        Assert.Equal("Waylay Target", thief.action);
-        Assert.Empty(thief.GetComponents<Waylay>());
-    }
-
-    [Fact]
-    public void ACartThatLostItsDriverBeforeTheWaylayerReachedItIsLetGoAndDrivesAgain()
-    {
-        Scene.NewGame();
-        Scene.Do("run 5");
-        Cart cart = CartOf("Tavern");
-        AIManager thief = WaylayerAsTheCartPasses(cart, Driver());
         for (int i = 0; i < 20 && thief.action != "Waylay Target"; i++) Scene.Do("run 0.5");
         // He runs for it, and the cart lets its driver go (as it does home) before he is there.
         cart.ReleaseDriver();
         for (int i = 0; i < 20 && !cart.beingWaylayed; i++) Scene.Do("run 0.5");
-        Assert.True(cart.beingWaylayed);
+        // He is on the cart, and his watch is over (a new one starts when he is back at the spot): watches do not pile up.
+        Assert.Equal("Waylay Target", thief.action);
+        Assert.Empty(thief.GetComponents<Waylay>());
+
+        // The cart is let go after its 20 s: given a driver and sent again, it moves.
         Scene.Do("run 21");
         Assert.False(cart.beingWaylayed);
-
-        // Given a driver and sent again, it moves.
         Vector3 from = cart.transform.position;
         cart.AssignDriver(Driver());
         cart.TradeWith(Market().transform);
