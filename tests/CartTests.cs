@@ -229,6 +229,33 @@ public class CartTests : IDisposable
     }
 
     [Fact]
+    public void AThiefSentToAshfordsWaylayBendRobsALoadedCartOnTheRoadToTheMarket()
+    {
+        Scene.NewGame("choose DayLength 1");
+        Engine.frameStep = 1;
+        Thieves thieves = GameObject.Find("Ashford").GetComponent<Thieves>();
+        Transform bend = thieves.waylayLocations.Single();
+        CharacterBase thief = null;
+        for (int i = 0; i < 120 && !thief; i++)
+        {
+            Scene.Do("run 5");
+            thief = thieves.thieves.Cast<Transform>().Select(t => t.GetComponent<CharacterBase>())
+                .FirstOrDefault(c => c.action == "Waylay" && c.jobLocation == bend && Vector3.Distance(c.transform.position, bend.position) < 1);
+        }
+        Assert.NotNull(thief);
+
+        // A loaded cart from the Flour Mill to the market passes the bend: he goes for it and takes its goods.
+        foreach (GameObject guard in GameObject.FindGameObjectsWithTag("Guard")) guard.GetComponent<CharacterNav>().nav.Warp(new Vector3(100, 0, -90));
+        Cart cart = CartOf("Flour Mill");
+        cart.AssignDriver(Driver());
+        cart.GetComponent<Inventory>().AddItem("Flour", 6);
+        cart.TradeWith(Market().transform);
+        for (int i = 0; i < 60 && cart.GetComponent<Inventory>().inventory.Count > 0; i++) Scene.Do("run 0.5");
+        Assert.True(cart.beingWaylayed);
+        Assert.Equal(6, thief.currentPack.GetComponent<Inventory>().CheckItemCount("Flour"));
+    }
+
+    [Fact]
     public void AWaylayerByTheRoadRobsALoadedCartThatPasses()
     {
         Scene.NewGame();
