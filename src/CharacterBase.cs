@@ -2552,6 +2552,8 @@ public class CharacterBase : MonoBehaviour
 
         // The house crib stays visible only while the mother still has a child aged 5 or under.
         house.transform.Find("Interior/Crib").gameObject.SetActive(children);
+        // Inactive, the child runs no more routines (no job hunt) in the frame before he is destroyed.
+        gameObject.SetActive(false);
         Destroy(gameObject);
     }
 

@@ -63,6 +63,30 @@ public class LifeTests : IDisposable
     }
 
     [Fact]
+    public void AChildWhoGrowsUpIsHiredNowhereInHisLastFrameAndTheNewAdultIsHiredAndSetsOff()
+    {
+        Scene.NewGame("choose DayLength 1");
+        RunUntil(() => GameObject.Find("Game").GetComponent<GameTime>().GetHour() == 9, 100);
+        AIManager child = Villagers().First(v => v.GetComponent<CustomCharacter>().resourseTag.Contains("Child"));
+        // The Farm has places free. He turns 16 at the year turn (GameTime) worn out, which has his next update put him
+        // to bed with a reset; that update comes in the frame (3 s) in which he grows up.
+        Work farm = GameObject.Find("Farm").GetComponent<Work>();
+        farm.employeeLimit += 10;
+        Scene.Do("run 0.1");
+        child.age = 16;
+        child.energy = 0;
+        Engine.frameStep = 3;
+        child.BecomeAdult();
+        Scene.Do("run 3");
+        Assert.DoesNotContain(farm.employees, e => !e);
+        AIManager adult = Villagers().Single(v => v.firstName == child.firstName && v.house.name == "Bunkhouse");
+        Vector3 start = adult.transform.position;
+        Scene.Do("run 15");
+        Assert.Same(farm.transform, adult.jobLocation);
+        Assert.True(Vector3.Distance(start, adult.transform.position) > 2);
+    }
+
+    [Fact]
     public void WhenHisWifeLiesDownWithHimTheHusbandKeepsToTheAct()
     {
         Scene.NewGame("choose DayLength 1");
