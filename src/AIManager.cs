@@ -2337,12 +2337,14 @@ public class AIManager : CharacterNav
             }
 
             // Half the market's firewood moves to the pit, rounded down; with 5 in stock, 2 move.
-            // Needs more than 1 in stock. The task then restarts at the seat, kept, to light the pit.
+            // Needs more than 1 in stock. The task then restarts at the seat, kept, to light the pit,
+            // a frame on, once this routine is the currentRoutine that the restart replaces.
             if(market.GetComponent<Inventory>().CheckItemCount("Firewood") > 1)
             {
                 _fire.GetComponent<Inventory>().AddItem("Firewood", market.GetComponent<Inventory>().CheckItemCount("Firewood") / 2, market.transform);
                 _fire.hasWood = true;
 
+                yield return null;
                 SetTask(action, true);
             }
 

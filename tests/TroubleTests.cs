@@ -178,9 +178,16 @@ public class TroubleTests : IDisposable
         Assert.False(pit.fireStarted);
 
         // A villager who picks the pit's seat to sit at (as BeHuman picks a "Social" spot) takes half the market's
-        // firewood to it and lights it; it burns a log every 35 s.
+        // firewood to it; reset on his way to light it (as a talk resets him), he leaves it unlit.
         market.AddItem("Firewood", 10);
         AIManager sitter = SitterAt(pit);
+        for (int i = 0; i < 120 && market.CheckItemCount("Firewood") == 10; i++) Scene.Do("run 1");
+        sitter.ResetCharacter("All");
+        Scene.Do("run 10");
+        Assert.False(pit.fireStarted);
+
+        // One who sits there again lights it with that firewood; it burns a log every 35 s.
+        sitter = SitterAt(pit);
         Transform seat = sitter.interaction;
         for (int i = 0; i < 120 && !pit.fireStarted; i++) Scene.Do("run 1");
         Assert.True(pit.fireStarted);
