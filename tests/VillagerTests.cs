@@ -85,13 +85,12 @@ public class VillagerTests
         foreach (Work w in works)
             Assert.All(w.employees, e => Assert.False(e.GetComponent<AIManager>().atWork || shift.Contains(e.GetComponent<AIManager>().action), e.name));
 
-        // At hour 23 an owner pays each worker of each of its workplaces the wage.
+        // At hour 23 an owner pays each worker of each of its workplaces the wage. (One with no spouse, with whom he would
+        // share his money, so that below it is his own update that finds it gone.)
         RunTo(22);
         CharacterBase owner = town.GetComponentsInChildren<Work>().Where(w => w.employees.Count > 0).Select(w => w.GetComponent<Building>().primaryOwner)
-            .Where(o => o && o.GetComponent<AIManager>()).Select(o => o.GetComponent<CharacterBase>()).First();
-        // Spouses share their money, so the couple pays for the workplaces of both.
-        List<Work> owned = town.GetComponentsInChildren<Work>().Where(w => w.GetComponent<Building>().primaryOwner == owner.gameObject
-            || (owner.spouse && w.GetComponent<Building>().primaryOwner == owner.spouse.gameObject)).ToList();
+            .Where(o => o && o.GetComponent<AIManager>()).Select(o => o.GetComponent<CharacterBase>()).First(o => !o.spouse);
+        List<Work> owned = town.GetComponentsInChildren<Work>().Where(w => w.GetComponent<Building>().primaryOwner == owner.gameObject).ToList();
         List<CharacterBase> staff = owned.SelectMany(w => w.employees).Select(e => e.GetComponent<CharacterBase>()).ToList();
         Assert.NotEmpty(staff);
         Dictionary<CharacterBase, int> before = null;
@@ -105,13 +104,13 @@ public class VillagerTests
         Assert.Equal(ownerBefore - owned.Sum(w => w.employees.Count * w.wage), owner.GetMoney());
         Assert.All(staff, e => Assert.True(e.GetMoney() >= before[e] + e.jobLocWork.wage, e.name));
 
-        // An owner out of money lets the staff go, puts all property up for sale and starts again with 800.
+        // An owner out of money (in debt, so that a sale at one of his shops meanwhile leaves him there) lets the staff go,
+        // puts all property up for sale and starts again with 800.
         List<Building> property = new List<Building>(owner.property);
-        List<Work> own = owned.Where(w => w.GetComponent<Building>().primaryOwner == owner.gameObject).ToList();
-        List<CharacterBase> ownStaff = own.SelectMany(w => w.employees).Select(e => e.GetComponent<CharacterBase>()).ToList();
-        owner.SetMoney(0);
+        List<CharacterBase> ownStaff = owned.SelectMany(w => w.employees).Select(e => e.GetComponent<CharacterBase>()).ToList();
+        owner.SetMoney(-100);
         Dictionary<CharacterBase, int> regard = ownStaff.ToDictionary(e => e, e => e.GetComponent<RelationshipManager>().GetRelationship(owner.gameObject));
-        for (int i = 0; i < 30 && owner.GetMoney() == 0; i++) Scene.Do("run 0.1");
+        for (int i = 0; i < 30 && owner.GetMoney() <= 0; i++) Scene.Do("run 0.1");
         Assert.Equal(800, owner.GetMoney());
         Assert.All(property, b => Assert.True(b.forSale || b.primaryOwner != owner.gameObject, b.name));
         // Each laid off thinks less of the owner, even one the owner's 800 has hired back at once.
