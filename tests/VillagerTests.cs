@@ -85,12 +85,14 @@ public class VillagerTests
         foreach (Work w in works)
             Assert.All(w.employees, e => Assert.False(e.GetComponent<AIManager>().atWork || shift.Contains(e.GetComponent<AIManager>().action), e.name));
 
-        // At hour 23 an owner pays each worker of each of its workplaces the wage. (One with no spouse, with whom he would
-        // share his money, so that below it is his own update that finds it gone.)
+        // At hour 23 an owner pays each worker of each of its workplaces the wage.
         RunTo(22);
-        CharacterBase owner = town.GetComponentsInChildren<Work>().Where(w => w.employees.Count > 0).Select(w => w.GetComponent<Building>().primaryOwner)
-            .Where(o => o && o.GetComponent<AIManager>()).Select(o => o.GetComponent<CharacterBase>()).First(o => !o.spouse);
-        List<Work> owned = town.GetComponentsInChildren<Work>().Where(w => w.GetComponent<Building>().primaryOwner == owner.gameObject).ToList();
+        IEnumerable<CharacterBase> owners = town.GetComponentsInChildren<Work>().Where(w => w.employees.Count > 0).Select(w => w.GetComponent<Building>().primaryOwner)
+            .Where(o => o && o.GetComponent<AIManager>()).Select(o => o.GetComponent<CharacterBase>());
+        CharacterBase owner = owners.First();
+        // Spouses share their money, so the couple pays for the workplaces of both.
+        List<Work> owned = town.GetComponentsInChildren<Work>().Where(w => w.GetComponent<Building>().primaryOwner == owner.gameObject
+            || (owner.spouse && w.GetComponent<Building>().primaryOwner == owner.spouse.gameObject)).ToList();
         List<CharacterBase> staff = owned.SelectMany(w => w.employees).Select(e => e.GetComponent<CharacterBase>()).ToList();
         Assert.NotEmpty(staff);
         Dictionary<CharacterBase, int> before = null;
@@ -104,10 +106,13 @@ public class VillagerTests
         Assert.Equal(ownerBefore - owned.Sum(w => w.employees.Count * w.wage), owner.GetMoney());
         Assert.All(staff, e => Assert.True(e.GetMoney() >= before[e] + e.jobLocWork.wage, e.name));
 
-        // An owner out of money (in debt, so that a sale at one of his shops meanwhile leaves him there) lets the staff go,
-        // puts all property up for sale and starts again with 800.
+        // An owner out of money lets the staff go, puts all property up for sale and starts again with 800. (One with no
+        // spouse, whose update could find their shared money gone first; in debt, so that a sale at his shop meanwhile
+        // leaves him there.)
+        owner = owners.First(o => !o.spouse);
         List<Building> property = new List<Building>(owner.property);
-        List<CharacterBase> ownStaff = owned.SelectMany(w => w.employees).Select(e => e.GetComponent<CharacterBase>()).ToList();
+        List<Work> own = town.GetComponentsInChildren<Work>().Where(w => w.GetComponent<Building>().primaryOwner == owner.gameObject).ToList();
+        List<CharacterBase> ownStaff = own.SelectMany(w => w.employees).Select(e => e.GetComponent<CharacterBase>()).ToList();
         owner.SetMoney(-100);
         Dictionary<CharacterBase, int> regard = ownStaff.ToDictionary(e => e, e => e.GetComponent<RelationshipManager>().GetRelationship(owner.gameObject));
         for (int i = 0; i < 30 && owner.GetMoney() <= 0; i++) Scene.Do("run 0.1");
