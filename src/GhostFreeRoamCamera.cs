@@ -338,7 +338,7 @@ public class GhostFreeRoamCamera : MonoBehaviour
 
                 // F enters first person only for the Player; the walker carries the camera and the
                 // body meshes are hidden so they do not block the view.
-                if (Input.GetKeyUp(KeyCode.F) && following.CompareTag("Player"))
+                if (Input.GetKeyUp(KeyCode.F) && following && following.CompareTag("Player"))
                 {
                     walker.SetActive(true);
                     firstPerson = true;
@@ -396,10 +396,13 @@ public class GhostFreeRoamCamera : MonoBehaviour
                 }
 
                 // The player and camera follow the walker each frame; 1.9 is eye height above its
-                // origin.
-                player.transform.position = walker.transform.position;
-                transform.position = walker.transform.position;
-                transform.position += new Vector3(0, 1.9f, 0);
+                // origin. Not in the frame that leaves, so the warp's offset stays.
+                else
+                {
+                    player.transform.position = walker.transform.position;
+                    transform.position = walker.transform.position;
+                    transform.position += new Vector3(0, 1.9f, 0);
+                }
             }
 
             if (Input.GetKeyDown(KeyCode.Tab))
@@ -506,7 +509,7 @@ public class GhostFreeRoamCamera : MonoBehaviour
             bool collision2 = false;
             bool collision3 = false;
 
-            if (Input.GetKey(KeyCode.W) || Input.GetKey(KeyCode.A) || Input.GetKey(KeyCode.D))
+            if (keyCode == forwardButton || keyCode == leftButton || keyCode == rightButton || keyCode == forwardButton2 || keyCode == leftButton2 || keyCode == rightButton2)
             {
                 if (Physics.Raycast(forward1, forward, 2, 1 << 19))
                 {
@@ -530,24 +533,28 @@ public class GhostFreeRoamCamera : MonoBehaviour
 
                 else if (collision1 == true && collision2 == false && collision3 == true)
                 {
-                    transform.Translate(transform.right);
+                    transform.Translate(transform.right, Space.World);
                 }
 
                 else if (collision1 == true && collision2 == true && collision3 == false)
                 {
-                    transform.Translate(-transform.right);
+                    transform.Translate(-transform.right, Space.World);
                 }
 
                 else if (collision1 == true && collision2 == false && collision3 == false)
                 {
-                    transform.Translate(transform.right);
+                    transform.Translate(transform.right, Space.World);
                 }
             }
 
-            // The flags are not reset before the backward probe, so hits from the forward probe
-            // carry into this test when A or D is held.
-            if (Input.GetKey(KeyCode.S) || Input.GetKey(KeyCode.A) || Input.GetKey(KeyCode.D))
+            // The flags are reset before the backward probe, so hits from the forward probe
+            // do not carry into this test when A or D is held.
+            if (keyCode == backwardButton || keyCode == leftButton || keyCode == rightButton || keyCode == backwardButton2 || keyCode == leftButton2 || keyCode == rightButton2)
             {
+                collision1 = false;
+                collision2 = false;
+                collision3 = false;
+
                 if (Physics.Raycast(forward1, -forward, 2, 1 << 19))
                 {
                     collision1 = true;
@@ -570,17 +577,17 @@ public class GhostFreeRoamCamera : MonoBehaviour
 
                 else if (collision1 == true && collision2 == false && collision3 == true)
                 {
-                    transform.Translate(transform.right);
+                    transform.Translate(transform.right, Space.World);
                 }
 
                 else if (collision1 == true && collision2 == true && collision3 == false)
                 {
-                    transform.Translate(-transform.right);
+                    transform.Translate(-transform.right, Space.World);
                 }
 
                 else if (collision1 == true && collision2 == false && collision3 == false)
                 {
-                    transform.Translate(transform.right);
+                    transform.Translate(transform.right, Space.World);
                 }
             }
         }

@@ -156,6 +156,8 @@ public class PlayerControlTests
         Scene.Do("key F", "run 0.5");
         Assert.False(GhostFreeRoamCamera.firstPerson);
         Assert.True(player.transform.Find("Body LOD_0").gameObject.activeSelf);
+        // Back out, the camera stands off to the player's side, not straight above him.
+        Assert.True(Vector2.Distance(new Vector2(cam.position.x, cam.position.z), new Vector2(player.transform.position.x, player.transform.position.z)) > 10);
 
         // Tab rises to the overview map with an icon group per building; Tab closes it and its icons go.
         Scene.Do("key Tab", "run 2");
