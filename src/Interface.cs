@@ -906,6 +906,16 @@ public class Interface : MonoBehaviour {
 					} else {
 						icon.transform.Find ("Item/Image").GetComponent<Image> ().enabled = false;
 					}
+				} else if (x < openIcons.Count) {
+					// A slot past the stored items is emptied, as the items it showed are gone.
+					GameObject icon = openIcons [x] as GameObject;
+					icon.transform.Find ("Detail/Text").GetComponent<Text> ().text = string.Empty;
+					icon.transform.Find ("Buy").GetComponent<Text> ().text = string.Empty;
+					icon.transform.Find ("Sell").GetComponent<Text> ().text = string.Empty;
+					icon.transform.Find ("Buy/Image").GetComponent<Image> ().enabled = false;
+					icon.transform.Find ("Sell/Image").GetComponent<Image> ().enabled = false;
+					icon.transform.Find ("Count").GetComponent<Text> ().text = string.Empty;
+					icon.transform.Find ("Item/Image").GetComponent<Image> ().enabled = false;
 				}
 				foreach (GameObject icon in openIcons) {
 					// Listeners are cleared before being added again on each pass, so one click
@@ -1184,7 +1194,9 @@ public class Interface : MonoBehaviour {
 									GameObject button = interfaceGO.transform.Find("Rooms/Room" + (room)).gameObject;
 									button.SetActive(true);
 									// room is a fresh string on each pass, so each button switches
-									// to its own room.
+									// to its own room; the buttons stay, so an earlier selection's
+									// listener is removed first.
+									button.GetComponent<Button>().onClick.RemoveAllListeners();
 									button.GetComponent<Button>().onClick.AddListener(delegate () {
 										_toDisplay.GetComponent<Building>().ChangeRoom(room);
 									});
@@ -1738,8 +1750,7 @@ public class Interface : MonoBehaviour {
 
 			if(i <= invLevel) {
 				upgrade.GetComponent<Image>().color = Color.green;
-			}
-			if(invLevel < maxInvLevel) {
+			} else if(invLevel < maxInvLevel) {
 				if (i > invLevel + 1 || player.GetMoney () < invCost) {
 					upgrade.GetComponent<Image> ().color = Color.red;
 				}
@@ -1781,8 +1792,7 @@ public class Interface : MonoBehaviour {
 				upgradeGUI.transform.Find("Sections/Workspace/Cost").GetComponent<Text>().text = "Next Level Cost: " + invCost.ToString();
 				if (i <= invLevel) {
 					upgrade.GetComponent<Image> ().color = Color.green;
-				}
-				if (invLevel < maxInvLevel) {
+				} else if (invLevel < maxInvLevel) {
 					if (i > invLevel + 1 || player.GetMoney () < invCost) {
 						upgrade.GetComponent<Image> ().color = Color.red;
 					}

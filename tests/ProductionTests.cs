@@ -124,6 +124,25 @@ public class ProductionTests : IDisposable
     }
 
     [Fact]
+    public void AnOpenMarketWindowEmptiesItsSlotsWhenTheMerchantCampMovesOn()
+    {
+        Scene.NewGame();
+        Scene.Do("run 5");
+        MerchantCamp camp = UnityEngine.Object.FindObjectsOfType<TradingPost>().First(t => t.travelingMerchant).allCamps[0];
+        camp.gameObject.SetActive(true);
+        Scene.Do("run 1");
+        Market market = camp.GetComponentInChildren<Market>();
+        Host.Click(market.gameObject);
+        Scene.Do("run 1", "click InventoryButton(Clone)", "run 1");
+        string item = market.GetComponent<Inventory>().inventory[0].itemName;
+        Assert.Contains("Text: " + item, Host.Show(GameObject.Find("GUI/Inventory(Clone)/Viewport/Content")));
+        // Its stock goes with it; the window's next pass shows no item left to pick up.
+        camp.CloseCamp();
+        Scene.Do("run 2.5");
+        Assert.DoesNotContain("Text: " + item, Host.Show(GameObject.Find("GUI/Inventory(Clone)/Viewport/Content")));
+    }
+
+    [Fact]
     public void MarketPricesFollowStockAndASoldOutItemCostsItsScarcityPrice()
     {
         Market market = Scene.NewGame().GetComponentInChildren<Market>();
