@@ -45,15 +45,15 @@ public class AIPlayerControl : MonoBehaviour
 					DoTask();
 				    Destroy (marker);
 			    }
+		    }
 			    
-			    // Right click, Escape or any open window cancels placement without running the
-			    // task.
-			    if(Input.GetMouseButtonUp(1) || Input.GetKeyDown(KeyCode.Escape) || gui.openWindow)
-			    {
-				    gui.noSelect = false;
-				    gui.OpenSelection(transform, false);
-				    Destroy(marker);
-			    }
+		    // Right click, Escape or any open window cancels placement without running the
+		    // task, wherever the cursor is.
+		    if(Input.GetMouseButtonUp(1) || Input.GetKeyDown(KeyCode.Escape) || gui.openWindow)
+		    {
+			    gui.noSelect = false;
+			    gui.OpenSelection(transform, false);
+			    Destroy(marker);
 		    }
 				
 	    }

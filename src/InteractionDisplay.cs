@@ -216,8 +216,8 @@ public class InteractionDisplay : AbstractHoverHandler
                     }
 
                     // Yell and Punch stay usable on busy characters doing one of the listed
-                    // actions, as long as the talk timeout has run out.
-                    if(player.talkTimeOut > 0 || (character.busy && character.action != "Entertain" && character.action != "Pickpocket" && character.action != "Beg" && character.action != "Break In" && character.action != "Patrol" && character.action != "Waylay"))
+                    // actions, but a career thief's thieving, as long as the talk timeout has run out.
+                    if(player.talkTimeOut > 0 || (character.busy && character.action != "Entertain" && character.action != "Pickpocket" && character.action != "Beg" && character.action != "Break In" && character.action != "Patrol" && character.action != "Waylay") || (character.busy && character.jobTitle == "Career Thief" && (character.action == "Break In" || character.action == "Pickpocket" || character.action == "Waylay")))
                     {
                         options[options.IndexOf(Resources.Load<GameObject>("GUI/Buttons/Action-Yell"))].GetComponent<Button>().interactable = false;
                         options[options.IndexOf(Resources.Load<GameObject>("GUI/Buttons/Action-Punch"))].GetComponent<Button>().interactable = false;

@@ -148,6 +148,11 @@ public class RadialMenu : AbstractHoverHandler
             float normalizedPivotX = dir.x.IsAlmost(0, BUTTON_RADIUS_MOD) ? 0.5f : dir.x < 0 ? 1 : 0;
             float normalizedPivotY = dir.y.IsAlmost(0, 0.2f) ? 0.5f : dir.y < 0 ? 1 : 0;
 
+            // The tooltip lies on the tooltip radius, its pivot on the side facing the centre.
+            RectTransform tooltip = rectForm.GetComponentInChildren<Text>().transform as RectTransform;
+            tooltip.pivot = new Vector2(normalizedPivotX, normalizedPivotY);
+            tooltip.position = Instance.ButtonsParent.TransformPoint(dir * tooltipRadius);
+
             rectForm.GetComponentInChildren<Text>().text = tooltipText;
             // The tooltip text takes the button's image colour.
             rectForm.GetComponentInChildren<Text>().color = rectForm.GetComponent<Image>().color;
