@@ -313,6 +313,7 @@ public class Production : MonoBehaviour
                 // Player-owned buildings just report that they cannot make the item.
                 if (!building.primaryOwner || (building.primaryOwner && !building.primaryOwner.CompareTag("Player")))
                 {
+                    otherMarket = false;
                     foreach (GameObject market in markets)
                     {
                         if (market.GetComponent<Inventory>().CheckItemCount(ingredient) > 0)
@@ -323,8 +324,8 @@ public class Production : MonoBehaviour
 
                     // Buys a multiple of the recipe amount scaled by the owner's money: x10 at
                     // 3000 or more, x5 at 1000 or more, otherwise x2. An ownerless building is
-                    // treated as having 1000, so for qty 2 it buys 10. otherMarket is never reset,
-                    // so later ingredients are also queued once one has been found elsewhere.
+                    // treated as having 1000, so for qty 2 it buys 10. Only an ingredient that some
+                    // market stocks is queued.
                     if (otherMarket)
                     {
                         InventoryItem item = new InventoryItem();
@@ -1023,8 +1024,8 @@ public class Production : MonoBehaviour
             }
         }
         
-        // Starts at 10000, so totals of 10000 or more never become the lowest price.
-        int lowestPrice = 10000;
+        // Starts above any total, so the lowest total is always one of the markets'.
+        int lowestPrice = int.MaxValue;
 
         foreach (int i in itemPriceGoingThere)
         {
