@@ -435,6 +435,13 @@ public class Inventory : MonoBehaviour
                 townBase = transform.parent.GetComponent<Town>();
                 marketPrice = GetComponent<Market>().GetMarketPrice(_item, false, _payBase, _addMarkupToBase);
 
+                // As below, the sale is capped to what the free slots can hold at full stacks, so
+                // the seller is paid only for the goods taken.
+                if (_quantity > maxStack * (maxInventory - inventory.Count))
+                {
+                    _quantity = maxStack * (maxInventory - inventory.Count);
+                }
+
                 if (_seller.GetComponent<CharacterBase>())
                 {
                     _seller.GetComponent<CharacterBase>().AddMoney(marketPrice * _quantity);
@@ -531,6 +538,10 @@ public class Inventory : MonoBehaviour
                     else if (_seller.GetComponent<Building>().primaryOwner && _seller.GetComponent<Building>().primaryOwner.GetComponent<CharacterBase>()) // Paying owner
                     {
                         _seller.GetComponent<Building>().primaryOwner.GetComponent<CharacterBase>().AddMoney(marketPrice * _quantity);
+                    }
+                    else if (_seller.GetComponent<Work>().employees.Count == 0) // Paying base, with no owner or employees
+                    {
+                        townBase.wealth += marketPrice * _quantity;
                     }
                     else
                     {
