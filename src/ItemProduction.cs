@@ -89,7 +89,7 @@ public class ItemProduction : MonoBehaviour
                         // that value instead of starting again from baseTime.
                         if (timeOverride > 0f){eta = timeOverride;}
                         else {eta = baseTime;}
-                        StartCoroutine(DoProduction());
+                        productionRoutine = StartCoroutine(DoProduction());
                     }
 
 
@@ -123,7 +123,7 @@ public class ItemProduction : MonoBehaviour
                                 CancelItem(); 
                             } 
                             // Add hides
-                            if (!production.inventory.AddItem("Hide", amount)) 
+                            else if (!production.inventory.AddItem("Hide", amount)) 
                             {
                                 if (!production.GetComponent<Building>().primaryOwner || (production.GetComponent<Building>().primaryOwner && !production.GetComponent<Building>().primaryOwner.CompareTag("Player"))) {production.LoadCart();}
 
@@ -133,15 +133,19 @@ public class ItemProduction : MonoBehaviour
                             {
                                 // The loop runs over a copy because matching held ingredients are
                                 // removed from heldItems while it is iterating.
+                                List<InventoryItem> toRelease = new List<InventoryItem>(cost);
                                 foreach (InventoryItem item1 in new List<InventoryItem>(production.heldItems))
                                 {
-                                    foreach (InventoryItem item2 in cost)
+                                    foreach (InventoryItem item2 in toRelease)
                                     {
-                                        // Held entries are matched by both name and quantity, so
-                                        // one cost line releases only the stock taken for it.
+                                        // Held entries are matched by both name and quantity, and
+                                        // each cost line releases one entry, so another job's equal
+                                        // entry stays held.
                                         if (item2.itemName == item1.itemName && item2.quantity == item1.quantity)
                                         {
                                             production.heldItems.Remove(item1);
+                                            toRelease.Remove(item2);
+                                            break;
                                         }
                                     }
                                 }
@@ -162,13 +166,16 @@ public class ItemProduction : MonoBehaviour
                             }
                             else 
                             {
+                                List<InventoryItem> toRelease = new List<InventoryItem>(cost);
                                 foreach (InventoryItem item1 in new List<InventoryItem>(production.heldItems))
                                 {
-                                    foreach (InventoryItem item2 in cost)
+                                    foreach (InventoryItem item2 in toRelease)
                                     {
                                         if (item2.itemName == item1.itemName && item2.quantity == item1.quantity)
                                         {
                                             production.heldItems.Remove(item1);
+                                            toRelease.Remove(item2);
+                                            break;
                                         }
                                     }
                                 }
@@ -213,8 +220,8 @@ public class ItemProduction : MonoBehaviour
     // Starts production of an item
     public void StartProduction(string _item, int _quantity, float _baseTime, int _workerCount, Transform _jobLoc, List<InventoryItem> _cost = null, float _timeOverride = 0f, string _workerName = "")
     {
-        // Stop previous production
-        StopAllCoroutines();
+        // Stop previous production (a running event modifier keeps its own timer)
+        if (productionRoutine != null) {StopCoroutine(productionRoutine);}
 
         // These references are taken from the parent here because StartProduction can run before
         // Start has set them.
@@ -296,6 +303,8 @@ public class ItemProduction : MonoBehaviour
                         }
                         else {CancelItem();} 
                     }
+                    // The check above has already cancelled (or paused) this job, so it takes no later ingredient.
+                    break;
                 }
                 else if (!Util.loading)
                 {
@@ -400,15 +409,19 @@ public class ItemProduction : MonoBehaviour
         if (item.Contains("Hide & Carcass")) {production.RemoveTempItems("Hide"); production.RemoveTempItems("Carcass");}
         else {production.RemoveTempItems(item);}
 
+        List<InventoryItem> toRelease = new List<InventoryItem>(cost);
         foreach (InventoryItem item1 in new List<InventoryItem>(production.heldItems))
         {
-            foreach (InventoryItem item2 in cost)
+            foreach (InventoryItem item2 in toRelease)
             {
                 if (item2.itemName == item1.itemName && item2.quantity == item1.quantity)
                 {
-                    // Ingredients held for this job are put back into the building's inventory.
+                    // Ingredients held for this job (one entry a cost line) are put back into the
+                    // building's inventory.
                     production.inventory.AddItem(item1.itemName, item1.quantity);
                     production.heldItems.Remove(item1);
+                    toRelease.Remove(item2);
+                    break;
                 }
             }
         }
