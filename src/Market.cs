@@ -46,7 +46,8 @@ public class Market : MonoBehaviour
         {
             calcPrice *= 1.15f;
         }
-        if (calcPrice <= 0)
+        // An item missing from the price table with no stock gives infinity times 0, which is NaN.
+        if (calcPrice <= 0 || float.IsNaN(calcPrice))
         {
             calcPrice = 0;
         }

@@ -69,11 +69,11 @@ public class ProductionEvents : MonoBehaviour
                 // Event files are read by line position: line 0 title, line 2 message, line 4
                 // results, line 6 chance, each as "Label: value" with the value after the first
                 // colon. A missing line or colon throws and ends the coroutine.
-                string eventTitle = eventText.Split('\n')[0].Split(':')[1];
-                string eventMessage = eventText.Split('\n')[2].Split(':')[1];
+                string eventTitle = eventText.Split('\n')[0].Split(new char[] {':'}, 2)[1];
+                string eventMessage = eventText.Split('\n')[2].Split(new char[] {':'}, 2)[1];
                 List <string> eventResults = new List<string>();
-                string eventResultsMessage = eventText.Split('\n')[4].Split(':')[1];
-                string eventChance = eventText.Split('\n')[6].Split(':')[1];
+                string eventResultsMessage = eventText.Split('\n')[4].Split(new char[] {':'}, 2)[1];
+                string eventChance = eventText.Split('\n')[6].Split(new char[] {':'}, 2)[1];
                 bool spawn = false;
 
                 eventChance = eventChance.Trim();
@@ -250,12 +250,13 @@ public class ProductionEvents : MonoBehaviour
                         }
                     }
 
+                    int joined = 0;
                     foreach(string interaction in eventResults)
                     {
                         // Joins the results with ", " between entries.
                         eventResultsMessage += interaction;
 
-                        if(eventResults.IndexOf(interaction) + 1 < eventResults.Count)
+                        if(++joined < eventResults.Count)
                         {
                             eventResultsMessage += ", ";
                         }

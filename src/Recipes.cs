@@ -38,9 +38,9 @@ public class Recipes : MonoBehaviour
     void Parserecipes()
     {
         ArrayList recipesLocal = new ArrayList();
-        // Each line must hold at least six '-' separated fields, or the parse throws; a blank
-        // trailing line counts as a row.
-        recipesLocal.AddRange(recipesRAW.text.Split('\n'));
+        // Each line must hold at least six '-' separated fields, or the parse throws; blank lines
+        // (as a trailing newline leaves) are skipped.
+        recipesLocal.AddRange(recipesRAW.text.Split(new char[] {'\n'}, System.StringSplitOptions.RemoveEmptyEntries));
         recipes = new string[recipesLocal.Count, 6];
 
         for (int cnt = 0; cnt < recipesLocal.Count; cnt++)
