@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -80,6 +81,21 @@ public class ProductionTests : IDisposable
     }
 
     [Fact]
+    public void AnEventModifierEndsAfterItsTimeThoughABatchIsDoneMeanwhile()
+    {
+        Production workshop = BuyStaffedWorkshop();
+        Scene.Do("run 110");
+        workshop.AddWorker(workshop.canProduce[0], workshop.work.employees[0]);
+        Scene.Do("run 30");
+        ItemProduction job = workshop.currentProduction.Single();
+        // As a production event does: faster for 60 s, in which the batch is finished and the next one begun.
+        job.ApplyEventMod(1.5f, 60);
+        Scene.Do("run 70");
+        Assert.True(workshop.inventory.CheckItemCount(workshop.canProduce[0]) > 0);
+        Assert.Equal(1f, job.eventMod);
+    }
+
+    [Fact]
     public void J11_AVillagerBuysAndSellsAtTheMarketWithMoneyMovingBothWays()
     {
         Town town = Scene.NewGame();
@@ -121,6 +137,58 @@ public class ProductionTests : IDisposable
         villager.GetComponent<Inventory>().BuyGoods(item, stock.CheckItemCount(item), market.transform);
         Scene.Do("run 0.1");
         Assert.DoesNotContain("Text: " + item, Host.Show(GameObject.Find("GUI/Inventory(Clone)/Viewport/Content")));
+    }
+
+    [Fact]
+    public void AStorehouseWithOneFreeSlotPaysOnlyForTheStackItTakes()
+    {
+        Town town = Scene.NewGame();
+        Scene.Do("run 5");
+        Inventory store = town.GetComponentsInChildren<Market>().First(m => m.CompareTag("Storehouse")).GetComponent<Inventory>();
+        while (store.inventory.Count < store.maxInventory - 1) store.AddItem("Wheat", store.maxStack);
+        CharacterBase villager = UnityEngine.Object.FindObjectsOfType<AIManager>().First(a => a.GetComponent<Inventory>().inventory.Count == 0);
+        Inventory bag = villager.GetComponent<Inventory>();
+        bag.AddItem("Wood", 20);
+        bag.AddItem("Wood", 20);
+        int money = villager.GetMoney(), price = store.GetComponent<Market>().GetMarketPrice("Wood"), wood = store.CheckItemCount("Wood");
+
+        // Delivered at once, 40 wood need two slots: the one free slot takes 20, and 20 are paid for.
+        store.BuyGoods("Wood", 40, villager.transform);
+        Assert.Equal(wood + 20, store.CheckItemCount("Wood"));
+        Assert.Equal(20, bag.CheckItemCount("Wood"));
+        Assert.Equal(money + 20 * price, villager.GetMoney());
+    }
+
+    [Fact]
+    public void ATavernWithNoOwnerOrStaffSellsAleAndTheTownIsPaid()
+    {
+        Town town = Scene.NewGame();
+        Scene.Do("run 5");
+        Work tavern = town.GetComponentsInChildren<Work>().First(w => w.CompareTag("Tavern"));
+        tavern.GetComponent<Building>().primaryOwner = null;
+        // Each let go (none hired in their place, as he looks for work).
+        foreach (GameObject e in tavern.employees.ToList()) { tavern.hiring = false; tavern.Fire(e); }
+        tavern.GetComponent<Inventory>().AddItem("Ale", 4);
+        CharacterBase villager = UnityEngine.Object.FindObjectsOfType<AIManager>().First(a => a.GetMoney() >= 100 && a.GetComponent<Inventory>().inventory.Count == 0);
+        int money = villager.GetMoney(), wealth = town.wealth;
+
+        // Bought to eat there, at Ale's base price (12).
+        villager.GetComponent<Inventory>().BuyGoods("Ale", 1, tavern.transform, null, true, false);
+        Assert.Equal(1, villager.GetComponent<Inventory>().CheckItemCount("Ale"));
+        Assert.Equal(money - 12, villager.GetMoney());
+        Assert.Equal(wealth + 12, town.wealth);
+    }
+
+    [Fact]
+    public void AWorkshopBuysSuppliesCostingOverTenThousandAtAMarket()
+    {
+        Town town = Scene.NewGame();
+        Scene.Do("run 5");
+        Production workshop = town.GetComponentsInChildren<Production>().First(p => p.name == "Bakehouse");
+        Market market = town.GetComponentInChildren<Market>();
+        List<InventoryItem> supplies = new List<InventoryItem> { new InventoryItem("Wheat", 2000), new InventoryItem("Barley", 2000) };
+        Assert.True(market.GetMarketPrice("Wheat", true) * 2000 + market.GetMarketPrice("Barley", true) * 2000 >= 10000);
+        Assert.NotNull(workshop.FindBestPrice(supplies, true));
     }
 
     [Fact]
