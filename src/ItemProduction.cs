@@ -89,7 +89,7 @@ public class ItemProduction : MonoBehaviour
                         // that value instead of starting again from baseTime.
                         if (timeOverride > 0f){eta = timeOverride;}
                         else {eta = baseTime;}
-                        productionRoutine = StartCoroutine(DoProduction());
+                        StartCoroutine(DoProduction());
                     }
 
 
@@ -220,8 +220,8 @@ public class ItemProduction : MonoBehaviour
     // Starts production of an item
     public void StartProduction(string _item, int _quantity, float _baseTime, int _workerCount, Transform _jobLoc, List<InventoryItem> _cost = null, float _timeOverride = 0f, string _workerName = "")
     {
-        // Stop previous production (a running event modifier keeps its own timer)
-        if (productionRoutine != null) {StopCoroutine(productionRoutine);}
+        // Stop previous production
+        StopAllCoroutines();
 
         // These references are taken from the parent here because StartProduction can run before
         // Start has set them.
@@ -367,8 +367,9 @@ public class ItemProduction : MonoBehaviour
     {
         eventMod = _amount;
         // Each call starts its own timer, so an earlier timer can reset eventMod to 1 before a
-        // later event has ended.
-        StartCoroutine(RemoveEventMod(_time));
+        // later event has ended. The timer runs on the building's ProductionEvents, as a new
+        // cycle's StartProduction stops every coroutine of this job.
+        transform.parent.GetComponent<ProductionEvents>().StartCoroutine(RemoveEventMod(_time));
     }
 
     IEnumerator RemoveEventMod(int _time)
