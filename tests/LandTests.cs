@@ -89,6 +89,28 @@ public class LandTests : IDisposable
     }
 
     [Fact]
+    public void APigJobWhoseCarcassesDoNotFitEndsWithoutAddingHides()
+    {
+        Work farm = StaffedFarm();
+        GameObject farmer = farm.employees.Single();
+        Inventory store = farm.GetComponent<Inventory>();
+        Scene.Do("click Farm/Corral", "run 1", "click ProduceSelect(Clone)", "choose GUI/Corral(Clone)/Dropdown 3", "click GUI/Corral(Clone)/Button", "run 1");
+        while (Clock().GetHour() < 9) Scene.Do("run 5");
+        farm.GetComponent<Production>().AddWorker("Pig Hide & Carcass", farmer);
+        Scene.Do("run 10");
+        Assert.NotNull(farm.GetComponentInChildren<ItemProduction>());
+
+        // 19 carcasses not yet collected and every other slot full: the batch's 2 carcasses do not fit, and the
+        // job ends there.
+        store.AddItem("Carcass", 19);
+        while (store.inventory.Count < store.maxInventory) store.AddItem("Wheat", store.maxStack);
+        Engine.frameStep = 0.5f;
+        for (int i = 0; i < 40 && farm.GetComponentInChildren<ItemProduction>(); i++) Scene.Do("run 10");
+        Assert.Null(farm.GetComponentInChildren<ItemProduction>());
+        Assert.Equal(0, store.CheckItemCount("Hide"));
+    }
+
+    [Fact]
     public void J14_ThePlayerBuysAFarmUpgradesItAndRepairsItWithMoneyMoving()
     {
         Scene.NewGame("choose DayLength 1", "choose StartMoney 3");
