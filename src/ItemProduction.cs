@@ -89,7 +89,9 @@ public class ItemProduction : MonoBehaviour
                         // that value instead of starting again from baseTime.
                         if (timeOverride > 0f){eta = timeOverride;}
                         else {eta = baseTime;}
-                        StartCoroutine(DoProduction());
+                        // A job resumed while its crop grew has a routine running already.
+                        if (productionRoutine != null) {StopCoroutine(productionRoutine);}
+                        productionRoutine = StartCoroutine(DoProduction());
                     }
 
 
