@@ -62,6 +62,28 @@ public class LandTests : IDisposable
     }
 
     [Fact]
+    public void AFieldJobResumedWhileItsCropGrowsIsWorkedAtItsOwnPaceOnceGrown()
+    {
+        Work farm = StaffedFarm();
+        Field field = farm.transform.Find("Field").GetComponent<Field>();
+        Scene.Do("click Farm/Field", "run 1", "click ProduceSelect(Clone)", "choose GUI/Field(Clone)/Dropdown 1", "click GUI/Field(Clone)/Button", "run 1");
+        while (Clock().GetHour() < 9) Scene.Do("run 5");
+        farm.GetComponent<Production>().AddWorker("Wheat", farm.employees.Single());
+        Scene.Do("run 30");
+        ItemProduction job = farm.GetComponentInChildren<ItemProduction>();
+
+        // Paused and resumed while the crop grows (as over a night), then the crop is grown: one second a tick.
+        job.PauseItem();
+        job.ResumeItem();
+        field.growth = 1;
+        Scene.Do("run 1");
+        Assert.Equal("Being Produced", job.productionState);
+        float left = job.timeLeft;
+        Scene.Do("run 10");
+        Assert.InRange(left - job.timeLeft, 5, 13);
+    }
+
+    [Fact]
     public void J13_ACorralIsRestockedWithTheAnimalsChosenWhichRoamAndFleeFromPeople()
     {
         StaffedFarm();
