@@ -62,6 +62,28 @@ public class LandTests : IDisposable
     }
 
     [Fact]
+    public void AFieldJobResumedWhileItsCropGrowsIsWorkedAtItsOwnPaceOnceGrown()
+    {
+        Work farm = StaffedFarm();
+        Field field = farm.transform.Find("Field").GetComponent<Field>();
+        Scene.Do("click Farm/Field", "run 1", "click ProduceSelect(Clone)", "choose GUI/Field(Clone)/Dropdown 1", "click GUI/Field(Clone)/Button", "run 1");
+        while (Clock().GetHour() < 9) Scene.Do("run 5");
+        farm.GetComponent<Production>().AddWorker("Wheat", farm.employees.Single());
+        Scene.Do("run 30");
+        ItemProduction job = farm.GetComponentInChildren<ItemProduction>();
+
+        // Paused and resumed while the crop grows (as over a night), then the crop is grown: one second a tick.
+        job.PauseItem();
+        job.ResumeItem();
+        field.growth = 1;
+        Scene.Do("run 1");
+        Assert.Equal("Being Produced", job.productionState);
+        float left = job.timeLeft;
+        Scene.Do("run 10");
+        Assert.InRange(left - job.timeLeft, 5, 13);
+    }
+
+    [Fact]
     public void J13_ACorralIsRestockedWithTheAnimalsChosenWhichRoamAndFleeFromPeople()
     {
         StaffedFarm();
@@ -86,6 +108,28 @@ public class LandTests : IDisposable
         Scene.Do("run 0.5");
         Assert.False(cow.GetComponent<SphereCollider>().enabled);
         Assert.Equal(cow.runSpeed, cow.GetComponent<UnityEngine.AI.NavMeshAgent>().speed);
+    }
+
+    [Fact]
+    public void APigJobWhoseCarcassesDoNotFitEndsWithoutAddingHides()
+    {
+        Work farm = StaffedFarm();
+        GameObject farmer = farm.employees.Single();
+        Inventory store = farm.GetComponent<Inventory>();
+        Scene.Do("click Farm/Corral", "run 1", "click ProduceSelect(Clone)", "choose GUI/Corral(Clone)/Dropdown 3", "click GUI/Corral(Clone)/Button", "run 1");
+        while (Clock().GetHour() < 9) Scene.Do("run 5");
+        farm.GetComponent<Production>().AddWorker("Pig Hide & Carcass", farmer);
+        Scene.Do("run 10");
+        Assert.NotNull(farm.GetComponentInChildren<ItemProduction>());
+
+        // 19 carcasses not yet collected and every other slot full: the batch's 2 carcasses do not fit, and the
+        // job ends there.
+        store.AddItem("Carcass", 19);
+        while (store.inventory.Count < store.maxInventory) store.AddItem("Wheat", store.maxStack);
+        Engine.frameStep = 0.5f;
+        for (int i = 0; i < 40 && farm.GetComponentInChildren<ItemProduction>(); i++) Scene.Do("run 10");
+        Assert.Null(farm.GetComponentInChildren<ItemProduction>());
+        Assert.Equal(0, store.CheckItemCount("Hide"));
     }
 
     [Fact]
