@@ -1086,7 +1086,8 @@ public class Building : MonoBehaviour
         //Subtract buyer's money, add to owner's money (if they exist)
         charBase.SubtractMoney(price);
 
-        if (primaryOwner)
+        // A city-owned building's owner is its town, which has no CharacterBase to pay.
+        if (primaryOwner && primaryOwner.GetComponent<CharacterBase>())
         {
             primaryOwner.GetComponent<CharacterBase>().AddMoney(price);
             primaryOwner.GetComponent<CharacterBase>().property.Remove(this);

@@ -24,7 +24,7 @@ public class Burnable : MonoBehaviour
     meshToBurn = GetComponent<MeshFilter>().sharedMesh;
     
     foreach (Material matchedShader in GetComponent<MeshRenderer>().sharedMaterials) {
-      shaders.Add(matchedShader.shader.name);
+      shaders.Add(matchedShader ? matchedShader.shader.name : string.Empty);
     }
   }
 }

@@ -94,7 +94,10 @@ public class CustomBuilding : MonoBehaviour
         rendererLOD0.materials = mats;
         // This is the same array as mats, not a copy.
         Material[] matsLOD = mats;
-        matsLOD[wallMatInt] = wallMaterialOptionsLOD[wallMaterial];
+        if (wallMaterial != -1 && wallMaterialOptionsLOD.Count > 0)
+        {
+            matsLOD[wallMatInt] = wallMaterialOptionsLOD[wallMaterial];
+        }
         if (rendererLOD1)
         {
             rendererLOD1.materials = mats;

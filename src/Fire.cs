@@ -38,8 +38,8 @@ public class Fire : MonoBehaviour {
             fire.transform.localPosition   = Vector3.zero;
             embers.transform.localPosition = Vector3.zero;
             light.transform.localPosition  = Vector3.zero;
-            fire.transform.localRotation   = new Quaternion(0, 0, 0, 0);
-            embers.transform.localRotation = new Quaternion(0, 0, 0, 0);
+            fire.transform.localRotation   = Quaternion.identity;
+            embers.transform.localRotation = Quaternion.identity;
 
             //Add to the list of active fires, active lights and active embers
             activeFires.Add(fire.GetComponent<ParticleSystem>());

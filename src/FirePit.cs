@@ -116,8 +116,8 @@ public class FirePit : MonoBehaviour {
 
     IEnumerator BurnWood() {
         yield return new WaitForSeconds(5);
-        // The loop ends when the fire goes out or the firewood runs out; either way hasWood is set
-        // false.
+        // The loop ends when the fire goes out or the firewood runs out; hasWood then tells whether
+        // any firewood is left.
         while (fireStarted == true && inventory.CheckItemCount("Firewood") > 0) {
             yield return new WaitForSeconds(40 - woodBurnRate);
             inventory.RemoveItem("Firewood", 1);
@@ -135,6 +135,6 @@ public class FirePit : MonoBehaviour {
                 }
             }
         }
-        hasWood = false;
+        hasWood = inventory.CheckItemCount("Firewood") > 0;
     }
 }

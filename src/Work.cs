@@ -86,11 +86,10 @@ public class Work : MonoBehaviour {
                 for (var i = 0; i < employees.Count; i++) {
                     var employee = employees[i];
 
-                    // A destroyed or non-character entry is dropped and the loop stops, so the
-                    // remaining employees are only sent to work on a later day.
+                    // A destroyed or non-character entry is dropped, and the next one takes its index.
                     if (!employee || !employee.GetComponent<CharacterBase>()) {
-                        employees.Remove(employee);
-                        break;
+                        employees.RemoveAt(i--);
+                        continue;
                     }
 
                     employee.GetComponent<AIManager>().GoToWork();
@@ -110,12 +109,11 @@ public class Work : MonoBehaviour {
 
             // Main call	
             if (!noWork) {
-                // A copy is walked, as a reset can hire or fire here; after a dropped entry the loop
-                // breaks, so employees after it are not reset this evening.
+                // A copy is walked, as a reset can hire or fire here; a dropped entry is skipped.
                 foreach (var employee in new List<GameObject>(employees)) {
                     if (!employee || !employee.GetComponent<CharacterBase>()) {
                         employees.Remove(employee);
-                        break;
+                        continue;
                     }
 
                     // Haulers are not reset, so a delivery in progress can finish after hours.
@@ -422,6 +420,9 @@ public class Work : MonoBehaviour {
     /// </summary>
     private void PayWages() {
         foreach (var employee in employees) {
+            // One destroyed since the end of work is left for the next start of work to drop.
+            if (!employee || !employee.GetComponent<CharacterBase>()) continue;
+
             employee.GetComponent<CharacterBase>().AddMoney(wage + wageMod);
 
             if (building && building.primaryOwner) {

@@ -123,6 +123,25 @@ public class VillagerTests
     }
 
     [Fact]
+    public void OneOfTheStaffGoneBeforeHour23LeavesTheOthersPaid()
+    {
+        Scene.NewGame("choose DayLength 1");
+        Work camp = GameObject.Find("Saxon Camp").GetComponent<Work>();
+        // A soldier is gone after the end of work: the rest are paid their wage at hour 23 all the same.
+        RunTo(22);
+        Object.Destroy(camp.employees[0]);
+        List<CharacterBase> rest = camp.employees.Skip(1).Select(e => e.GetComponent<CharacterBase>()).ToList();
+        Dictionary<CharacterBase, int> before = null;
+        while (Clock().GetHour() == 22)
+        {
+            before = rest.ToDictionary(e => e, e => e.GetMoney());
+            Scene.Do("run 0.1");
+        }
+        Assert.All(rest, e => Assert.True(e.GetMoney() >= before[e] + camp.wage, e.name));
+        Assert.True(camp.wagesPaid);
+    }
+
+    [Fact]
     public void AnOwnerWithUnder300TurnsAJobSeekerAway()
     {
         Town town = Scene.NewGame("choose DayLength 1");
