@@ -26,7 +26,8 @@ public class AssignSplatMap : MonoBehaviour
                 float height = terrainData.GetHeight(Mathf.RoundToInt(y_01 * terrainData.heightmapHeight), Mathf.RoundToInt(x_01 * terrainData.heightmapWidth));
                 Vector3 normal = terrainData.GetInterpolatedNormal(y_01, x_01);
                 float steepness = terrainData.GetSteepness(y_01, x_01);
-                float[] splatWeights = new float[terrainData.alphamapLayers];
+                // Four weights are worked out; a terrain with fewer layers keeps only its own.
+                float[] splatWeights = new float[Mathf.Max(4, terrainData.alphamapLayers)];
 
                 // Layer 0 gets a constant base so the sum is never zero and every point keeps some
                 // base texture.
@@ -38,7 +39,7 @@ public class AssignSplatMap : MonoBehaviour
 
                 // Normalising makes the weights sum to 1, e.g. 0.5, 1, 0.5, 0 becomes 0.25, 0.5,
                 // 0.25, 0.
-                float Weight = splatWeights.Sum();
+                float Weight = splatWeights.Take(terrainData.alphamapLayers).Sum();
                 for (int i = 0; i < terrainData.alphamapLayers; i++)
                 {
                     splatWeights[i] /= Weight;
