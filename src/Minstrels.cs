@@ -57,11 +57,9 @@ public class Minstrels : MonoBehaviour
                 if (!cBase.busy && cBase.action != "Entertain")
                 {
                     // Each idle minstrel has a 50% chance per hour to head to a random playing
-                    // spot.
-                    if (UnityEngine.Random.value <= 0.5)
+                    // spot; skipped entirely when no location qualifies.
+                    if (UnityEngine.Random.value <= 0.5 && playingLocations.Count > 0)
                     {
-                        // Requires at least one playing location; an empty list makes Random.Range
-                        // return 0 and the index fails.
                         cBase.jobLocation = playingLocations[UnityEngine.Random.Range(0, playingLocations.Count)];
                         cBase.ResetCharacter("ActionsOnly");
                         cBase.busy = true;

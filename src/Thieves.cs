@@ -45,8 +45,9 @@ public class Thieves : MonoBehaviour {
 					if(Random.value <= 0.5f){
 						float randomAction = Random.value;
 						// Pickpocket at 0.4 or below, break-in up to 0.8, waylay above that;
-						// break-in is used instead when no waylay spots exist.
-						if(randomAction <= 0.4f){
+						// break-in is used instead when no waylay spots exist, and nothing is
+						// done when no pickpocketing spot exists.
+						if(randomAction <= 0.4f && thievingLocations.Count > 0){
 							_action = "Pickpocket";
 							cBase.jobLocation = thievingLocations[Random.Range(0, thievingLocations.Count)];
 						}

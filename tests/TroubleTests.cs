@@ -1,5 +1,6 @@
 // J18 crime and law, J19 fire, J20 church: street workers, guards, fires, rain and the sermon bell.
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -88,6 +89,30 @@ public class TroubleTests : IDisposable
         bool out2 = false;
         for (int i = 0; i < 200 && Clock().GetHour() != 20; i++) { Scene.Do("run 3"); out2 |= workers.Any(w => street.Contains(w.action)); }
         Assert.True(out2);
+    }
+
+    [Fact]
+    public void WithNoMarketTavernOrSocialPlaceStandingStreetWorkersPickNoSpotThere()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        Dry();
+        StreetWorker(town, "Minstrel");
+        StreetWorker(town, "Thief");
+        Engine.frameStep = 1f;
+        RunTo(19);
+        for (int i = 0; i < 100 && int.Parse(Clock().GetMinute()) < 55; i++) Scene.Do("run 0.5");
+        // Fire has damaged every market, tavern and social place as the day's spots are gathered anew.
+        foreach (Building b in town.GetComponentsInChildren<Building>().Where(b => b.GetComponent<Market>() || b.CompareTag("Social") || b.CompareTag("Tavern"))) b.damagedState = 10;
+        RunTo(21);
+        Assert.Empty(town.GetComponent<Minstrels>().playingLocations);
+        Assert.Empty(town.GetComponent<Thieves>().thievingLocations);
+        // The next day's hours pick no spot from the empty lists (the pick threw and cut each hour's round short).
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try { RunTo(20); } finally { Console.SetOut(console); }
+        Assert.DoesNotMatch(@"get_Item[^\n]*\n\s*at Minstrels\.SendMinstrels", log.ToString());
+        Assert.DoesNotMatch(@"get_Item[^\n]*\n\s*at Thieves\.SendThieves", log.ToString());
     }
 
     [Fact]
