@@ -2111,7 +2111,7 @@ public class AIManager : CharacterNav
                         }
                         else
                         {
-                            inventory.RemoveItem(i.itemName, i.quantity);
+                            currentPack.GetComponent<Inventory>().RemoveItem(i.itemName, i.quantity);
                         }
                     }
                 }

@@ -199,7 +199,7 @@ public class Cart : MonoBehaviour
           returnTrip = false;
           
           // Reset animation on characters
-          if(driver.CompareTag("Character")) {
+          if(driver && driver.CompareTag("Character")) {
             driver.GetComponent<CharacterBase>().ClearAnimations();
           }
         }

@@ -23,14 +23,11 @@ public class Thief : MonoBehaviour {
         RaycastHit targetInfo;
         // Looks 2 units ahead for another character; anyone already in paid is skipped, so each
         // person is tried at most once.
-        if(Physics.Raycast(pickRay, transform.forward, out targetInfo, 2f) && targetInfo.transform != transform && !paid.Contains(targetInfo.transform) && targetInfo.transform.GetComponent<CharacterBase>()){
+        // Targets we like at 65 or more are left alone and not added to paid, so they are checked
+        // again on later frames; the turn below still runs.
+        if(Physics.Raycast(pickRay, transform.forward, out targetInfo, 2f) && targetInfo.transform != transform && !paid.Contains(targetInfo.transform) && targetInfo.transform.GetComponent<CharacterBase>()
+            && GetComponent<RelationshipManager>().GetRelationship(targetInfo.transform.gameObject) < 65){
             CharacterBase target = targetInfo.transform.GetComponent<CharacterBase>();
-            RelationshipManager relationshipManager = GetComponent<RelationshipManager>();
-            // Targets we like at 65 or more are left alone and not added to paid, so they are
-            // checked again on later frames.
-            if(relationshipManager.GetRelationship(target.gameObject) >= 65){
-                return;
-            }
             paid.Add(targetInfo.transform);
             // Half the time, and only against an idle, unarmed, unwatched, non-guard target
             // carrying more than 200.
