@@ -75,9 +75,9 @@ public class Minstrels : MonoBehaviour
                     }
                 }
             }
-            else
+            else if (cBase.jobTitle != "Minstrel")
             {
-                // Characters no longer minstrels, or unwell, are dropped from the list.
+                // Characters no longer minstrels are dropped from the list; unwell ones sit the hour out.
                 minstrels.Remove(cBase.transform);
             }
         }

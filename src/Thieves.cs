@@ -111,7 +111,8 @@ public class Thieves : MonoBehaviour {
 					}
 				}
 			}
-			else{
+			else if(cBase.jobTitle != "Thief"){
+				// Unwell thieves sit the hour out; only those no longer thieves leave the list.
 				thieves.Remove(thiefy.transform);
 			}
 		}

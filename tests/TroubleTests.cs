@@ -116,6 +116,25 @@ public class TroubleTests : IDisposable
     }
 
     [Fact]
+    public void AMinstrelAndAThiefWhoFallIllInTheirHoursGoOutAgainWhenWell()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        Dry();
+        AIManager minstrel = StreetWorker(town, "Minstrel"), thief = StreetWorker(town, "Thief");
+        Engine.frameStep = 1f;
+        RunTo(11);
+        // Ill for two hours of their working day, then well.
+        minstrel.health.ApplyAffliction(new Affliction(Affliction.afflictions.Mild_Illness, 70));
+        thief.health.ApplyAffliction(new Affliction(Affliction.afflictions.Mild_Illness, 70));
+        RunTo(14);
+        Assert.False(minstrel.health.unwell || thief.health.unwell);
+        string[] stealing = { "Pickpocket", "Break In", "Waylay" };
+        bool played = false, stole = false;
+        for (int i = 0; i < 200 && Clock().GetHour() < 20; i++) { Scene.Do("run 3"); played |= minstrel.action == "Entertain"; stole |= stealing.Contains(thief.action); }
+        Assert.True(played && stole);
+    }
+
+    [Fact]
     public void AVillagerWhoseFoeIsGoneSetsNoFire()
     {
         Town town = Scene.NewGame("choose DayLength 1");
