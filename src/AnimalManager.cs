@@ -78,10 +78,12 @@ public class AnimalManager : MonoBehaviour
 			NavMeshHit hit;
 		
 			NavMesh.SamplePosition (dest, out hit, roamRange, -1);
-			// A sampled stable point farther than 80 units is rejected and the cart's CartPos is
-			// used; both branches assume a Cart parent.
+			// A sampled stable point farther than 80 units is rejected and the CartPos of the
+			// cart's building, or of the mill, is used.
 			if(Vector3.Distance (hit.position, transform.position) < 80)
 				homePosition = hit.position;
+			else if(!GetComponentInParent <Cart>())
+				homePosition = GetComponentInParent <Mill>().transform.Find ("CartPos").position;
 			else if(animalType == "Sheep")
 				homePosition = GetComponentInParent <Cart>().building.transform.Find ("CartPos").position;
 			else

@@ -131,6 +131,8 @@ public class LandTests : IDisposable
         Scene.NewGame("choose DayLength 1", "choose StartMoney 3");
         Scene.Do("run 15");
         GameObject.FindWithTag("Player").GetComponent<Player>().SetMoney(50000);
+        // (No stable within 80 units of the mill.)
+        GameObject.FindWithTag("Stable").transform.position = new Vector3(0, 0, -300);
         string upgrade = "GUI/Upgrades(Clone)/Sections/Building/Scroll View/Viewport/Content/UpgradeBuilding(Clone)#";
         string[] buy = { "Flour Mill 1", "Mine 1", "House 3" };
         foreach (string b in buy)
@@ -150,6 +152,11 @@ public class LandTests : IDisposable
         Building house = GameObject.Find("House").GetComponent<Building>();
         Assert.Contains("Storage Cellar", house.activeUpgrades);
         Assert.Equal(5, house.GetComponent<Inventory>().maxInvLevel);
+        // With no stable near, the horse roams by the mill's CartPos.
+        Scene.Do("run 5");
+        Vector3 cartPos = mill.transform.Find("CartPos").position, horse = mill.transform.Find("Horse").position;
+        Assert.NotEqual(cartPos, horse);
+        Assert.InRange(Vector3.Distance(cartPos, horse), 0, 4);
     }
 
     [Fact]
