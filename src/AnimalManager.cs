@@ -106,7 +106,9 @@ public class AnimalManager : MonoBehaviour
 		
 		StartCoroutine (ChangePriority());
 		StartCoroutine (StaggeredUpdate());
-		DoAction("Roam");
+		// A follow restored by Load is kept.
+		if(!followTarget)
+			DoAction("Roam");
 		
 		if(GetComponentInParent <Building> () && GetComponent<Inventory> ())
 			homeBuilding = GetComponentInParent <Building> ();

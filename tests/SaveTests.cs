@@ -132,6 +132,25 @@ public class SaveTests
     }
 
     [Fact]
+    public void SheepSavedFollowingACharacterLoadFollowingHim()
+    {
+        Scene.NewGame();
+        Scene.Do("run 15");
+        GameObject.Find("Farm/Corral").GetComponent<Corral>().RePopulate("Sheep");
+        Scene.Do("run 1");
+        // As a herder's corral work has them follow him, from a few steps off.
+        Player player = GameObject.FindWithTag("Player").GetComponent<Player>();
+        player.nav.Warp(GameObject.Find("Farm/Corral").transform.position + new Vector3(10, 0, 0));
+        foreach (AnimalManager sheep in GameObject.Find("Farm/Corral").GetComponentsInChildren<AnimalManager>()) sheep.DoAction("Follow", player.transform);
+        Util.SaveGame("Herd");
+        Util.LoadGame("Herd" + Util.SaveVersion());
+        Scene.Do("run 3");
+        AnimalManager[] herd = GameObject.Find("Farm/Corral").GetComponentsInChildren<AnimalManager>();
+        Assert.NotEmpty(herd);
+        Assert.All(herd, sheep => Assert.Same(GameObject.FindWithTag("Player").transform, sheep.followTarget));
+    }
+
+    [Fact]
     public void J21_PopupsShowOneAtATimeWorldTextsShowANewbornIsNamedAndTheLogbookIsKeptAcrossSaveAndLoad()
     {
         Scene.NewGame();
