@@ -116,7 +116,7 @@ public class AnimalManager : MonoBehaviour
 	
 	/// <summary>
 	/// Every 20 to 60 seconds reshuffles avoidance priority and follow offset so followers do not
-	/// stack, and warps home if off the navmesh.
+	/// stack, and warps home if its agent is on but off the navmesh.
 	/// </summary>
 	public IEnumerator ChangePriority()
 	{
@@ -128,9 +128,9 @@ public class AnimalManager : MonoBehaviour
 			{
 				nav.avoidancePriority 	= Random.Range (1, 20);
 				followVariance 			= new Vector3 (Random.Range (-2.5f, 2.5f), 0, Random.Range (-2.5f, 2.5f));
-				nav.enabled = true;
 				
-				if(!nav.isOnNavMesh)
+				// A hauling or arrived animal keeps its agent off.
+				if(nav.enabled && !nav.isOnNavMesh)
 				{
 					nav.Warp (homePosition);
 					Debug.Log(name + " we're not on a navmesh - go home");
