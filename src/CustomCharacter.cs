@@ -285,7 +285,7 @@ public class CustomCharacter : MonoBehaviour
 				transform.Find("Hair LOD_0").GetComponent<SkinnedMeshRenderer>().material = hairMaterialOptions[hairMaterial];
 				transform.Find("Hair LOD_1").GetComponent<SkinnedMeshRenderer>().material = hairMaterialOptions[hairMaterial];
 				transform.Find("Hair LOD_2").GetComponent<SkinnedMeshRenderer>().material = hairMaterialOptions[hairMaterial];
-				transform.Find("Hair LOD_2").GetComponent<SkinnedMeshRenderer>().material = hairMaterialOptions[hairMaterial];
+				transform.Find("Hair LOD_3").GetComponent<SkinnedMeshRenderer>().material = hairMaterialOptions[hairMaterial];
 			}
         }
 
