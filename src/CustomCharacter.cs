@@ -299,9 +299,9 @@ public class CustomCharacter : MonoBehaviour
         // independently and assigned back at the end; editing a single element of .materials in
         // place would not reach the renderer.
         Material[] shareBodyMaterials = bodies[0].materials;
-        Material[] shareBodyMaterials1 = bodies[0].materials;
-        Material[] shareBodyMaterials2 = bodies[0].materials;
-        Material[] shareBodyMaterials3 = bodies[0].materials;
+        Material[] shareBodyMaterials1 = bodies[1].materials;
+        Material[] shareBodyMaterials2 = bodies[2].materials;
+        Material[] shareBodyMaterials3 = bodies[3].materials;
 
         if (beltMaterialOptions.Count > 0)
         {
@@ -434,9 +434,9 @@ public class CustomCharacter : MonoBehaviour
     public void ChangeComponent(string _currentComponent)
     {
         Material[] shareBodyMaterials = bodies[0].materials;
-        Material[] shareBodyMaterials1 = bodies[0].materials;
-        Material[] shareBodyMaterials2 = bodies[0].materials;
-        Material[] shareBodyMaterials3 = bodies[0].materials;
+        Material[] shareBodyMaterials1 = bodies[1].materials;
+        Material[] shareBodyMaterials2 = bodies[2].materials;
+        Material[] shareBodyMaterials3 = bodies[3].materials;
 
 
         if (_currentComponent == "Belt")
@@ -463,9 +463,9 @@ public class CustomCharacter : MonoBehaviour
             }
 
             shareBodyMaterials[LOD0MatIndex[0]] = bodyMaterialOptions[bodyMaterial];
-            shareBodyMaterials1[LOD0MatIndex[0]] = bodyMaterialOptions[bodyMaterial];
-            shareBodyMaterials2[LOD0MatIndex[0]] = bodyMaterialOptions[bodyMaterial];
-            shareBodyMaterials3[LOD0MatIndex[0]] = bodyMaterialOptions[bodyMaterial];
+            shareBodyMaterials1[LOD1MatIndex[0]] = bodyMaterialOptions[bodyMaterial];
+            shareBodyMaterials2[LOD2MatIndex[0]] = bodyMaterialOptions[bodyMaterial];
+            shareBodyMaterials3[LOD3MatIndex[0]] = bodyMaterialOptions[bodyMaterial];
 
             if (eyesMaterial >= eyesMaterialOptions.Count)
             {
@@ -486,9 +486,9 @@ public class CustomCharacter : MonoBehaviour
             }
 
             shareBodyMaterials[LOD0MatIndex[1]] = topMaterialOptions[topMaterial];
-            shareBodyMaterials1[LOD0MatIndex[1]] = topMaterialOptions[topMaterial];
-            shareBodyMaterials2[LOD0MatIndex[1]] = topMaterialOptions[topMaterial];
-            shareBodyMaterials3[LOD0MatIndex[1]] = topMaterialOptions[topMaterial];
+            shareBodyMaterials1[LOD1MatIndex[1]] = topMaterialOptions[topMaterial];
+            shareBodyMaterials2[LOD2MatIndex[1]] = topMaterialOptions[topMaterial];
+            shareBodyMaterials3[LOD3MatIndex[1]] = topMaterialOptions[topMaterial];
         }
 
         if (_currentComponent == "Bottom")
@@ -500,9 +500,9 @@ public class CustomCharacter : MonoBehaviour
             }
 
             shareBodyMaterials[LOD0MatIndex[2]] = bottomMaterialOptions[bottomMaterial];
-            shareBodyMaterials1[LOD0MatIndex[2]] = bottomMaterialOptions[bottomMaterial];
-            shareBodyMaterials2[LOD0MatIndex[2]] = bottomMaterialOptions[bottomMaterial];
-            shareBodyMaterials3[LOD0MatIndex[2]] = bottomMaterialOptions[bottomMaterial];
+            shareBodyMaterials1[LOD1MatIndex[2]] = bottomMaterialOptions[bottomMaterial];
+            shareBodyMaterials2[LOD2MatIndex[2]] = bottomMaterialOptions[bottomMaterial];
+            shareBodyMaterials3[LOD3MatIndex[2]] = bottomMaterialOptions[bottomMaterial];
         }
 
         if (_currentComponent == "Shoe")
@@ -514,9 +514,9 @@ public class CustomCharacter : MonoBehaviour
             }
 
             shareBodyMaterials[LOD0MatIndex[3]] = shoesMaterialOptions[shoesMaterial];
-            shareBodyMaterials1[LOD0MatIndex[3]] = shoesMaterialOptions[shoesMaterial];
-            shareBodyMaterials2[LOD0MatIndex[3]] = shoesMaterialOptions[shoesMaterial];
-            shareBodyMaterials3[LOD0MatIndex[3]] = shoesMaterialOptions[shoesMaterial];
+            shareBodyMaterials1[LOD1MatIndex[3]] = shoesMaterialOptions[shoesMaterial];
+            shareBodyMaterials2[LOD2MatIndex[3]] = shoesMaterialOptions[shoesMaterial];
+            shareBodyMaterials3[LOD3MatIndex[3]] = shoesMaterialOptions[shoesMaterial];
         }
 
         if (_currentComponent == "Hair")
