@@ -78,10 +78,12 @@ public class AnimalManager : MonoBehaviour
 			NavMeshHit hit;
 		
 			NavMesh.SamplePosition (dest, out hit, roamRange, -1);
-			// A sampled stable point farther than 80 units is rejected and the cart's CartPos is
-			// used; both branches assume a Cart parent.
+			// A sampled stable point farther than 80 units is rejected and the CartPos of the
+			// cart's building, or of the mill, is used.
 			if(Vector3.Distance (hit.position, transform.position) < 80)
 				homePosition = hit.position;
+			else if(!GetComponentInParent <Cart>())
+				homePosition = GetComponentInParent <Mill>().transform.Find ("CartPos").position;
 			else if(animalType == "Sheep")
 				homePosition = GetComponentInParent <Cart>().building.transform.Find ("CartPos").position;
 			else
@@ -104,7 +106,9 @@ public class AnimalManager : MonoBehaviour
 		
 		StartCoroutine (ChangePriority());
 		StartCoroutine (StaggeredUpdate());
-		DoAction("Roam");
+		// A follow restored by Load is kept.
+		if(!followTarget)
+			DoAction("Roam");
 		
 		if(GetComponentInParent <Building> () && GetComponent<Inventory> ())
 			homeBuilding = GetComponentInParent <Building> ();
@@ -112,7 +116,7 @@ public class AnimalManager : MonoBehaviour
 	
 	/// <summary>
 	/// Every 20 to 60 seconds reshuffles avoidance priority and follow offset so followers do not
-	/// stack, and warps home if off the navmesh.
+	/// stack, and warps home if its agent is on but off the navmesh.
 	/// </summary>
 	public IEnumerator ChangePriority()
 	{
@@ -124,9 +128,9 @@ public class AnimalManager : MonoBehaviour
 			{
 				nav.avoidancePriority 	= Random.Range (1, 20);
 				followVariance 			= new Vector3 (Random.Range (-2.5f, 2.5f), 0, Random.Range (-2.5f, 2.5f));
-				nav.enabled = true;
 				
-				if(!nav.isOnNavMesh)
+				// A hauling or arrived animal keeps its agent off.
+				if(nav.enabled && !nav.isOnNavMesh)
 				{
 					nav.Warp (homePosition);
 					Debug.Log(name + " we're not on a navmesh - go home");
