@@ -514,7 +514,10 @@ public class CharacterNav : CharacterBase
                     else
                     {
                         attempts++;
+                        int attempt = attempts;
                         NavigateTo(destinationVector, attempts, onArrival);
+                        // The retry starts a fresh check, which counts from zero; this one's count goes on.
+                        attempts = attempt;
                     }
                 }
                 else
@@ -524,6 +527,9 @@ public class CharacterNav : CharacterBase
                 }
             }            
         }
+
+        // Ended (its path lost or done), no stuck check runs for this path any more.
+        checkStuck = null;
     }
 
     public void Follow(Transform _toFollow)

@@ -201,4 +201,20 @@ public class PlayerControlTests
         Assert.Equal("Extinguish Fire", player.action);
         Assert.Equal("Bucket", player.currentToolRight.name);
     }
+
+    [Fact]
+    public void APlayerHeldInPlaceOnHisWayRetriesAndGivesUpAfterTheEighthTry()
+    {
+        Player player = NewGame();
+        Scene.Do("rclick 40 0 40", "run 1");
+        Assert.True(player.nav.hasPath);
+        // Something in his way holds him where he stands; each stuck check retries the walk, the eighth gives it up.
+        Vector3 held = player.transform.position;
+        for (int i = 0; i < 600 && player.nav.enabled; i++)
+        {
+            player.transform.position = held;
+            Scene.Do("run 0.1");
+        }
+        Assert.False(player.nav.enabled);
+    }
 }
