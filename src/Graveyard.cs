@@ -174,6 +174,8 @@ public class Graveyard : MonoBehaviour
                         // Links to the dead character are cut before it is destroyed so relatives
                         // do not keep references to it.
                         toBurn[0].family.familyMembers.Remove(toBurn[0]);
+                        if (toBurn[0].mother) { toBurn[0].mother.children.Remove(toBurn[0]); }
+                        if (toBurn[0].father) { toBurn[0].father.children.Remove(toBurn[0]); }
                         toBurn[0].spouse = null;
                         toBurn[0].mother = null;
                         toBurn[0].father = null;
@@ -191,7 +193,8 @@ public class Graveyard : MonoBehaviour
                             }
                         }
 
-                        Destroy(toBurn[0].gameObject);
+                        // The body lies on the pyre for its funeral until the pyre has burned down.
+                        Destroy(toBurn[0].gameObject, 70f);
                         toBurn.RemoveAt(0);
                         yield return new WaitForSeconds(10f);
                         graveDigger.GetComponent<CharacterBase>().ResetCharacter("All");

@@ -213,4 +213,25 @@ public class LifeTests : IDisposable
         RunUntil(() => !child, 20, "run 1");
         Assert.Equal("Bunkhouse", mother.children.Last().house.name);
     }
+
+    [Fact]
+    public void AChildBurnedOnThePyreIsMournedThereByHisParentsAndLeavesTheirChildren()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        Engine.frameStep = 0.5f;
+        AIManager child = Villagers().First(v => v.age < 16 && v.mother && v.mother.age < 45 && v.father && v.father.age < 45);
+        CharacterBase mother = child.mother;
+        child.GetComponent<Health>().health = 0;
+        Graveyard graveyard = town.GetComponentInChildren<Graveyard>();
+        RunUntil(() => graveyard.toBurn.Contains(child), 10);
+        // The pyre is built and the funeral called (after those who died before him): the body lies there until the
+        // pyre has burned down.
+        Engine.frameStep = 2;
+        RunUntil(() => !graveyard.toBurn.Contains(child), 500, "run 20");
+        Engine.frameStep = 0.5f;
+        Assert.DoesNotContain(child, mother.children);
+        RunUntil(() => mother.GetComponent<Animator>().pose.StartsWith("Crying"), 40, "run 1");
+        Assert.Same(child.transform, mother.interaction);
+        RunUntil(() => !child, 30);
+    }
 }
