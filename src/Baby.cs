@@ -34,7 +34,7 @@ public class Baby : CharacterBase
 			// The child is created and linked to its living parents before this object is destroyed
 			// (a baby born after its father's death has none); Destroy takes effect after the
 			// frame, so position is still valid for the notice.
-			GameObject child 										= family.CreateMember (firstName, gender, age, 500, house.GetComponent <Building> ());
+			GameObject child 										= family.CreateMember (firstName, gender, age, 500, house);
 			family.familyMembers.Remove (GetComponent <CharacterBase>());
 			foreach (CharacterBase parent in new CharacterBase[] { mother, father })
 			{

@@ -234,4 +234,20 @@ public class LifeTests : IDisposable
         Assert.Same(child.transform, mother.interaction);
         RunUntil(() => !child, 30);
     }
+
+    [Fact]
+    public void ABabyWithNoHouseGrowsIntoAChildKeptAtHisMothersHouse()
+    {
+        Scene.NewGame();
+        AIManager mother = Villagers().First(v => v.gender == "Female" && v.spouse && v.age < 45 && v.house);
+        mother.CreateChild(1);
+        Baby baby = mother.children.OfType<Baby>().Last();
+        baby.house = null;
+        baby.age = 6;
+        Scene.Do("run 1");
+        Assert.False(baby);
+        AIManager child = mother.children.OfType<AIManager>().Single(c => c.firstName == baby.firstName);
+        Scene.Do("run 1");
+        Assert.Same(mother.house, child.house);
+    }
 }
