@@ -1401,12 +1401,14 @@ public class CharacterBase : MonoBehaviour
         // reset below does not trigger a second death.
         kill = false;
         dead = true;
-        ResetCharacter("Actions Only");
 
+        // The cart is let go before the reset below clears the interaction that names it.
         if (interaction && interaction.CompareTag("Cart"))
         {
             interaction.GetComponent<Cart>().ReleaseDriver(true);
         }
+
+        ResetCharacter("Actions Only");
 
         Debug.Log(name + " has died");
 

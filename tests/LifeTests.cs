@@ -250,4 +250,21 @@ public class LifeTests : IDisposable
         Scene.Do("run 1");
         Assert.Same(mother.house, child.house);
     }
+
+    [Fact]
+    public void ACartsDriverWhoDiesLetsTheCartGo()
+    {
+        Scene.NewGame();
+        Scene.Do("run 5");
+        Cart cart = UnityEngine.Object.FindObjectsOfType<Cart>().First(c => c.building.name == "Tavern");
+        AIManager driver = Villagers().First(v => v.age >= 16 && v.age < 45);
+        cart.AssignDriver(driver.gameObject);
+        cart.TradeWith(GameObject.Find("Ashford Market").transform, true, new System.Collections.Generic.List<InventoryItem> { new InventoryItem("Barley", 4) });
+        Scene.Do("run 5");
+        driver.GetComponent<Health>().health = 0;
+        Scene.Do("run 1");
+        Assert.True(driver.dead);
+        Assert.Null(cart.driver);
+        Assert.False(cart.inUse);
+    }
 }
