@@ -363,10 +363,13 @@ public class CharacterBase : MonoBehaviour
         else if (_type == "Coat")
         {
             currentCoat = string.Empty;
-            transform.Find("Coat LOD_0").gameObject.SetActive(false);
-            transform.Find("Coat LOD_1").gameObject.SetActive(false);
-            transform.Find("Coat LOD_2").gameObject.SetActive(false);
-            transform.Find("Coat LOD_3").gameObject.SetActive(false);
+            if (transform.Find("Coat LOD_0"))
+            {
+                transform.Find("Coat LOD_0").gameObject.SetActive(false);
+                transform.Find("Coat LOD_1").gameObject.SetActive(false);
+                transform.Find("Coat LOD_2").gameObject.SetActive(false);
+                transform.Find("Coat LOD_3").gameObject.SetActive(false);
+            }
 
             health.Remove(new HealthBuff(HealthBuff.buffs.Warm));
 
@@ -1242,9 +1245,8 @@ public class CharacterBase : MonoBehaviour
                         Debug.Log("winter - we are equiping coat from our inventory");
                     }
 
-                    // Not an else branch, so when both the inventory and the house hold a coat,
-                    // two are removed and equipped in turn.
-                    if (house.GetComponent<Inventory>().CheckItemCount("Woollen Coat") > 0)
+                    // Only with none in the inventory is one taken from the house.
+                    else if (house.GetComponent<Inventory>().CheckItemCount("Woollen Coat") > 0)
                     {
                         EquipTool("Woollen Coat", "Coat");
                         house.GetComponent<Inventory>().RemoveItem("Woollen Coat", 1);

@@ -267,4 +267,20 @@ public class LifeTests : IDisposable
         Assert.Null(cart.driver);
         Assert.False(cart.inUse);
     }
+
+    [Fact]
+    public void InWinterAVillagerWithACoatInHisPackAndOneAtHomePutsOneOnAndLeavesTheOtherHome()
+    {
+        Scene.NewGame();
+        UnityEngine.Object.FindObjectOfType<DynamicWeather>().season = DynamicWeather.seasons.Winter;
+        AIManager villager = Villagers().First(v => v.age >= 16 && v.age < 45 && v.house && v.house.GetComponent<Inventory>());
+        Inventory home = villager.house.GetComponent<Inventory>();
+        int atHome = home.CheckItemCount("Woollen Coat");
+        villager.inventory.AddItem("Woollen Coat", 1);
+        home.AddItem("Woollen Coat", 1);
+        villager.ResetCharacter("ActionsOnly");
+        Assert.Equal("Woollen Coat", villager.currentCoat);
+        Assert.Equal(0, villager.inventory.CheckItemCount("Woollen Coat"));
+        Assert.Equal(atHome + 1, home.CheckItemCount("Woollen Coat"));
+    }
 }
