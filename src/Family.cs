@@ -234,8 +234,8 @@ public class Family : MonoBehaviour
         if (!_playerMember) { 
            
             // Adults with no base character get a random prefab from the poor or wealthy folder.
-            // With a base character, the prefab path is rebuilt from its name.
-            if (_age >= 16) {
+            // With a base character (a loaded adult or child), the prefab path is rebuilt from its name.
+            if (_age >= 16 || _baseChar != string.Empty) {
 
                 if (_baseChar == string.Empty)
                 {

@@ -177,7 +177,8 @@ public class Health : MonoBehaviour {
             yield return new WaitForSeconds(1);
             _affliction.duration -= 1;
         }
-        Remove(_affliction);
+        // One cured or cancelled before its time is gone; a new one of its kind is left alone.
+        if (appliedAfflictions.Contains(_affliction)) { Remove(_affliction); }
     }
 
     IEnumerator Countdown(HealthBuff _buff) {
@@ -185,7 +186,8 @@ public class Health : MonoBehaviour {
             yield return new WaitForSeconds(1);
             _buff.duration -= 1;
         }
-        Remove(_buff);
+        // One cured or cancelled before its time is gone; a new one of its kind is left alone.
+        if (appliedBuffs.Contains(_buff)) { Remove(_buff); }
     }
 
     IEnumerator Countdown(HealthDebuff _debuff) {
@@ -193,7 +195,8 @@ public class Health : MonoBehaviour {
             yield return new WaitForSeconds(1);
             _debuff.duration -= 1;
         }
-        Remove(_debuff);
+        // One cured or cancelled before its time is gone; a new one of its kind is left alone.
+        if (appliedDebuffs.Contains(_debuff)) { Remove(_debuff); }
     }
 
     IEnumerator IncreaseImmunity(HealthBuff _buff) {
