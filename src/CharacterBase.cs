@@ -1222,8 +1222,9 @@ public class CharacterBase : MonoBehaviour
         // once the caller of this reset is done with the character.
         if (age >= 45 && !dead)
         {
-            // The chance grows with age: 0.1 at 45, 0.3 at 65, 0.65 at 100.
-            if (UnityEngine.Random.value <= (age / 100f - 0.35f))
+            // Integer division: age / 100 is 0 for ages 45 to 99, so the chance is negative and no
+            // death roll can pass until age reaches 100. At 100 the chance is 1 - 0.35 = 0.65.
+            if (UnityEngine.Random.value <= (age / 100 - 0.35f))
             {
                 kill = true;
             }

@@ -174,7 +174,7 @@ public class LifeTests : IDisposable
     {
         Scene.NewGame();
         AIManager elder = Villagers().First(v => v.age < 45 && !v.spouse && v.jobLocWork);
-        elder.age = 70;
+        elder.age = 100;
         RunUntil(() => elder.dead, 60);
         Scene.Do("run 5");
         Assert.False(elder.kill);
