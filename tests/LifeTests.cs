@@ -213,4 +213,74 @@ public class LifeTests : IDisposable
         RunUntil(() => !child, 20, "run 1");
         Assert.Equal("Bunkhouse", mother.children.Last().house.name);
     }
+
+    [Fact]
+    public void AChildBurnedOnThePyreIsMournedThereByHisParentsAndLeavesTheirChildren()
+    {
+        Town town = Scene.NewGame("choose DayLength 1");
+        Engine.frameStep = 0.5f;
+        AIManager child = Villagers().First(v => v.age < 16 && v.mother && v.mother.age < 45 && v.father && v.father.age < 45);
+        CharacterBase mother = child.mother;
+        child.GetComponent<Health>().health = 0;
+        Graveyard graveyard = town.GetComponentInChildren<Graveyard>();
+        RunUntil(() => graveyard.toBurn.Contains(child), 10);
+        // The pyre is built and the funeral called (after those who died before him): the body lies there until the
+        // pyre has burned down.
+        Engine.frameStep = 2;
+        RunUntil(() => !graveyard.toBurn.Contains(child), 500, "run 20");
+        Engine.frameStep = 0.5f;
+        Assert.DoesNotContain(child, mother.children);
+        RunUntil(() => mother.GetComponent<Animator>().pose.StartsWith("Crying"), 40, "run 1");
+        Assert.Same(child.transform, mother.interaction);
+        RunUntil(() => !child, 30);
+    }
+
+    [Fact]
+    public void ABabyWithNoHouseGrowsIntoAChildKeptAtHisMothersHouse()
+    {
+        Scene.NewGame();
+        AIManager mother = Villagers().First(v => v.gender == "Female" && v.spouse && v.age < 45 && v.house);
+        mother.CreateChild(1);
+        Baby baby = mother.children.OfType<Baby>().Last();
+        baby.house = null;
+        baby.age = 6;
+        Scene.Do("run 1");
+        Assert.False(baby);
+        AIManager child = mother.children.OfType<AIManager>().Single(c => c.firstName == baby.firstName);
+        Scene.Do("run 1");
+        Assert.Same(mother.house, child.house);
+    }
+
+    [Fact]
+    public void ACartsDriverWhoDiesLetsTheCartGo()
+    {
+        Scene.NewGame();
+        Scene.Do("run 5");
+        Cart cart = UnityEngine.Object.FindObjectsOfType<Cart>().First(c => c.building.name == "Tavern");
+        AIManager driver = Villagers().First(v => v.age >= 16 && v.age < 45);
+        cart.AssignDriver(driver.gameObject);
+        cart.TradeWith(GameObject.Find("Ashford Market").transform, true, new System.Collections.Generic.List<InventoryItem> { new InventoryItem("Barley", 4) });
+        Scene.Do("run 5");
+        driver.GetComponent<Health>().health = 0;
+        Scene.Do("run 1");
+        Assert.True(driver.dead);
+        Assert.Null(cart.driver);
+        Assert.False(cart.inUse);
+    }
+
+    [Fact]
+    public void InWinterAVillagerWithACoatInHisPackAndOneAtHomePutsOneOnAndLeavesTheOtherHome()
+    {
+        Scene.NewGame();
+        UnityEngine.Object.FindObjectOfType<DynamicWeather>().season = DynamicWeather.seasons.Winter;
+        AIManager villager = Villagers().First(v => v.age >= 16 && v.age < 45 && v.house && v.house.GetComponent<Inventory>());
+        Inventory home = villager.house.GetComponent<Inventory>();
+        int atHome = home.CheckItemCount("Woollen Coat");
+        villager.inventory.AddItem("Woollen Coat", 1);
+        home.AddItem("Woollen Coat", 1);
+        villager.ResetCharacter("ActionsOnly");
+        Assert.Equal("Woollen Coat", villager.currentCoat);
+        Assert.Equal(0, villager.inventory.CheckItemCount("Woollen Coat"));
+        Assert.Equal(atHome + 1, home.CheckItemCount("Woollen Coat"));
+    }
 }
