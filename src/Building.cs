@@ -574,10 +574,10 @@ public class Building : MonoBehaviour
         // fireDamageMarks2 drives the slice amount.
         if (damagedState > 0)
         {
-            foreach (Burnable shader in GetComponentsInChildren<Burnable>())
+            foreach (Burnable burnable in GetComponentsInChildren<Burnable>())
             {
                 //Load fire shading
-                foreach (Material mat in shader.GetComponent<Renderer>().materials)
+                foreach (Material mat in burnable.GetComponent<Renderer>().materials)
                 {
                     if (_toLoad.fireDamageMarks > 0)
                     {
@@ -979,25 +979,25 @@ public class Building : MonoBehaviour
             // added, assuming no other child has one. The cutoff of 900 Hz muffles outside sound.
             transform.GetComponentInChildren<AudioLowPassFilter>().cutoffFrequency = 900;
 
-            Camera mainCamera = transform.Find("InternalCamera").GetComponent<Camera>();
+            Camera insideCamera = transform.Find("InternalCamera").GetComponent<Camera>();
 
             int aaSetting = PlayerPrefs.GetInt("AASetting");
 
             if (aaSetting == 0)
             {
-                mainCamera.GetComponent<UnityStandardAssets.CinematicEffects.AntiAliasing>().enabled = false;
+                insideCamera.GetComponent<UnityStandardAssets.CinematicEffects.AntiAliasing>().enabled = false;
             }
             else
             {
-                mainCamera.GetComponent<UnityStandardAssets.CinematicEffects.AntiAliasing>().enabled = true;
+                insideCamera.GetComponent<UnityStandardAssets.CinematicEffects.AntiAliasing>().enabled = true;
             }
 
-            gui.Loading(true, mainCamera);
+            gui.Loading(true, insideCamera);
 
             // The loading screen stays up for 1.5 s.
             yield return new WaitForSeconds(1.5f);
 
-            gui.Loading(false, mainCamera);
+            gui.Loading(false, insideCamera);
             GameObject.Find("Entry").GetComponent<AudioSource>().Play();
 
             if (GetComponent<MusicRequest>())
@@ -1330,13 +1330,13 @@ public class Building : MonoBehaviour
 
         if (GetComponentInChildren<Burnable>())
         {
-            foreach (Burnable shader in GetComponentsInChildren<Burnable>())
+            foreach (Burnable burnable in GetComponentsInChildren<Burnable>())
             {
-                for (int i = 0; i < shader.GetComponent<Renderer>().materials.Length; i++)
+                for (int i = 0; i < burnable.GetComponent<Renderer>().materials.Length; i++)
                 {
                     // Shaders are restored by index from Burnable.shaders, which must have one
                     // entry per material.
-                    shader.GetComponent<Renderer>().materials[i].shader = Shader.Find(shader.shaders[i]);
+                    burnable.GetComponent<Renderer>().materials[i].shader = Shader.Find(burnable.shaders[i]);
                 }
             }
         }
