@@ -1459,6 +1459,7 @@ public class Building : MonoBehaviour
         //Position orientation of new building
         newBuilding.transform.position = transform.position;
         newBuilding.transform.rotation = transform.rotation;
+        // The building site was destroyed above, so this reposition has no effect.
         buildingSite.transform.position = new Vector3(transform.position.x, transform.position.y + 2f, transform.position.z);
 
         //Set new building story within old building
@@ -1480,7 +1481,6 @@ public class Building : MonoBehaviour
 
         newBuild.forSale = forSale;
 
-        // The building site was destroyed above, so this reposition has no effect.
         tag = "DestroyedBuilding";
         name = "DestroyedBuilding";
 
