@@ -95,13 +95,13 @@ public class Town : MonoBehaviour {
         }
         return total;
     }
-    void CreateFamily(string fNname, int wealth, bool startWealthy = false, bool _player = false){
+    void CreateFamily(string familyName, int wealth, bool startWealthy = false, bool _player = false){
         GameObject family = Instantiate(Resources.Load("BASE/Family")) as GameObject;
         family.transform.parent = transform.Find("Families").transform;
         family.transform.localPosition = new Vector3(0, 0, 0);
-        family.transform.name = fNname;
+        family.transform.name = familyName;
         Family f = family.GetComponent<Family>();
-        f.familyName = fNname;
+        f.familyName = familyName;
         f.startWealth = wealth;
         f.startWealthy = startWealthy;
         f.playerFamily = _player;
@@ -132,24 +132,24 @@ public class Town : MonoBehaviour {
                     }
                 }
             }
-            Building bigHouse = null;
+            Building newHouse = null;
             // These institutional names get no home.
-            if(fNname != "Church" && fNname != "Town Watch" && fNname != "Saxon Army"){
+            if(familyName != "Church" && familyName != "Town Watch" && familyName != "Saxon Army"){
                 // Families with 1000 or more take a medium house when one is free.
                 if(wealth >= 1000 && medhouses.Count > 0){
-                    bigHouse = medhouses[Random.Range(0, medhouses.Count)];
-                    medhouses.Remove(bigHouse);
+                    newHouse = medhouses[Random.Range(0, medhouses.Count)];
+                    medhouses.Remove(newHouse);
                 }
                 // Poorer families take a cheap house; richer ones fall back to cheap only once no
                 // medium house is left.
-                if((wealth < 1000 && cheaphouses.Count > 0) || (!bigHouse && cheaphouses.Count > 0 && medhouses.Count == 0)){
-                    bigHouse = cheaphouses[Random.Range(0, cheaphouses.Count)];
-                    cheaphouses.Remove(bigHouse);
+                if((wealth < 1000 && cheaphouses.Count > 0) || (!newHouse && cheaphouses.Count > 0 && medhouses.Count == 0)){
+                    newHouse = cheaphouses[Random.Range(0, cheaphouses.Count)];
+                    cheaphouses.Remove(newHouse);
                 }
-                if(bigHouse){
-                    f.familyHome = bigHouse;
-                    bigHouse.family = family;
-                    bigHouse.forSale = false;
+                if(newHouse){
+                    f.familyHome = newHouse;
+                    newHouse.family = family;
+                    newHouse.forSale = false;
                 }
             }
         }
@@ -234,8 +234,8 @@ public class Town : MonoBehaviour {
         wealth = ES2.Load<int>(_toLoad + townName + "_Wealth");
         townTitle = ES2.Load<string>(_toLoad + townName + "_TownTitle");
         playerStart = ES2.Load<bool>(_toLoad + townName + "_PlayerStart");
-        List<Family> unloadedFamilies = ES2.LoadList<Family>(_toLoad + townName + "_Families");
-        foreach(Family _family in new ArrayList(unloadedFamilies)){
+        List<Family> savedFamilies = ES2.LoadList<Family>(_toLoad + townName + "_Families");
+        foreach(Family _family in new ArrayList(savedFamilies)){
             // Families are recreated through CreateFamily from their saved start values, with
             // names passed through RandomName in Load mode.
             CreateFamily(util.RandomName("Load", _family.familyName), _family.startWealth, _family.startWealthy, _family.playerFamily);
