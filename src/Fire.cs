@@ -18,7 +18,7 @@ public class Fire : MonoBehaviour {
     // Use this for initialization
     void Start() {
         // Every Burnable under this object burns together as one fire.
-        burnable.AddRange(GetComponentsInChildren<Burnable>() as Burnable[]);
+        burnable.AddRange(GetComponentsInChildren<Burnable>());
 
         if (burnable.Count == 0) {
             // With nothing to burn the component removes itself.
@@ -235,13 +235,13 @@ public class Fire : MonoBehaviour {
 
     void DestroyFire() {
         //Destroy fire particles
-        foreach (ParticleSystem fires in activeFires) {
-            Destroy(fires.gameObject);
+        foreach (ParticleSystem fire in activeFires) {
+            Destroy(fire.gameObject);
         }
 
         //Destroy each light
-        foreach (Light lights in activeLights) {
-            Destroy(lights.gameObject);
+        foreach (Light light in activeLights) {
+            Destroy(light.gameObject);
         }
 
         //Destroy each embers
