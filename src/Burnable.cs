@@ -23,8 +23,8 @@ public class Burnable : MonoBehaviour
     shaders.Clear();
     meshToBurn = GetComponent<MeshFilter>().sharedMesh;
     
-    foreach (Material matchedShader in GetComponent<MeshRenderer>().sharedMaterials) {
-      shaders.Add(matchedShader ? matchedShader.shader.name : string.Empty);
+    foreach (Material material in GetComponent<MeshRenderer>().sharedMaterials) {
+      shaders.Add(material ? material.shader.name : string.Empty);
     }
   }
 }
