@@ -125,12 +125,12 @@ public class FirePit : MonoBehaviour {
             // At one log left, it takes half of the Market inventory's firewood from the same
             // parent.
             if (inventory.CheckItemCount("Firewood") == 1) {
-                Inventory barrackInv = null;
+                Inventory marketInv = null;
                 if (transform.parent.GetComponentInChildren<Market>()) {
-                    barrackInv = transform.parent.GetComponentInChildren<Market>().GetComponent<Inventory>();
+                    marketInv = transform.parent.GetComponentInChildren<Market>().GetComponent<Inventory>();
 
-                    if (barrackInv.CheckItemCount("Firewood") > 1) {
-                        inventory.AddItem("Firewood", barrackInv.CheckItemCount("Firewood") / 2, barrackInv.transform);
+                    if (marketInv.CheckItemCount("Firewood") > 1) {
+                        inventory.AddItem("Firewood", marketInv.CheckItemCount("Firewood") / 2, marketInv.transform);
                     }
                 }
             }
