@@ -12,7 +12,7 @@ public class ToolHit : MonoBehaviour {
         if(tagToHit.Contains(hit.transform.tag) && !toolHit){
             GetComponent<AudioSource>().Play();
 			StartCoroutine(ResetHit());
-            newParticle = Instantiate(particleBurst, GetComponent<BoxCollider>().bounds.center, Quaternion.identity) as GameObject;
+            newParticle = Instantiate(particleBurst, GetComponent<BoxCollider>().bounds.center, Quaternion.identity);
             toolHit = true;
 		}
     }
