@@ -19,8 +19,8 @@ public class AssignSplatMap : MonoBehaviour
         {
             for (int x = 0; x < terrainData.alphamapWidth; x++)
             {
-                float y_01 = (float)y / (float)terrainData.alphamapHeight;
-                float x_01 = (float)x / (float)terrainData.alphamapWidth;
+                float y_01 = (float)y / terrainData.alphamapHeight;
+                float x_01 = (float)x / terrainData.alphamapWidth;
                 // Alphamap coordinates are scaled to heightmap samples; y and x are passed in
                 // swapped order relative to their names.
                 float height = terrainData.GetHeight(Mathf.RoundToInt(y_01 * terrainData.heightmapHeight), Mathf.RoundToInt(x_01 * terrainData.heightmapWidth));
@@ -39,10 +39,10 @@ public class AssignSplatMap : MonoBehaviour
 
                 // Normalising makes the weights sum to 1, e.g. 0.5, 1, 0.5, 0 becomes 0.25, 0.5,
                 // 0.25, 0.
-                float Weight = splatWeights.Take(terrainData.alphamapLayers).Sum();
+                float weight = splatWeights.Take(terrainData.alphamapLayers).Sum();
                 for (int i = 0; i < terrainData.alphamapLayers; i++)
                 {
-                    splatWeights[i] /= Weight;
+                    splatWeights[i] /= weight;
                     splatmapData[x, y, i] = splatWeights[i];
                 }
             }
