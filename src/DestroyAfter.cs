@@ -7,15 +7,14 @@ public class DestroyAfter : MonoBehaviour
     public int secondsToWait = 5;
     private void Start()
     {
-        StartCoroutine(Destroy());
+        StartCoroutine(WaitThenDestroy());
     }
 
-    IEnumerator Destroy()
+    IEnumerator WaitThenDestroy()
     {
         // Timer starts from Start, so counting begins on the object's first enabled frame.
         yield return new WaitForSeconds(secondsToWait);
-        // Overload with a GameObject argument, not this coroutine; removes the whole object, not
-        // just this component.
+        // Removes the whole object, not just this component.
         Destroy(gameObject);
     }
 }
