@@ -2,13 +2,10 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace Gaia.FullSerializer {
     /// <summary>
-    /// Names a plural enum that is not used as a flags enum.
+    /// Controls which members are serialized.
     /// </summary>
     [SuppressMessage("Microsoft.Naming", "CA1717:OnlyFlagsEnumsShouldHavePluralNames")]
     public enum fsMemberSerialization {
-        /// <summary>
-        /// Controls which members are serialized.
-        /// </summary>
         OptIn, OptOut, Default
     }
 }
