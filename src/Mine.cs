@@ -42,22 +42,22 @@ public class Mine : MonoBehaviour
     /// </summary>
     public void HighlightResources()
     {
-        foreach (GameObject i in iron)
+        foreach (GameObject deposit in iron)
         {
             // Reading material makes a per-object copy, so only this deposit changes.
-            i.GetComponent<MeshRenderer>().material.shader = Shader.Find("Self-Illumin/Outlined Diffuse");
+            deposit.GetComponent<MeshRenderer>().material.shader = Shader.Find("Self-Illumin/Outlined Diffuse");
         }
-        foreach (GameObject i in silver)
+        foreach (GameObject deposit in silver)
         {
-            i.GetComponent<MeshRenderer>().material.shader = Shader.Find("Self-Illumin/Outlined Diffuse");
+            deposit.GetComponent<MeshRenderer>().material.shader = Shader.Find("Self-Illumin/Outlined Diffuse");
         }
-        foreach (GameObject i in gold)
+        foreach (GameObject deposit in gold)
         {
-            i.GetComponent<MeshRenderer>().material.shader = Shader.Find("Self-Illumin/Outlined Diffuse");
+            deposit.GetComponent<MeshRenderer>().material.shader = Shader.Find("Self-Illumin/Outlined Diffuse");
         }
-        foreach (GameObject i in gems)
+        foreach (GameObject deposit in gems)
         {
-            i.GetComponent<MeshRenderer>().material.shader = Shader.Find("Self-Illumin/Outlined Diffuse");
+            deposit.GetComponent<MeshRenderer>().material.shader = Shader.Find("Self-Illumin/Outlined Diffuse");
         }
     }
 
@@ -66,21 +66,21 @@ public class Mine : MonoBehaviour
     /// </summary>
     public void UnHighlightResources()
     {
-        foreach (GameObject i in iron)
+        foreach (GameObject deposit in iron)
         {
-            i.GetComponent<MeshRenderer>().material.shader = Shader.Find("Lux Standard (Metallic setup)");
+            deposit.GetComponent<MeshRenderer>().material.shader = Shader.Find("Lux Standard (Metallic setup)");
         }
-        foreach (GameObject i in silver)
+        foreach (GameObject deposit in silver)
         {
-            i.GetComponent<MeshRenderer>().material.shader = Shader.Find("Lux Standard (Metallic setup)");
+            deposit.GetComponent<MeshRenderer>().material.shader = Shader.Find("Lux Standard (Metallic setup)");
         }
-        foreach (GameObject i in gold)
+        foreach (GameObject deposit in gold)
         {
-            i.GetComponent<MeshRenderer>().material.shader = Shader.Find("Lux Standard (Metallic setup)");
+            deposit.GetComponent<MeshRenderer>().material.shader = Shader.Find("Lux Standard (Metallic setup)");
         }
-        foreach (GameObject i in gems)
+        foreach (GameObject deposit in gems)
         {
-            i.GetComponent<MeshRenderer>().material.shader = Shader.Find("Lux Standard (Metallic setup)");
+            deposit.GetComponent<MeshRenderer>().material.shader = Shader.Find("Lux Standard (Metallic setup)");
         }
     }
 
@@ -93,33 +93,33 @@ public class Mine : MonoBehaviour
         silver.Clear();
         gold.Clear();
         gems.Clear();
-        foreach (GameObject i in FindObjectOfType<LandResources>().iron)
+        foreach (GameObject deposit in FindObjectOfType<LandResources>().iron)
         {
             // Distance is measured in 3D, so height differences count toward the range.
-            if (Vector3.Distance(transform.position, i.transform.position) <= miningRange)
+            if (Vector3.Distance(transform.position, deposit.transform.position) <= miningRange)
             {
-                iron.Add(i);
+                iron.Add(deposit);
             }
         }
-        foreach (GameObject i in FindObjectOfType<LandResources>().silver)
+        foreach (GameObject deposit in FindObjectOfType<LandResources>().silver)
         {
-            if (Vector3.Distance(transform.position, i.transform.position) <= miningRange)
+            if (Vector3.Distance(transform.position, deposit.transform.position) <= miningRange)
             {
-                silver.Add(i);
+                silver.Add(deposit);
             }
         }
-        foreach (GameObject i in FindObjectOfType<LandResources>().gold)
+        foreach (GameObject deposit in FindObjectOfType<LandResources>().gold)
         {
-            if (Vector3.Distance(transform.position, i.transform.position) <= miningRange)
+            if (Vector3.Distance(transform.position, deposit.transform.position) <= miningRange)
             {
-                gold.Add(i);
+                gold.Add(deposit);
             }
         }
-        foreach (GameObject i in FindObjectOfType<LandResources>().gems)
+        foreach (GameObject deposit in FindObjectOfType<LandResources>().gems)
         {
-            if (Vector3.Distance(transform.position, i.transform.position) <= miningRange)
+            if (Vector3.Distance(transform.position, deposit.transform.position) <= miningRange)
             {
-                gems.Add(i);
+                gems.Add(deposit);
             }
         }
     }
