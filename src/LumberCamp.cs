@@ -22,15 +22,15 @@ public class LumberCamp : MonoBehaviour
     {
         if (treePositions.Count > 0)
         {
-            GameObject newTree = new GameObject();
-            newTree.name = "Tree Marker";
-            newTree.transform.parent = transform;
-            treeMarkers.Add(newTree);
+            GameObject treeMarker = new GameObject();
+            treeMarker.name = "Tree Marker";
+            treeMarker.transform.parent = transform;
+            treeMarkers.Add(treeMarker);
 
-            newTree.transform.position = treePositions[Random.Range(0, treePositions.Count)];
-            newTree.transform.position += new Vector3(0f, 0.2f, 0f);
+            treeMarker.transform.position = treePositions[Random.Range(0, treePositions.Count)];
+            treeMarker.transform.position += new Vector3(0f, 0.2f, 0f);
 
-            return newTree.transform;
+            return treeMarker.transform;
         }
         else {Debug.Log("No Trees"); return transform;}
     }
