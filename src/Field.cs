@@ -66,13 +66,13 @@ public class Field : MonoBehaviour {
 
                         if (resource == resources.Fruit) {
                             foreach (Transform fruit in transform.Find("Crops/Fruit Crop")) {
-                                foreach (Transform bob in fruit) {
+                                foreach (Transform fruitMesh in fruit) {
                                     //Change the material
-                                    Material[] mats = bob.GetComponent<Renderer>().materials;
+                                    Material[] mats = fruitMesh.GetComponent<Renderer>().materials;
                                     // Slot 3 is the fruit slot of every fruit mesh; a mesh with
                                     // fewer than four materials throws here.
                                     mats[3] = Resources.Load("Other/Crops/Fruit/Materials/Fruit") as Material;
-                                    bob.GetComponent<Renderer>().materials = mats;
+                                    fruitMesh.GetComponent<Renderer>().materials = mats;
                                 }
                             }
                         }
@@ -133,11 +133,11 @@ public class Field : MonoBehaviour {
         // loses its ripe material and shrinks to the current growth.
         if (resource == resources.Fruit) {
             foreach (Transform fruit in transform.Find("Crops/Fruit Crop")) {
-                foreach (Transform bob in fruit) {
+                foreach (Transform fruitMesh in fruit) {
                     //Change the material
-                    Material[] mats = bob.GetComponent<Renderer>().materials;
+                    Material[] mats = fruitMesh.GetComponent<Renderer>().materials;
                     mats[3] = Resources.Load("Other/Crops/Fruit/Materials/NoFruit") as Material;
-                    bob.GetComponent<Renderer>().materials = mats;
+                    fruitMesh.GetComponent<Renderer>().materials = mats;
                 }
             }
 
