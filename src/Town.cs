@@ -42,13 +42,12 @@ public class Town : MonoBehaviour {
         // New games create families here; loaded games rebuild them from save data instead.
         if(!Util.loading){
             if(playerStart){
-                // This local shadows the town's wealth field and only sets the player family's
-                // starting money.
-                int wealth = 10000;
+                // Only the player family's starting money; the town's wealth stays as it is.
+                int startMoney = 10000;
                 if(ES2.Exists("CharacterCreator?tag=_StartMoney")){
-                    wealth = int.Parse(ES2.Load<string>("CharacterCreator?tag=_StartMoney"));
+                    startMoney = int.Parse(ES2.Load<string>("CharacterCreator?tag=_StartMoney"));
                 }
-                CreateFamily(util.RandomName("last", string.Empty) + " Family", wealth, true, true);
+                CreateFamily(util.RandomName("last", string.Empty) + " Family", startMoney, true, true);
             }
             for(int i = 0; i < dynastiesToCreate; i++){
                 CreateFamily(util.RandomName("last", string.Empty) + " Family", Random.Range(10000, 20000), true);
