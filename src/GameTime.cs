@@ -62,7 +62,7 @@ public class GameTime : MonoBehaviour
 		moonLight = GameObject.Find("Moon").GetComponent<Light>();
 		dayLight = GameObject.Find("Sun").GetComponent<Light>();
 		weatherSystem = GetComponent<DynamicWeather>();
-		if ((bool)GameObject.Find("GUI"))
+		if (GameObject.Find("GUI"))
 		{
 			gameClock = GameObject.Find("GUI").GetComponent<Interface>();
 			sunDial = GameObject.Find("Sundial").transform;
@@ -113,7 +113,7 @@ public class GameTime : MonoBehaviour
 		{
 			Load(Util.gameToLoad + "?tag=_GameTime_");
 		}
-		if ((bool)gameClock)
+		if (gameClock)
 		{
 			gameClock.UpdateYear(year.ToString());
 			gameClock.UpdateSeason();
@@ -122,9 +122,9 @@ public class GameTime : MonoBehaviour
 
 	private void FixedUpdate()
 	{
-		if ((bool)gameClock)
+		if (gameClock)
 		{
-			base.transform.eulerAngles = new Vector3(0f, 0f, (0f - gameTime) * rotationSpeed);
+			transform.eulerAngles = new Vector3(0f, 0f, (0f - gameTime) * rotationSpeed);
 			sunDial.eulerAngles = new Vector3(0f, 0f, (0f - gameTime) * rotationSpeed);
 			gameTime += Time.deltaTime;
 			gameClock.UpdateClock(GetHour() + ":" + GetMinute());
@@ -141,7 +141,7 @@ public class GameTime : MonoBehaviour
 		{
 			useVolumetricFog = true;
 		}
-		if ((bool)gameClock)
+		if (gameClock)
 		{
 			// A full colour fade takes 1 / 0.04 = 25 seconds.
 			colourLerpSun += 0.04f * Time.deltaTime;
@@ -159,7 +159,7 @@ public class GameTime : MonoBehaviour
 				{
 					globalFog.height += 0.05f;
 				}
-				if ((double)moonLight.intensity < 0.5)
+				if (moonLight.intensity < 0.5)
 				{
 					moonLight.intensity += 0.002f;
 				}
@@ -193,17 +193,17 @@ public class GameTime : MonoBehaviour
 			{
 				if (useVolumetricFog)
 				{
-					if ((double)RenderSettings.fogDensity < 0.0018)
+					if (RenderSettings.fogDensity < 0.0018)
 					{
 						RenderSettings.fogDensity += 0.0002f;
 					}
 				}
-				else if ((double)RenderSettings.fogDensity < 0.01)
+				else if (RenderSettings.fogDensity < 0.01)
 				{
 					RenderSettings.fogDensity += 0.0002f;
 				}
 			}
-			else if ((double)RenderSettings.fogDensity > 0.001)
+			else if (RenderSettings.fogDensity > 0.001)
 			{
 				RenderSettings.fogDensity -= 0.00002f;
 			}
@@ -215,11 +215,11 @@ public class GameTime : MonoBehaviour
 			}
 			// Rain builds up while the hour's roll is above rainChance and fades while it is at or
 			// below.
-			if (weatherChance > weatherSystem.rainChance && (double)weatherSystem.Rainfall < 1.0)
+			if (weatherChance > weatherSystem.rainChance && weatherSystem.Rainfall < 1.0)
 			{
 				weatherSystem.Rainfall += 0.001f;
 			}
-			else if (weatherChance <= weatherSystem.rainChance && (double)weatherSystem.Rainfall > 0.0)
+			else if (weatherChance <= weatherSystem.rainChance && weatherSystem.Rainfall > 0.0)
 			{
 				weatherSystem.Rainfall -= 0.001f;
 			}
@@ -294,7 +294,7 @@ public class GameTime : MonoBehaviour
 					}
 					// A villager driving a cart is released by the cart instead of getting a full
 					// reset.
-					if ((bool)characterBase.interaction && (bool)characterBase.interaction.GetComponent<Cart>())
+					if (characterBase.interaction && characterBase.interaction.GetComponent<Cart>())
 					{
 						characterBase.interaction.GetComponentInParent<Cart>().ReleaseDriver(true);
 					}
@@ -348,17 +348,17 @@ public class GameTime : MonoBehaviour
 					characterBase2.age += yearsPerRound;
 					if (!characterBase2.dead)
 					{
-						if ((bool)characterBase2.GetComponent<CustomCharacter>() && characterBase2.GetComponent<CustomCharacter>().resourseTag.Contains("Child") && characterBase2.age >= 16)
+						if (characterBase2.GetComponent<CustomCharacter>() && characterBase2.GetComponent<CustomCharacter>().resourseTag.Contains("Child") && characterBase2.age >= 16)
 						{
 							characterBase2.BecomeAdult();
 						}
-						if ((bool)characterBase2.GetComponent<CustomCharacter>())
+						if (characterBase2.GetComponent<CustomCharacter>())
 						{
 							characterBase2.GetComponent<CustomCharacter>().UpdateAge();
 						}
 					}
 				}
-				if ((bool)gameClock)
+				if (gameClock)
 				{
 					gameClock.UpdateYear(year.ToString());
 				}
@@ -413,7 +413,7 @@ public class GameTime : MonoBehaviour
 			GameObject.Find("AmbianceDay").GetComponents<AudioSource>()[0].PlayDelayed(5f);
 			GameObject.Find("AmbianceDay").GetComponents<AudioSource>()[1].PlayDelayed(5f);
 			GameObject.Find("AmbianceNight").GetComponent<AudioSource>().Stop();
-			if ((double)weatherSystem.Rainfall <= 0.0)
+			if (weatherSystem.Rainfall <= 0.0)
 			{
 				weatherSystem.ChangeCloudColour(new Color32(250, 250, 250, 160));
 				weatherSystem.ChangeFogColour(new Color32(70, 70, 70, byte.MaxValue));
@@ -495,7 +495,7 @@ public class GameTime : MonoBehaviour
 			{
 				// The fog fades in steps of 0.0001 or 0.0008 every 0.1 s. Fading in from 0.015 to
 				// 0.08 takes about 65 s, and it only changes while volumetric fog is on.
-				while ((double)component.ScatteringCoef < 0.08)
+				while (component.ScatteringCoef < 0.08)
 				{
 					component.ScatteringCoef += 0.0001f;
 					yield return new WaitForSeconds(0.1f);
@@ -503,7 +503,7 @@ public class GameTime : MonoBehaviour
 			}
 			else
 			{
-				while ((double)component.ScatteringCoef > 0.015)
+				while (component.ScatteringCoef > 0.015)
 				{
 					component.ScatteringCoef -= 0.0008f;
 					yield return new WaitForSeconds(0.1f);
