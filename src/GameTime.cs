@@ -71,16 +71,16 @@ public class GameTime : MonoBehaviour
 		globalFog = GameObject.Find("Main Camera").GetComponent<SSMS.SSMSGlobalFog>();
 		if (ES2.Exists("CharacterCreator?tag=_YearTurn"))
 		{
-			string text = ES2.Load<string>("CharacterCreator?tag=_DayLength");
-			if (text == "Normal")
+			string dayLengthSetting = ES2.Load<string>("CharacterCreator?tag=_DayLength");
+			if (dayLengthSetting == "Normal")
 			{
 				dayLength = 1300f;
 			}
-			if (text == "Short")
+			if (dayLengthSetting == "Short")
 			{
 				dayLength = 800f;
 			}
-			if (text == "Long")
+			if (dayLengthSetting == "Long")
 			{
 				dayLength = 3000f;
 			}
@@ -253,8 +253,8 @@ public class GameTime : MonoBehaviour
 			}
 			if (weatherSystem.season.ToString() != "Winter")
 			{
-				Fire[] array = Object.FindObjectsOfType<Fire>();
-				foreach (Fire fire in array)
+				Fire[] fires = Object.FindObjectsOfType<Fire>();
+				foreach (Fire fire in fires)
 				{
 					if (fire.intensity > 0 && fire.name != "Pyre Burning")
 					{
@@ -273,8 +273,8 @@ public class GameTime : MonoBehaviour
 			// and yearCount resets after daysPerYear days.
 			seasonCount++;
 			yearCount++;
-			CharacterBase[] array2 = Object.FindObjectsOfType<CharacterBase>();
-			foreach (CharacterBase characterBase in array2)
+			CharacterBase[] villagers = Object.FindObjectsOfType<CharacterBase>();
+			foreach (CharacterBase characterBase in villagers)
 			{
 				// The player, dead villagers, sleepers and villagers aged 5 or younger are left
 				// alone. Everyone else has energy capped at 20 and hunger and social set to 80.
@@ -315,8 +315,8 @@ public class GameTime : MonoBehaviour
 					// value.
 					weatherChance = 1f;
 				}
-				MerchantCamp[] array3 = Object.FindObjectsOfType<MerchantCamp>();
-				foreach (MerchantCamp merchantCamp in array3)
+				MerchantCamp[] camps = Object.FindObjectsOfType<MerchantCamp>();
+				foreach (MerchantCamp merchantCamp in camps)
 				{
 					if (merchantCamp.closingSeason == weatherSystem.season.ToString())
 					{
@@ -342,19 +342,18 @@ public class GameTime : MonoBehaviour
 				// This reuses the villager list found at this same midnight, and ages dead
 				// villagers too. Only living villagers can become adults or have their age
 				// refreshed.
-				CharacterBase[] array4 = array2;
-				foreach (CharacterBase characterBase2 in array4)
+				foreach (CharacterBase villager in villagers)
 				{
-					characterBase2.age += yearsPerRound;
-					if (!characterBase2.dead)
+					villager.age += yearsPerRound;
+					if (!villager.dead)
 					{
-						if (characterBase2.GetComponent<CustomCharacter>() && characterBase2.GetComponent<CustomCharacter>().resourseTag.Contains("Child") && characterBase2.age >= 16)
+						if (villager.GetComponent<CustomCharacter>() && villager.GetComponent<CustomCharacter>().resourseTag.Contains("Child") && villager.age >= 16)
 						{
-							characterBase2.BecomeAdult();
+							villager.BecomeAdult();
 						}
-						if (characterBase2.GetComponent<CustomCharacter>())
+						if (villager.GetComponent<CustomCharacter>())
 						{
-							characterBase2.GetComponent<CustomCharacter>().UpdateAge();
+							villager.GetComponent<CustomCharacter>().UpdateAge();
 						}
 					}
 				}
@@ -472,12 +471,12 @@ public class GameTime : MonoBehaviour
 	{
 		// One in-game minute is dayLength / 1440 seconds, taken modulo 60. With dayLength 1300,
 		// gameTime 700 gives 775 minutes in total, which shows as minute 55.
-		int num = (int)(gameTime / (dayLength / 1440f) % 60f);
-		if (num < 10)
+		int minute = (int)(gameTime / (dayLength / 1440f) % 60f);
+		if (minute < 10)
 		{
-			return "0" + num;
+			return "0" + minute;
 		}
-		return string.Empty + num;
+		return string.Empty + minute;
 	}
 
 	public int GetDay()
@@ -490,22 +489,22 @@ public class GameTime : MonoBehaviour
 		fogStarted = true;
 		if (useVolumetricFog)
 		{
-			VolumetricLight component = GetComponentInChildren<VolumetricLight>();
+			VolumetricLight volumetricLight = GetComponentInChildren<VolumetricLight>();
 			if (_active)
 			{
 				// The fog fades in steps of 0.0001 or 0.0008 every 0.1 s. Fading in from 0.015 to
 				// 0.08 takes about 65 s, and it only changes while volumetric fog is on.
-				while (component.ScatteringCoef < 0.08)
+				while (volumetricLight.ScatteringCoef < 0.08)
 				{
-					component.ScatteringCoef += 0.0001f;
+					volumetricLight.ScatteringCoef += 0.0001f;
 					yield return new WaitForSeconds(0.1f);
 				}
 			}
 			else
 			{
-				while (component.ScatteringCoef > 0.015)
+				while (volumetricLight.ScatteringCoef > 0.015)
 				{
-					component.ScatteringCoef -= 0.0008f;
+					volumetricLight.ScatteringCoef -= 0.0008f;
 					yield return new WaitForSeconds(0.1f);
 				}
 			}
