@@ -99,7 +99,7 @@ public class AIManager : CharacterNav
         // Dead characters loaded from a save never start the periodic update loops.
         if(!dead)
         {
-            StartCoroutine(StageredUpdate());
+            StartCoroutine(StaggeredUpdate());
             StartCoroutine(StaggeredNavUpdate());
         }
     }
@@ -177,7 +177,7 @@ public class AIManager : CharacterNav
     /// Slow checks run at random intervals of 0.5 to 2.5 s. This spreads the cost across characters
     /// and keeps them from acting in lockstep.
     /// </summary>
-    IEnumerator StageredUpdate()
+    IEnumerator StaggeredUpdate()
     {
         while(true)
         {
@@ -299,17 +299,17 @@ public class AIManager : CharacterNav
                     {
                         Debug.Log(name + " has no money left!");
 
-                        foreach(Building fire in new List<Building>(property))
+                        foreach(Building building in new List<Building>(property))
                         {
-                            if(fire.GetComponent<Work>())
+                            if(building.GetComponent<Work>())
                             {
-                                foreach(GameObject w in new List<GameObject>(fire.GetComponent<Work>().employees))
+                                foreach(GameObject employee in new List<GameObject>(building.GetComponent<Work>().employees))
                                 {
-                                    fire.GetComponent<Work>().Fire(w);
+                                    building.GetComponent<Work>().Fire(employee);
                                 }
                             }
 
-                            fire.forSale = true;
+                            building.forSale = true;
                         }
 
                         SetMoney(800);
@@ -939,11 +939,11 @@ public class AIManager : CharacterNav
                     //Chance to play snowballs
                     if(Random.value < 0.5 && weather.AccumulatedSnow >= 0.6f)
                     {
-                        List<GameObject> ausiosToSnowplay = new List<GameObject>();
-                        ausiosToSnowplay.AddRange(GameObject.FindGameObjectsWithTag("Social"));
-                        ausiosToSnowplay.AddRange(GameObject.FindGameObjectsWithTag("Market - " + town.faction));
+                        List<GameObject> snowplaySpots = new List<GameObject>();
+                        snowplaySpots.AddRange(GameObject.FindGameObjectsWithTag("Social"));
+                        snowplaySpots.AddRange(GameObject.FindGameObjectsWithTag("Market - " + town.faction));
 
-                        Transform snowBallsSpot = Util.FindClosest(ausiosToSnowplay.ToArray(), transform);
+                        Transform snowBallsSpot = Util.FindClosest(snowplaySpots.ToArray(), transform);
                         NavigateTo(snowBallsSpot.position, 6, "Snowballs");
                         return;
                     }
@@ -1007,22 +1007,22 @@ public class AIManager : CharacterNav
                     hatesAv.AddRange(GetComponent<RelationshipManager>().LowestRelationshipts());
 
                     // The ID of a disliked person is looked up among all characters. With no
-                    // match (the person is gone), id stays null and nothing is sabotaged.
+                    // match (the person is gone), hated stays null and nothing is sabotaged.
                     string hatedNPC = hatesAv[Random.Range(0, hatesAv.Count)];
-                    CharacterBase id = null;
+                    CharacterBase hated = null;
                     foreach(CharacterBase c in FindObjectsOfType<CharacterBase>())
                     {
                         if(c.GetID() == hatedNPC)
                         {
-                            id = c;
+                            hated = c;
                         }
                     }
 
                     // Only 20% of sabotage picks go ahead; otherwise the task does nothing and the
                     // next tick chooses again.
-                    if(Random.value <= 0.2f && id && id.property.Count > 0)
+                    if(Random.value <= 0.2f && hated && hated.property.Count > 0)
                     {
-                        interaction = id.property[Random.Range(0, id.property.Count)].transform;
+                        interaction = hated.property[Random.Range(0, hated.property.Count)].transform;
                         if(interaction.Find("WindowSpot"))
                         {
                             NavigateTo(interaction.Find("WindowSpot").position, 0, "Light Fire");
@@ -1181,20 +1181,20 @@ public class AIManager : CharacterNav
                 && interaction.GetComponentInParent<Field>())
                 {
                     //Set animation
-                    Field fh = interaction.GetComponentInParent<Field>();
-                    fh.StartCropGrow();
-                    if(fh.growingCrop)
+                    Field field = interaction.GetComponentInParent<Field>();
+                    field.StartCropGrow();
+                    if(field.growingCrop)
                     {
                         anim.SetInteger("Work_Animation", 3);
                     }
-                    else if(!fh.growingCrop)
+                    else if(!field.growingCrop)
                     {
-                        if(fh.resource == Field.resources.Barley || fh.resource == Field.resources.Oats || fh.resource == Field.resources.Wheat)
+                        if(field.resource == Field.resources.Barley || field.resource == Field.resources.Oats || field.resource == Field.resources.Wheat)
                         {
                             anim.SetInteger("Work_Animation", 1);
                             EquipTool("Scythe", "Right");
                         }
-                        else if(fh.resource == Field.resources.Vegetables)
+                        else if(field.resource == Field.resources.Vegetables)
                         {
                             anim.SetInteger("Work_Animation", 0);
                             EquipTool("Basket", "Left");
@@ -2030,7 +2030,7 @@ public class AIManager : CharacterNav
                 }
                 else //Buy Wood
                 {
-                    Inventory logs = interaction.GetComponent<Inventory>();
+                    Inventory pitInventory = interaction.GetComponent<Inventory>();
                     Inventory market = null;
                     if(town.transform.GetComponentInChildren<Market>())
                     {
@@ -2061,8 +2061,8 @@ public class AIManager : CharacterNav
                     if(market.CheckItemCount("Wood") > 3) { market.RemoveItem("Wood", 3); }
                     else { market.RemoveItem("Wood", market.CheckItemCount("Wood")); }
 
-                    logs.AddItem("Firewood", 30);
-                    logs.GetComponent<FirePit>().hasWood = true;
+                    pitInventory.AddItem("Firewood", 30);
+                    pitInventory.GetComponent<FirePit>().hasWood = true;
 
                     currentRoutine = StartCoroutine(WaitThenStop(25));
                 }
@@ -2890,14 +2890,14 @@ public class AIManager : CharacterNav
                             Building b = interaction.GetComponent<Building>();
                             if(b && b.availableUpgrades.Count > 0)
                             {
-                                int uI = Random.Range(0, b.availableUpgrades.Count);
+                                int upgradeIndex = Random.Range(0, b.availableUpgrades.Count);
                                 // Thieves Den and Horse Cart are never bought automatically.
-                                if(!b.activeUpgrades.Contains(b.availableUpgrades[uI])
-                                    && b.availableUpgrades[uI] != "Thieves Den"
-                                    && b.availableUpgrades[uI] != "Horse Cart"
-                                    && GetMoney() - b.upgradeCost[uI] >= b.upgradeCost[uI] * 2)
+                                if(!b.activeUpgrades.Contains(b.availableUpgrades[upgradeIndex])
+                                    && b.availableUpgrades[upgradeIndex] != "Thieves Den"
+                                    && b.availableUpgrades[upgradeIndex] != "Horse Cart"
+                                    && GetMoney() - b.upgradeCost[upgradeIndex] >= b.upgradeCost[upgradeIndex] * 2)
                                 {
-                                    SubtractMoney(b.ApplyUpgrade(b.availableUpgrades[uI]));
+                                    SubtractMoney(b.ApplyUpgrade(b.availableUpgrades[upgradeIndex]));
                                 }
                             }
                         }
