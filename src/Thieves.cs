@@ -36,8 +36,8 @@ public class Thieves : MonoBehaviour {
 		started = true;
 		// Iterates a copy because thieves who are no longer fit Thieves are removed inside the
 		// loop.
-		foreach(Transform thiefy in new ArrayList(thieves)){
-			CharacterBase cBase = thiefy.GetComponent<CharacterBase>();
+		foreach(Transform thief in new ArrayList(thieves)){
+			CharacterBase cBase = thief.GetComponent<CharacterBase>();
 			if(cBase.jobTitle == "Thief" && !cBase.health.unwell){
 				string _action = string.Empty;
 				if(!cBase.busy && cBase.action != "Pickpocket" && cBase.action != "Break In"){
@@ -53,7 +53,7 @@ public class Thieves : MonoBehaviour {
 						}
 						else if((randomAction > 0.4f && randomAction < 0.8f) || (randomAction >= 0.8f && waylayLocations.Count == 0)){
 							Building targetBuilding = null;
-							RelationshipManager relationshipManager = thiefy.GetComponent<RelationshipManager>();
+							RelationshipManager relationshipManager = thief.GetComponent<RelationshipManager>();
 							// Up to ten random picks; a target needs no owner, or an owner over 30
 							// units from home, not liked at 65 or more and not the thief.
 							for(int i = 0; i < 10; i++){
@@ -61,7 +61,7 @@ public class Thieves : MonoBehaviour {
 								if (!targetBuilding.primaryOwner || (targetBuilding.primaryOwner &&
                                     Vector3.Distance(targetBuilding.primaryOwner.transform.position, targetBuilding.transform.position) > 30f &&
                                     relationshipManager.GetRelationship(targetBuilding.primaryOwner) < 65 && 
-                                    targetBuilding.primaryOwner != thiefy.gameObject))
+                                    targetBuilding.primaryOwner != thief.gameObject))
                                 {
 									if(!targetBuilding.destroyed){
 										_action = "Break In";
@@ -90,37 +90,37 @@ public class Thieves : MonoBehaviour {
 						cBase.ResetCharacter("ActionsOnly");
 						cBase.busy = _action != string.Empty;
 						if (_action == "Pickpocket"){
-							thiefy.GetComponent<CharacterNav>().NavigateTo(cBase.jobLocation.position, 5f, _action);
+							thief.GetComponent<CharacterNav>().NavigateTo(cBase.jobLocation.position, 5f, _action);
 						} else if (_action == "Break In"){
 							// navigate to window
 							if (cBase.jobLocation.Find("WindowSpot")){
-								thiefy.GetComponent<CharacterNav>().NavigateTo(cBase.jobLocation.Find("WindowSpot").position, 0f, _action);
+								thief.GetComponent<CharacterNav>().NavigateTo(cBase.jobLocation.Find("WindowSpot").position, 0f, _action);
 							} else { // navigate to door
-								thiefy.GetComponent<CharacterNav>().NavigateTo(cBase.jobLocation.position, 0f, _action);
+								thief.GetComponent<CharacterNav>().NavigateTo(cBase.jobLocation.position, 0f, _action);
 							}
 							cBase.interaction = cBase.jobLocation;
 						} else if (_action == "Waylay"){
-							thiefy.GetComponent<CharacterNav>().NavigateTo(cBase.jobLocation.position, 0f, _action);
+							thief.GetComponent<CharacterNav>().NavigateTo(cBase.jobLocation.position, 0f, _action);
 							cBase.interaction = cBase.jobLocation;
 						}
 					}
 				} else if (cBase.action == "Pickpocket" || cBase.action == "Break In" || cBase.action == "Waylay"){
 					// Thieves already out have an even chance each hour of being reset.
 					if(Random.value <= 0.5f){
-						thiefy.GetComponent<CharacterBase>().ResetCharacter("All");
+						thief.GetComponent<CharacterBase>().ResetCharacter("All");
 					}
 				}
 			}
 			else if(cBase.jobTitle != "Thief"){
 				// Unwell thieves sit the hour out; only those no longer thieves leave the list.
-				thieves.Remove(thiefy.transform);
+				thieves.Remove(thief.transform);
 			}
 		}
 	}
 	void StopThief(){
 		started = false;
-		foreach(Transform thiefy in thieves){
-			CharacterBase cBase = thiefy.GetComponent<CharacterBase>();
+		foreach(Transform thief in thieves){
+			CharacterBase cBase = thief.GetComponent<CharacterBase>();
 			if(cBase.action == "Pickpocket"){
 				cBase.jobLocation = null;
 				cBase.ResetCharacter("All");
