@@ -44,9 +44,9 @@ public class Minstrel : MonoBehaviour
                 hit.transform.LookAt(new Vector3(transform.position.x, hit.transform.position.y, transform.position.z));
                 targetBase.StartCoroutine(targetBase.PauseTask(8));
                 // Payment is 2 to 35 coins; the upper bound of an int range is excluded.
-                int amrAmt = Random.Range(2, 36);
-                GetComponent<CharacterBase>().AddMoney(amrAmt);
-                targetBase.SubtractMoney(amrAmt);
+                int payment = Random.Range(2, 36);
+                GetComponent<CharacterBase>().AddMoney(payment);
+                targetBase.SubtractMoney(payment);
             }
         }
         if (newRotation != transform.position)

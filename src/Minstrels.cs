@@ -101,8 +101,8 @@ public class Minstrels : MonoBehaviour
     public void AddMinstrel(Transform _minstrel)
     {
         minstrels.Add(_minstrel);
-        AIManager cBase = _minstrel.GetComponent<AIManager>();
-        cBase.jobTitle = "Minstrel";
+        AIManager aiManager = _minstrel.GetComponent<AIManager>();
+        aiManager.jobTitle = "Minstrel";
         // Added disabled; the playing component is enabled elsewhere.
         _minstrel.gameObject.AddComponent<Minstrel>().enabled = false;
     }
@@ -110,16 +110,16 @@ public class Minstrels : MonoBehaviour
     void UpdatePlayingLocations()
     {
         playingLocations.Clear();
-        foreach (Building fol in transform.GetComponentsInChildren<Building>())
+        foreach (Building building in transform.GetComponentsInChildren<Building>())
         {
             // Only undamaged buildings are used as stages.
-            if (fol.GetComponent<Building>().damagedState <= 0)
+            if (building.GetComponent<Building>().damagedState <= 0)
             {
-                if (fol.GetComponent<Market>() || fol.CompareTag("Social") || fol.CompareTag("Tavern"))
+                if (building.GetComponent<Market>() || building.CompareTag("Social") || building.CompareTag("Tavern"))
                 {
-                    if (!playingLocations.Contains(fol.transform))
+                    if (!playingLocations.Contains(building.transform))
                     {
-                        playingLocations.Add(fol.transform);
+                        playingLocations.Add(building.transform);
                     }
                 }
             }
