@@ -171,9 +171,8 @@ public class Cart : MonoBehaviour
       // If hit, move the marker
       if(Physics.Raycast(myRay, out hit, 300, 1 << 10)) {
         // Calculate position
-        Vector3 position = hit.point;
         // Lifted 0.1 above the hit so the marker does not clip into the ground.
-        Vector3 newPosition = new Vector3(position.x, hit.point.y + 0.1f, hit.point.z);
+        Vector3 newPosition = new Vector3(hit.point.x, hit.point.y + 0.1f, hit.point.z);
         
         // Move marker
         locationMarker.transform.position = newPosition;
