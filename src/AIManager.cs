@@ -541,9 +541,9 @@ public class AIManager : CharacterNav
 
                 // Assumes the house has a Building with a free bed; a null result would throw on
                 // Find.
-                Transform b = house.GetComponent<Building>().FindBed();
-                interaction = b;
-                NavigateTo(b.Find("Dismount").position, 0, "Sleep");
+                Transform bed = house.GetComponent<Building>().FindBed();
+                interaction = bed;
+                NavigateTo(bed.Find("Dismount").position, 0, "Sleep");
 
                 // Random.value never exceeds 1, so with a house dog both tests always pass and the
                 // dog always follows.
