@@ -62,7 +62,7 @@ public class GameTime : MonoBehaviour
 		moonLight = GameObject.Find("Moon").GetComponent<Light>();
 		dayLight = GameObject.Find("Sun").GetComponent<Light>();
 		weatherSystem = GetComponent<DynamicWeather>();
-		if ((bool)GameObject.Find("GUI"))
+		if (GameObject.Find("GUI"))
 		{
 			gameClock = GameObject.Find("GUI").GetComponent<Interface>();
 			sunDial = GameObject.Find("Sundial").transform;
@@ -71,16 +71,16 @@ public class GameTime : MonoBehaviour
 		globalFog = GameObject.Find("Main Camera").GetComponent<SSMS.SSMSGlobalFog>();
 		if (ES2.Exists("CharacterCreator?tag=_YearTurn"))
 		{
-			string text = ES2.Load<string>("CharacterCreator?tag=_DayLength");
-			if (text == "Normal")
+			string dayLengthSetting = ES2.Load<string>("CharacterCreator?tag=_DayLength");
+			if (dayLengthSetting == "Normal")
 			{
 				dayLength = 1300f;
 			}
-			if (text == "Short")
+			if (dayLengthSetting == "Short")
 			{
 				dayLength = 800f;
 			}
-			if (text == "Long")
+			if (dayLengthSetting == "Long")
 			{
 				dayLength = 3000f;
 			}
@@ -113,7 +113,7 @@ public class GameTime : MonoBehaviour
 		{
 			Load(Util.gameToLoad + "?tag=_GameTime_");
 		}
-		if ((bool)gameClock)
+		if (gameClock)
 		{
 			gameClock.UpdateYear(year.ToString());
 			gameClock.UpdateSeason();
@@ -122,9 +122,9 @@ public class GameTime : MonoBehaviour
 
 	private void FixedUpdate()
 	{
-		if ((bool)gameClock)
+		if (gameClock)
 		{
-			base.transform.eulerAngles = new Vector3(0f, 0f, (0f - gameTime) * rotationSpeed);
+			transform.eulerAngles = new Vector3(0f, 0f, (0f - gameTime) * rotationSpeed);
 			sunDial.eulerAngles = new Vector3(0f, 0f, (0f - gameTime) * rotationSpeed);
 			gameTime += Time.deltaTime;
 			gameClock.UpdateClock(GetHour() + ":" + GetMinute());
@@ -141,7 +141,7 @@ public class GameTime : MonoBehaviour
 		{
 			useVolumetricFog = true;
 		}
-		if ((bool)gameClock)
+		if (gameClock)
 		{
 			// A full colour fade takes 1 / 0.04 = 25 seconds.
 			colourLerpSun += 0.04f * Time.deltaTime;
@@ -159,7 +159,7 @@ public class GameTime : MonoBehaviour
 				{
 					globalFog.height += 0.05f;
 				}
-				if ((double)moonLight.intensity < 0.5)
+				if (moonLight.intensity < 0.5)
 				{
 					moonLight.intensity += 0.002f;
 				}
@@ -193,17 +193,17 @@ public class GameTime : MonoBehaviour
 			{
 				if (useVolumetricFog)
 				{
-					if ((double)RenderSettings.fogDensity < 0.0018)
+					if (RenderSettings.fogDensity < 0.0018)
 					{
 						RenderSettings.fogDensity += 0.0002f;
 					}
 				}
-				else if ((double)RenderSettings.fogDensity < 0.01)
+				else if (RenderSettings.fogDensity < 0.01)
 				{
 					RenderSettings.fogDensity += 0.0002f;
 				}
 			}
-			else if ((double)RenderSettings.fogDensity > 0.001)
+			else if (RenderSettings.fogDensity > 0.001)
 			{
 				RenderSettings.fogDensity -= 0.00002f;
 			}
@@ -215,11 +215,11 @@ public class GameTime : MonoBehaviour
 			}
 			// Rain builds up while the hour's roll is above rainChance and fades while it is at or
 			// below.
-			if (weatherChance > weatherSystem.rainChance && (double)weatherSystem.Rainfall < 1.0)
+			if (weatherChance > weatherSystem.rainChance && weatherSystem.Rainfall < 1.0)
 			{
 				weatherSystem.Rainfall += 0.001f;
 			}
-			else if (weatherChance <= weatherSystem.rainChance && (double)weatherSystem.Rainfall > 0.0)
+			else if (weatherChance <= weatherSystem.rainChance && weatherSystem.Rainfall > 0.0)
 			{
 				weatherSystem.Rainfall -= 0.001f;
 			}
@@ -253,8 +253,8 @@ public class GameTime : MonoBehaviour
 			}
 			if (weatherSystem.season.ToString() != "Winter")
 			{
-				Fire[] array = Object.FindObjectsOfType<Fire>();
-				foreach (Fire fire in array)
+				Fire[] fires = Object.FindObjectsOfType<Fire>();
+				foreach (Fire fire in fires)
 				{
 					if (fire.intensity > 0 && fire.name != "Pyre Burning")
 					{
@@ -273,8 +273,8 @@ public class GameTime : MonoBehaviour
 			// and yearCount resets after daysPerYear days.
 			seasonCount++;
 			yearCount++;
-			CharacterBase[] array2 = Object.FindObjectsOfType<CharacterBase>();
-			foreach (CharacterBase characterBase in array2)
+			CharacterBase[] villagers = Object.FindObjectsOfType<CharacterBase>();
+			foreach (CharacterBase characterBase in villagers)
 			{
 				// The player, dead villagers, sleepers and villagers aged 5 or younger are left
 				// alone. Everyone else has energy capped at 20 and hunger and social set to 80.
@@ -294,7 +294,7 @@ public class GameTime : MonoBehaviour
 					}
 					// A villager driving a cart is released by the cart instead of getting a full
 					// reset.
-					if ((bool)characterBase.interaction && (bool)characterBase.interaction.GetComponent<Cart>())
+					if (characterBase.interaction && characterBase.interaction.GetComponent<Cart>())
 					{
 						characterBase.interaction.GetComponentInParent<Cart>().ReleaseDriver(true);
 					}
@@ -315,8 +315,8 @@ public class GameTime : MonoBehaviour
 					// value.
 					weatherChance = 1f;
 				}
-				MerchantCamp[] array3 = Object.FindObjectsOfType<MerchantCamp>();
-				foreach (MerchantCamp merchantCamp in array3)
+				MerchantCamp[] camps = Object.FindObjectsOfType<MerchantCamp>();
+				foreach (MerchantCamp merchantCamp in camps)
 				{
 					if (merchantCamp.closingSeason == weatherSystem.season.ToString())
 					{
@@ -342,23 +342,22 @@ public class GameTime : MonoBehaviour
 				// This reuses the villager list found at this same midnight, and ages dead
 				// villagers too. Only living villagers can become adults or have their age
 				// refreshed.
-				CharacterBase[] array4 = array2;
-				foreach (CharacterBase characterBase2 in array4)
+				foreach (CharacterBase villager in villagers)
 				{
-					characterBase2.age += yearsPerRound;
-					if (!characterBase2.dead)
+					villager.age += yearsPerRound;
+					if (!villager.dead)
 					{
-						if ((bool)characterBase2.GetComponent<CustomCharacter>() && characterBase2.GetComponent<CustomCharacter>().resourseTag.Contains("Child") && characterBase2.age >= 16)
+						if (villager.GetComponent<CustomCharacter>() && villager.GetComponent<CustomCharacter>().resourseTag.Contains("Child") && villager.age >= 16)
 						{
-							characterBase2.BecomeAdult();
+							villager.BecomeAdult();
 						}
-						if ((bool)characterBase2.GetComponent<CustomCharacter>())
+						if (villager.GetComponent<CustomCharacter>())
 						{
-							characterBase2.GetComponent<CustomCharacter>().UpdateAge();
+							villager.GetComponent<CustomCharacter>().UpdateAge();
 						}
 					}
 				}
-				if ((bool)gameClock)
+				if (gameClock)
 				{
 					gameClock.UpdateYear(year.ToString());
 				}
@@ -413,7 +412,7 @@ public class GameTime : MonoBehaviour
 			GameObject.Find("AmbianceDay").GetComponents<AudioSource>()[0].PlayDelayed(5f);
 			GameObject.Find("AmbianceDay").GetComponents<AudioSource>()[1].PlayDelayed(5f);
 			GameObject.Find("AmbianceNight").GetComponent<AudioSource>().Stop();
-			if ((double)weatherSystem.Rainfall <= 0.0)
+			if (weatherSystem.Rainfall <= 0.0)
 			{
 				weatherSystem.ChangeCloudColour(new Color32(250, 250, 250, 160));
 				weatherSystem.ChangeFogColour(new Color32(70, 70, 70, byte.MaxValue));
@@ -472,12 +471,12 @@ public class GameTime : MonoBehaviour
 	{
 		// One in-game minute is dayLength / 1440 seconds, taken modulo 60. With dayLength 1300,
 		// gameTime 700 gives 775 minutes in total, which shows as minute 55.
-		int num = (int)(gameTime / (dayLength / 1440f) % 60f);
-		if (num < 10)
+		int minute = (int)(gameTime / (dayLength / 1440f) % 60f);
+		if (minute < 10)
 		{
-			return "0" + num;
+			return "0" + minute;
 		}
-		return string.Empty + num;
+		return string.Empty + minute;
 	}
 
 	public int GetDay()
@@ -490,22 +489,22 @@ public class GameTime : MonoBehaviour
 		fogStarted = true;
 		if (useVolumetricFog)
 		{
-			VolumetricLight component = GetComponentInChildren<VolumetricLight>();
+			VolumetricLight volumetricLight = GetComponentInChildren<VolumetricLight>();
 			if (_active)
 			{
 				// The fog fades in steps of 0.0001 or 0.0008 every 0.1 s. Fading in from 0.015 to
 				// 0.08 takes about 65 s, and it only changes while volumetric fog is on.
-				while ((double)component.ScatteringCoef < 0.08)
+				while (volumetricLight.ScatteringCoef < 0.08)
 				{
-					component.ScatteringCoef += 0.0001f;
+					volumetricLight.ScatteringCoef += 0.0001f;
 					yield return new WaitForSeconds(0.1f);
 				}
 			}
 			else
 			{
-				while ((double)component.ScatteringCoef > 0.015)
+				while (volumetricLight.ScatteringCoef > 0.015)
 				{
-					component.ScatteringCoef -= 0.0008f;
+					volumetricLight.ScatteringCoef -= 0.0008f;
 					yield return new WaitForSeconds(0.1f);
 				}
 			}
