@@ -15,8 +15,8 @@ public class Tutorial : MonoBehaviour {
 	Building bakehouse;
 	Cart cart;
 	
-	bool guiTutorial, guiTutorial2, awaitingBakehosueClick, awaitingBakehosueHire, awaitingProductionOpen;
-	bool awaitingCartClick, awaitingCartArrival, awaitingFlourPurchase, awaitingOffload, awaitingProduciton, awaitingWalk, awaitingSupervise;
+	bool guiTutorial, guiTutorial2, awaitingBakehouseClick, awaitingBakehouseHire, awaitingProductionOpen;
+	bool awaitingCartClick, awaitingCartArrival, awaitingFlourPurchase, awaitingOffload, awaitingProduction, awaitingWalk, awaitingSupervise;
 	bool awaitingTalk, awaitingFruitPick, awaitingFruitSell, awaitingEntertain;
 
 	void Start () 
@@ -64,12 +64,12 @@ public class Tutorial : MonoBehaviour {
 			}
 		}
 
-		if (awaitingBakehosueClick)
+		if (awaitingBakehouseClick)
 		{
 			// The step counts only once the player both views and owns the bakehouse.
 			if (gui.viewing && gui.viewing == bakehouse.gameObject && bakehouse.primaryOwner == player.gameObject)
 			{
-				awaitingBakehosueClick = false;
+				awaitingBakehouseClick = false;
 
 				otherTut.Find ("3/Text").GetComponent<Text> ().text = "Great Work!\n\nRemember, most buildings can be owned, but the AI characters will also try to buy them, so it pays to get in quick.";
 				otherTut.Find ("3/Next").GetComponent<Image> ().enabled = true;
@@ -82,11 +82,11 @@ public class Tutorial : MonoBehaviour {
 			}
 		}
 
-		if (awaitingBakehosueHire)
+		if (awaitingBakehouseHire)
 		{
 			if (bakehouse.GetComponent<Work> ().employees.Count > 0)
 			{
-				awaitingBakehosueHire = false;
+				awaitingBakehouseHire = false;
 				
 				otherTut.Find ("4/Text").GetComponent<Text> ().text = "Great Work!\n\nYour new worker will now rush over and get ready for work.\n\nRemember, at the end of each day you will automatically pay wages to each of your workers. These wages can be adjusted with the 'Adjust Wages' option in the management menu of each building. Each business also has specific hours in which it operates, outside of those hours your workers cannot be bossed around by you.";
 				otherTut.Find ("4/Next").GetComponent<Image> ().enabled = true;
@@ -154,11 +154,11 @@ public class Tutorial : MonoBehaviour {
 			}
 		}
 
-		if (awaitingProduciton)
+		if (awaitingProduction)
 		{
 			if (bakehouse.GetComponent<Production> ().currentProduction.Count > 0)
 			{
-				awaitingProduciton = false;
+				awaitingProduction = false;
 
 				otherTut.Find ("10").gameObject.SetActive (false);
 				NextOtherTut ("11");
@@ -325,7 +325,7 @@ public class Tutorial : MonoBehaviour {
 		if (i == "3")
 		{
 			Notifications.PopupNotification ("Tutorial", "Now you will use what you've learned to find and buy a bakehouse and then we'll go through how to manage it.");
-			awaitingBakehosueClick = true;
+			awaitingBakehouseClick = true;
 			StartCoroutine (WaitThenShow (otherTut.Find (i).gameObject));
 		}
 		else
@@ -333,7 +333,7 @@ public class Tutorial : MonoBehaviour {
 
 		if (i == "4")
 		{
-			awaitingBakehosueHire = true;
+			awaitingBakehouseHire = true;
 		}
 
 		if (i == "5")
@@ -363,7 +363,7 @@ public class Tutorial : MonoBehaviour {
 
 		if (i == "10")
 		{
-			awaitingProduciton = true;
+			awaitingProduction = true;
 		}
 
 		if (i == "14")
