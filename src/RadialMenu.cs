@@ -109,11 +109,11 @@ public class RadialMenu : AbstractHoverHandler
 
             for (int i = 0; i < itemPrefabs.Count; i++)
             {
-                GameObject obj = Instantiate(itemPrefabs[i]);
+                GameObject buttonObject = Instantiate(itemPrefabs[i]);
 
-                AbstractRadialMenuItem item = obj.GetComponent<AbstractRadialMenuItem>();
+                AbstractRadialMenuItem item = buttonObject.GetComponent<AbstractRadialMenuItem>();
 
-                RectTransform rectForm = obj.transform as RectTransform;
+                RectTransform rectForm = buttonObject.transform as RectTransform;
                 ParentTransformToButtonsParent(rectForm);
 
                 // Buttons are spaced evenly, starting at the top (sin 0, cos 1) and going
