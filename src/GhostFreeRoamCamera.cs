@@ -343,11 +343,11 @@ public class GhostFreeRoamCamera : MonoBehaviour
                     walker.SetActive(true);
                     firstPerson = true;
                     player = GameObject.FindGameObjectWithTag("Player").transform;
-                    MouseLook m = gameObject.AddComponent<MouseLook>();
-                    m.axes = MouseLook.RotationAxes.MouseY;
-                    m.maximumY = 80f;
-                    m.minimumY = -40f;
-                    m.sensitivityY = 8f;
+                    MouseLook mouseLook = gameObject.AddComponent<MouseLook>();
+                    mouseLook.axes = MouseLook.RotationAxes.MouseY;
+                    mouseLook.maximumY = 80f;
+                    mouseLook.minimumY = -40f;
+                    mouseLook.sensitivityY = 8f;
                     walker.transform.position = player.position;
                     transform.parent = walker.transform;
                     Cursor.lockState = CursorLockMode.Locked;
@@ -413,11 +413,9 @@ public class GhostFreeRoamCamera : MonoBehaviour
 
         else
         {
-            Vector3 yS = transform.position;
-
             // Exact 180 is seldom reached by Slerp, so the clamped branch may rarely run; the
             // angle is forced to 80 for a near top-down view.
-            if (yS.y != 180f)
+            if (transform.position.y != 180f)
             {
                 transform.position = Vector3.Slerp(transform.position, new Vector3(transform.position.x, 180f, transform.position.z), Time.deltaTime * 5f);
             }
@@ -502,26 +500,26 @@ public class GhostFreeRoamCamera : MonoBehaviour
             moving = true;
             deltaPosition += directionVector;
             Vector3 forward = transform.TransformDirection(Vector3.forward);
-            Vector3 forward1 = transform.position;
-            Vector3 forward2 = new Vector3(transform.position.x + 0.5f, transform.position.y, transform.position.z);
-            Vector3 forward3 = new Vector3(transform.position.x - 0.5f, transform.position.y, transform.position.z);
+            Vector3 rayOrigin = transform.position;
+            Vector3 rayOriginPlusX = new Vector3(transform.position.x + 0.5f, transform.position.y, transform.position.z);
+            Vector3 rayOriginMinusX = new Vector3(transform.position.x - 0.5f, transform.position.y, transform.position.z);
             bool collision1 = false;
             bool collision2 = false;
             bool collision3 = false;
 
             if (keyCode == forwardButton || keyCode == leftButton || keyCode == rightButton || keyCode == forwardButton2 || keyCode == leftButton2 || keyCode == rightButton2)
             {
-                if (Physics.Raycast(forward1, forward, 2, 1 << 19))
+                if (Physics.Raycast(rayOrigin, forward, 2, 1 << 19))
                 {
                     collision1 = true;
                 }
 
-                if (Physics.Raycast(forward2, forward, 2, 1 << 19))
+                if (Physics.Raycast(rayOriginPlusX, forward, 2, 1 << 19))
                 {
                     collision2 = true;
                 }
 
-                if (Physics.Raycast(forward3, forward, 2, 1 << 19))
+                if (Physics.Raycast(rayOriginMinusX, forward, 2, 1 << 19))
                 {
                     collision3 = true;
                 }
@@ -555,17 +553,17 @@ public class GhostFreeRoamCamera : MonoBehaviour
                 collision2 = false;
                 collision3 = false;
 
-                if (Physics.Raycast(forward1, -forward, 2, 1 << 19))
+                if (Physics.Raycast(rayOrigin, -forward, 2, 1 << 19))
                 {
                     collision1 = true;
                 }
 
-                if (Physics.Raycast(forward2, -forward, 2, 1 << 19))
+                if (Physics.Raycast(rayOriginPlusX, -forward, 2, 1 << 19))
                 {
                     collision2 = true;
                 }
 
-                if (Physics.Raycast(forward3, -forward, 2, 1 << 19))
+                if (Physics.Raycast(rayOriginMinusX, -forward, 2, 1 << 19))
                 {
                     collision3 = true;
                 }
