@@ -130,7 +130,7 @@ public class Interface : MonoBehaviour {
 		// While an item is held for trading, it follows the cursor offset by 65 pixels right and
 		// 65 down, and its quantity is edited with the scroll wheel or Q/E.
 		if(tradeItem) {
-			var mousePos2 = new Vector2 (Input.mousePosition.x + 65, Input.mousePosition.y - 65);
+			var mousePos = new Vector2 (Input.mousePosition.x + 65, Input.mousePosition.y - 65);
 			int itemQuantity = 1;
 
 			if(tradeItem.transform.Find("Count")) {
@@ -145,7 +145,7 @@ public class Interface : MonoBehaviour {
 			// to 10.
 			itemQuantity = Mathf.Clamp (itemQuantity, 1, maxTradeQuantity);
 
-			tradeItem.transform.position = mousePos2;
+			tradeItem.transform.position = mousePos;
 			int scrollMod = 1;
 			// Above 40 items each scroll or key step moves 5 instead of 1. For example, 45 becomes
 			// 40 after one Q.
@@ -175,13 +175,13 @@ public class Interface : MonoBehaviour {
 				// Within the first 2 s after a level load, only the label is updated, so the
 				// initial balance does not pop up as a gain.
 				if (Time.timeSinceLevelLoad >= 2) {
-					// Example: the label shows 500 and GetMoney returns 420, giving dif = 80,
+					// Example: the label shows 500 and GetMoney returns 420, giving difference = 80,
 					// reported as "-80".
-					int dif = Mathf.Abs(player.GetMoney () - int.Parse (playerMoney.text));
+					int difference = Mathf.Abs(player.GetMoney () - int.Parse (playerMoney.text));
 					if (int.Parse(playerMoney.text) > player.GetMoney())
-						Notifications.MoneyNotification("-" + dif);
+						Notifications.MoneyNotification("-" + difference);
 					else
-						Notifications.MoneyNotification("+" + dif);
+						Notifications.MoneyNotification("+" + difference);
 				}
 				playerMoney.text = player.GetMoney().ToString();
 
@@ -350,13 +350,13 @@ public class Interface : MonoBehaviour {
 
 			// Each active request is priced with the nearby market's extra flags and listed with
 			// only its sell price.
-			foreach (string s in _inventory.GetComponent<MonitorResources> ().activeRequests) {
+			foreach (string request in _inventory.GetComponent<MonitorResources> ().activeRequests) {
 				Market market = _inventory.GetComponent<Market> ();
-				int buyPrice = market.GetMarketPrice (s, false, true, true);
+				int buyPrice = market.GetMarketPrice (request, false, true, true);
 				GameObject newOrder = NewButton ("InventoryIcon", orderGUI.transform.Find("Viewport/Content/Requests"));
-				newOrder.transform.Find ("Detail/Text").GetComponent<Text> ().text = s;
+				newOrder.transform.Find ("Detail/Text").GetComponent<Text> ().text = request;
 				newOrder.transform.Find ("Sell").GetComponent<Text> ().text = (buyPrice).ToString ();
-				newOrder.transform.Find ("Item/Image").GetComponent<Image> ().sprite = Resources.Load<Sprite> ("GUI/Icons/Items/" + s);
+				newOrder.transform.Find ("Item/Image").GetComponent<Image> ().sprite = Resources.Load<Sprite> ("GUI/Icons/Items/" + request);
 				newOrder.transform.Find ("Buy").GetComponent<Text> ().enabled = false;
 				newOrder.transform.Find ("Sell/Image").GetComponent<Image> ().enabled = true;
 				newOrder.transform.Find ("Item/Image").GetComponent<Image> ().enabled = true;
@@ -545,7 +545,7 @@ public class Interface : MonoBehaviour {
 								ableToProduce.Add (make);
 							}
 
-							ArrayList list = FindObjectOfType<Recipes> ().CheckRecipe (make);
+							ArrayList recipe = FindObjectOfType<Recipes> ().CheckRecipe (make);
 							// At the Flour Mill, a running production of one flour removes the
 							// other flour from the choices, so both are never made at once.
 							if (_inventory.transform.name == "Flour Mill") {
@@ -562,7 +562,7 @@ public class Interface : MonoBehaviour {
 							// Each recipe entry is a "label:value" string. Index 3 is the output
 							// count, 0 the ingredients, 1 other requirements and 2 research. Only
 							// the text after the first colon is used.
-							string number = list [3].ToString ().Split (':') [1];
+							string number = recipe [3].ToString ().Split (':') [1];
 							// An output of 0 means one item per worker, while any other number is
 							// a fixed batch.
 							if (int.Parse (number) == 0) {
@@ -571,7 +571,7 @@ public class Interface : MonoBehaviour {
 								number = number + " Items\n\nThis recipe makes items at a faster rate for each worker assigned to it.";
 							}
 							string produces = "PRODUCES\n" + number + "\n";
-							string requirements = "\nINGREDIENTS\n" + list [0].ToString ().Split (':') [1] + "\n";
+							string requirements = "\nINGREDIENTS\n" + recipe [0].ToString ().Split (':') [1] + "\n";
 							// Ingredient lists are comma-separated with underscores for spaces.
 							// For example, "Wheat_Grain,Water" shows as two lines, "Wheat Grain"
 							// and "Water".
@@ -580,11 +580,11 @@ public class Interface : MonoBehaviour {
 							string research = string.Empty;
 							string other = string.Empty;
 
-							if (list [2].ToString ().Split (':') [1] != "None") {
-								research = "\nRESEARCH REQUIREMENTS\n" + list [2].ToString ().Split (':') [1] + "\n";
+							if (recipe [2].ToString ().Split (':') [1] != "None") {
+								research = "\nRESEARCH REQUIREMENTS\n" + recipe [2].ToString ().Split (':') [1] + "\n";
 							}
-							if (list [1].ToString ().Split (':') [1] != "None") {
-								other = "\nOTHER REQUIREMENTS\n" + list [1].ToString ().Split (':') [1];
+							if (recipe [1].ToString ().Split (':') [1] != "None") {
+								other = "\nOTHER REQUIREMENTS\n" + recipe [1].ToString ().Split (':') [1];
 							}
 							string description = produces + requirements + research + other;
 							newButton.GetComponent<Button> ().onClick.AddListener (delegate() {
@@ -998,54 +998,54 @@ public class Interface : MonoBehaviour {
 		// For player-owned buildings a row of related icons is added: staff, carts, farm fields
 		// and corrals, the house dog, a spouse living there, and the player at their own house.
 		if (_building.GetComponent<Building>().primaryOwner && _building.GetComponent<Building>().primaryOwner.CompareTag ("Player")) {
-			List<GameObject> list = new List<GameObject> ();
+			List<GameObject> related = new List<GameObject> ();
 
 			if(_building.GetComponent<Work>()) {
-				list.AddRange (_building.GetComponent<Work> ().employees);
-				list.AddRange (_building.GetComponent<Work> ().carts);
+				related.AddRange (_building.GetComponent<Work> ().employees);
+				related.AddRange (_building.GetComponent<Work> ().carts);
 				if(_building.name == "Farm") {
 					foreach (Transform t in _building.transform) {
 						if (t.name == "Field" || t.name == "Corral") {
-							list.Add (t.gameObject);
+							related.Add (t.gameObject);
 						}
 					}
 				}
 			}
 			if(_building.CompareTag("House")) {
 				if(_building.transform.Find("House Dog")) {
-					list.Add(_building.transform.Find("House Dog").gameObject);
+					related.Add(_building.transform.Find("House Dog").gameObject);
 				}
 				if(player && player.spouse && player.spouse.house.gameObject == _building) {
-					list.Add(player.spouse.gameObject);
+					related.Add(player.spouse.gameObject);
 				}
 				if(player && player.house.gameObject == _building) {
-					list.Add(_building.GetComponent<Building>().primaryOwner);
+					related.Add(_building.GetComponent<Building>().primaryOwner);
 				}
 			}
 
 			// A copy of the list is walked, and destroyed entries still get an empty icon.
-			foreach (GameObject obj in new List<GameObject>(list)) {
+			foreach (GameObject relatedObject in new List<GameObject>(related)) {
 				GameObject newCharIcon = NewButton ("BuildingSlotRelated", newBuilding.transform.Find ("Related"));
-				if (obj) {
-					if (obj.CompareTag ("Character") || obj.CompareTag ("Player")) {
-						newCharIcon.transform.Find ("Image").GetComponent<RawImage> ().texture = obj.GetComponent<CustomCharacter> ().GetPortrait ();
-						Texture2D act = null;
-						CharacterBase cbase = obj.GetComponent<CharacterBase> ();
+				if (relatedObject) {
+					if (relatedObject.CompareTag ("Character") || relatedObject.CompareTag ("Player")) {
+						newCharIcon.transform.Find ("Image").GetComponent<RawImage> ().texture = relatedObject.GetComponent<CustomCharacter> ().GetPortrait ();
+						Texture2D taskIcon = null;
+						CharacterBase cbase = relatedObject.GetComponent<CharacterBase> ();
 						// The task icon appears only during working hours and only when a small
 						// item icon with that action's name exists.
 						if (cbase.jobLocWork && cbase.jobLocWork.workStarted) {
 							if (Resources.Load ("GUI/Icons/Items/Small/" + cbase.action)) {
-								act = Resources.Load<Texture2D> ("GUI/Icons/Items/Small/" + cbase.action);
+								taskIcon = Resources.Load<Texture2D> ("GUI/Icons/Items/Small/" + cbase.action);
 							}
-							if (act != null) {
+							if (taskIcon != null) {
 								newCharIcon.transform.Find ("ImgTask").GetComponent<RawImage> ().enabled = true;
-								newCharIcon.transform.Find ("ImgTask").GetComponent<RawImage> ().texture = act;
+								newCharIcon.transform.Find ("ImgTask").GetComponent<RawImage> ().texture = taskIcon;
 							}
 						}
 					} else {
-						newCharIcon.transform.Find ("Image").GetComponent<RawImage> ().texture = Resources.Load<Texture2D> ("GUI/ProfilePics/" + obj.name);
+						newCharIcon.transform.Find ("Image").GetComponent<RawImage> ().texture = Resources.Load<Texture2D> ("GUI/ProfilePics/" + relatedObject.name);
 					}
-					AddCameraWarp (newCharIcon, obj.transform);
+					AddCameraWarp (newCharIcon, relatedObject.transform);
 				}
 			}
 		}
@@ -1060,13 +1060,13 @@ public class Interface : MonoBehaviour {
 	//Update the player's properties
 	public void UpdateBuildings() {
 		player = GameObject.FindWithTag("Player").GetComponent<Player>();
-		List<Building> list = new List<Building>(player.property);
+		List<Building> properties = new List<Building>(player.property);
 		foreach (Transform child in transform.Find("Interface/MyBuildings")) {
 			if(!child.transform.Find ("Related/Text").GetComponent<Text> ().text.Contains("Market")) {
 				Destroy (child.gameObject);
 			}
 		}
-		foreach(Building building in list) {
+		foreach(Building building in properties) {
 			AddBuilding(building.gameObject);
 		}
 	}
@@ -1698,18 +1698,18 @@ public class Interface : MonoBehaviour {
 			options.Add(building.gameObject);
 		}
 
-		foreach(GameObject go in options) {
+		foreach(GameObject destination in options) {
 			GameObject newButton = NewButton("TravelOption", navGUI.transform.Find("Viewport/Content"));
-			newButton.GetComponent<Text>().text = go.name;
-			newButton.transform.Find("Image/Image").GetComponent<Image>().sprite = Resources.Load<Sprite>("GUI/ProfilePics/" + go.name);
+			newButton.GetComponent<Text>().text = destination.name;
+			newButton.transform.Find("Image/Image").GetComponent<Image>().sprite = Resources.Load<Sprite>("GUI/ProfilePics/" + destination.name);
 			Button goTo = newButton.transform.Find("GoTo").GetComponent<Button>();
 			Button offload = newButton.transform.Find("Offload").GetComponent<Button>();
 			Button offloadReturn = newButton.transform.Find("OffloadReturn").GetComponent<Button>();
 			Transform moveToPos;
-			if (go.transform.Find ("CartPos")) {
-				moveToPos = go.transform.Find ("CartPos");
+			if (destination.transform.Find ("CartPos")) {
+				moveToPos = destination.transform.Find ("CartPos");
 			} else {
-				moveToPos = go.transform;
+				moveToPos = destination.transform;
 			}
 
 			goTo.onClick.AddListener(delegate () {
@@ -1933,10 +1933,10 @@ public class Interface : MonoBehaviour {
 			Time.timeScale = 1;
 		});
 
-		ArrayList family = new ArrayList();
-		family.AddRange(_work.transform.parent.Find("Population").GetComponentsInChildren<CharacterBase>());
-		int amountHired = 0;
-		foreach(CharacterBase character in family) {
+		ArrayList candidates = new ArrayList();
+		candidates.AddRange(_work.transform.parent.Find("Population").GetComponentsInChildren<CharacterBase>());
+		int amountListed = 0;
+		foreach(CharacterBase character in candidates) {
 			// Lists at most 5 candidates from the town population. Each must be alive, 16 or
 			// older, and hold 2000 or less. The list is empty unless the player has over 300.
 			if(!character.dead && character.age >= 16 && player.GetMoney() > 300 && character.GetMoney() <= 2000) {
@@ -1944,16 +1944,16 @@ public class Interface : MonoBehaviour {
 				if(character.jobTitle == string.Empty || character.jobTitle == "Beggar" || character.jobTitle == "Minstrel" || (character.jobTitle == "Thief" && _work.jobTitle == "Career Thief")) {
 					GameObject newButton = NewButton("WorkerHire", hireGUI.transform.Find("Workers"));
 					newButton.transform.Find("Slot/Pic").GetComponent<RawImage>().texture = character.GetComponent<CustomCharacter>().GetPortrait();
-					string ct = character.jobTitle;
-					if(ct == string.Empty)
-						ct = "Unemployed";
-					newButton.transform.Find("Name").GetComponent<Text>().text = character.name + "\n" + character.family.name + "\n" + character.age + "\n" + ct;
+					string job = character.jobTitle;
+					if(job == string.Empty)
+						job = "Unemployed";
+					newButton.transform.Find("Name").GetComponent<Text>().text = character.name + "\n" + character.family.name + "\n" + character.age + "\n" + job;
 					newButton.transform.Find("Hire").GetComponent<Button>().onClick.AddListener(delegate () {
 						_work.Hire(character.gameObject);
 						OpenSelection(character.transform);
 					});
-					amountHired++;
-					if(amountHired == 5)
+					amountListed++;
+					if(amountListed == 5)
 						break;
 				}
 			}
@@ -2085,25 +2085,25 @@ public class Interface : MonoBehaviour {
 			// single.
 			if (other != _toShow || (other == _toShow && _toShow.spouse == null)) {
 				GameObject newSectSingle = NewButton ("FamilyMemberSingle", you);
-				GameObject friend = NewButton ("RelationshipPerson", newSectSingle.transform);
-				friend.transform.Find ("Image").GetComponent<RawImage> ().texture = other.GetComponent<CustomCharacter> ().GetPortrait ();
-				friend.transform.Find ("Detail/Text").GetComponent<Text> ().text = other.firstName + "\n\n" + other.family.name;
-				AddCameraWarp (friend, other.transform);
+				GameObject member = NewButton ("RelationshipPerson", newSectSingle.transform);
+				member.transform.Find ("Image").GetComponent<RawImage> ().texture = other.GetComponent<CustomCharacter> ().GetPortrait ();
+				member.transform.Find ("Detail/Text").GetComponent<Text> ().text = other.firstName + "\n\n" + other.family.name;
+				AddCameraWarp (member, other.transform);
 			} else {
-				GameObject newSectMarried1 = NewButton ("FamilyMemberMarried", you);
-				GameObject you1 = NewButton ("RelationshipPerson", newSectMarried1.transform);
-				GameObject spouse1 = NewButton ("RelationshipPerson", newSectMarried1.transform);
-				you1.transform.Find ("Image").GetComponent<RawImage> ().texture = _toShow.GetComponent<CustomCharacter> ().GetPortrait ();
-				you1.transform.Find ("Detail/Text").GetComponent<Text> ().text = _toShow.firstName + "\n\n" + _toShow.family.name;
-				spouse1.transform.Find ("Image").GetComponent<RawImage> ().texture = _toShow.spouse.GetComponent<CustomCharacter> ().GetPortrait ();
-				spouse1.transform.Find ("Detail/Text").GetComponent<Text> ().text = _toShow.spouse.firstName + "\n\n" + _toShow.family.name;
-				AddCameraWarp (you1, _toShow.transform);
-				AddCameraWarp (spouse1, _toShow.spouse.transform);
+				GameObject newSectCouple = NewButton ("FamilyMemberMarried", you);
+				GameObject youIcon = NewButton ("RelationshipPerson", newSectCouple.transform);
+				GameObject spouseIcon = NewButton ("RelationshipPerson", newSectCouple.transform);
+				youIcon.transform.Find ("Image").GetComponent<RawImage> ().texture = _toShow.GetComponent<CustomCharacter> ().GetPortrait ();
+				youIcon.transform.Find ("Detail/Text").GetComponent<Text> ().text = _toShow.firstName + "\n\n" + _toShow.family.name;
+				spouseIcon.transform.Find ("Image").GetComponent<RawImage> ().texture = _toShow.spouse.GetComponent<CustomCharacter> ().GetPortrait ();
+				spouseIcon.transform.Find ("Detail/Text").GetComponent<Text> ().text = _toShow.spouse.firstName + "\n\n" + _toShow.family.name;
+				AddCameraWarp (youIcon, _toShow.transform);
+				AddCameraWarp (spouseIcon, _toShow.spouse.transform);
 			}
 		}
 		foreach (CharacterBase child in childrenList) {
-			GameObject newSectSingle1 = NewButton ("FamilyMemberSingle", children);
-			GameObject childObj = NewButton ("RelationshipPerson", newSectSingle1.transform);
+			GameObject newSectSingle = NewButton ("FamilyMemberSingle", children);
+			GameObject childObj = NewButton ("RelationshipPerson", newSectSingle.transform);
 			if (child.age <= 5) {
 				childObj.transform.Find ("Image").GetComponent<RawImage> ().texture = Resources.Load<Texture2D> ("GUI/ProfilePics/Crib");
 			} else {
