@@ -1177,8 +1177,7 @@ public class Interface : MonoBehaviour {
 						} else {
 							newButton = NewButton("Exit", entryExit.transform);
 							newButton.GetComponent<Button>().onClick.AddListener(delegate () {
-								Building[] others = FindObjectsOfType<Building>();
-								foreach(Building building in others) {
+								foreach(Building building in FindObjectsOfType<Building>()) {
 									if(building.insideCameraActive) {
 										building.ViewOutside();
 										OpenSelection(_toDisplay);
@@ -1690,7 +1689,6 @@ public class Interface : MonoBehaviour {
 		openWindow = navGUI;
 
 		player = GameObject.FindWithTag("Player").GetComponent<Player>();
-		Family family = player.family;
 		Cart cart = _navigator.GetComponent<Cart>();
 		List<GameObject> options = new List<GameObject>();
 		options.AddRange(GameObject.FindGameObjectsWithTag("Market - Saxon"));
@@ -2036,8 +2034,7 @@ public class Interface : MonoBehaviour {
 
 	public void PlayerFamilyTree() {
 		//Open family tree of player
-		CharacterBase player = GameObject.FindGameObjectWithTag ("Player").GetComponent<CharacterBase> ();
-		ShowFamilyTree (player);
+		ShowFamilyTree (GameObject.FindGameObjectWithTag ("Player").GetComponent<CharacterBase> ());
 	}
 
 	void ShowFamilyTree(CharacterBase _toShow) {
@@ -2127,8 +2124,7 @@ public class Interface : MonoBehaviour {
 				imageClicks = 0;
 				GhostFreeRoamCamera.WarpToLocation (_warpTo.position);
 				OpenSelection (_warpTo);
-				Building[] others = FindObjectsOfType<Building> ();
-				foreach (Building building in others) {
+				foreach (Building building in FindObjectsOfType<Building> ()) {
 					if (building.insideCameraActive) {
 						building.ViewOutside ();
 						break;
