@@ -819,7 +819,7 @@ public class Interface : MonoBehaviour {
 								return;
 							}
 							maxTradeQuantity = int.Parse (invIcon.transform.Find ("Count").GetComponent<Text> ().text);
-							tradeItem = Instantiate (invIcon, Input.mousePosition, Quaternion.identity) as GameObject;
+							tradeItem = Instantiate (invIcon, Input.mousePosition, Quaternion.identity);
 							tradeItem.transform.SetParent (inventoryGUI.transform, false);
 							tradeFrom = item.transform;
 						} else if (tradeItem) {
@@ -924,7 +924,7 @@ public class Interface : MonoBehaviour {
 					icon.GetComponent<Button> ().onClick.AddListener (delegate() {
 						if (tradeItem == null) {
 							if (icon.transform.Find ("Detail/Text").GetComponent<Text> ().text != string.Empty) {
-								tradeItem = Instantiate (icon, Input.mousePosition, Quaternion.identity) as GameObject;
+								tradeItem = Instantiate (icon, Input.mousePosition, Quaternion.identity);
 								tradeItem.transform.SetParent (inventoryGUI.transform, false);
 								tradeFrom = _inventory.transform;
 								maxTradeQuantity = int.Parse (tradeItem.transform.Find ("Count").GetComponent<Text> ().text);
@@ -1598,7 +1598,7 @@ public class Interface : MonoBehaviour {
 			// The selection marker sits 1 unit above the collider top, or 3 units for buildings at
 			// triple scale.
 			if(_toDisplay.GetComponent<BoxCollider>() || _toDisplay.GetComponent<CapsuleCollider>()) {
-				selectionIcon = Instantiate(Resources.Load<GameObject>("Player/Selection Icon")) as GameObject;
+				selectionIcon = Instantiate(Resources.Load<GameObject>("Player/Selection Icon"));
 				// Parented to the target so it follows it.
 				selectionIcon.transform.parent = _toDisplay;
 				selectionIcon.transform.localEulerAngles = new Vector3(90, 0, 0);
@@ -1658,7 +1658,7 @@ public class Interface : MonoBehaviour {
 			if(GetComponent<Canvas>()) {
 				GetComponent<Canvas>().enabled = false;
 			}
-			currentLoading = Instantiate(loadingScreen) as GameObject;
+			currentLoading = Instantiate(loadingScreen);
 		} else {
 			_camera.enabled = true;
 			if(_camera.GetComponent<AudioListener>()) {

@@ -26,7 +26,7 @@ public class Notifications : MonoBehaviour
 
     public static void CharacterNotification(string _text, Transform _anchor)
     {
-        GameObject go = Instantiate(Resources.Load<GameObject>("GUI/Notifications/WorldSpace")) as GameObject;
+        GameObject go = Instantiate(Resources.Load<GameObject>("GUI/Notifications/WorldSpace"));
         // The 2.5 unit lift places the text above the anchor rather than inside it.
         go.transform.position = _anchor.position + new Vector3(0, 2.5f, 0);
         if (go)
@@ -46,7 +46,7 @@ public class Notifications : MonoBehaviour
 
     public static void MoneyNotification(string _text)
     {
-        GameObject newNoti = Instantiate(Resources.Load<GameObject>("GUI/Notifications/MoneyNotification")) as GameObject;
+        GameObject newNoti = Instantiate(Resources.Load<GameObject>("GUI/Notifications/MoneyNotification"));
         newNoti.transform.SetParent(GameObject.Find("MoneyNoti").transform);
         newNoti.GetComponent<Text>().text = _text;
         // The newest money notice goes first among its siblings, so it is drawn above the older
@@ -56,7 +56,7 @@ public class Notifications : MonoBehaviour
 
     public static void HiddenNotification(string _title, string _text, Vector3 _showMe = new Vector3(), Inventory _open = null, bool _log = true)
     {
-        GameObject newNoti = Instantiate(Resources.Load<GameObject>("GUI/Notifications/HiddenNotification")) as GameObject;
+        GameObject newNoti = Instantiate(Resources.Load<GameObject>("GUI/Notifications/HiddenNotification"));
         newNoti.transform.SetParent(GameObject.Find("GUI/Interface/Notifications/Notifications").transform);
         newNoti.transform.Find("Text").GetComponent<Text>().text = _title;
 
@@ -89,7 +89,7 @@ public class Notifications : MonoBehaviour
 
         FindObjectOfType<Interface>().CloseWindow(false);
 
-        GameObject newNoti = Instantiate(Resources.Load<GameObject>("GUI/Notifications/PopupNotification")) as GameObject;
+        GameObject newNoti = Instantiate(Resources.Load<GameObject>("GUI/Notifications/PopupNotification"));
         newNoti.transform.SetParent(GameObject.Find("GUI/Interface").transform);
         newNoti.GetComponent<RectTransform>().localPosition = new Vector3(0, 0, 0);
         newNoti.transform.Find("Text").GetComponent<Text>().text = _text;
@@ -165,7 +165,7 @@ public class Notifications : MonoBehaviour
         if (gender == "Female")
             gender = "girl";
 
-        GameObject newNoti = Instantiate(Resources.Load<GameObject>("GUI/Notifications/BirthNotification")) as GameObject;
+        GameObject newNoti = Instantiate(Resources.Load<GameObject>("GUI/Notifications/BirthNotification"));
         newNoti.transform.SetParent(GameObject.Find("GUI/Interface").transform);
         newNoti.GetComponent<RectTransform>().localPosition = new Vector3(0, 0, 0);
         newNoti.transform.Find("Text").GetComponent<Text>().text = "Congratulations!\n\n" + motherName + " has just given birth to a baby " + gender + ".\nWhat is the name of this new child?";
