@@ -277,24 +277,24 @@ public class Interface : MonoBehaviour {
 					RefreshInvUI ();
 				});
 			}
-			foreach (GameObject item in _options) {
-				if (!item.GetComponent<CharacterBase> ().health.unwell) {
+			foreach (GameObject candidate in _options) {
+				if (!candidate.GetComponent<CharacterBase> ().health.unwell) {
 					GameObject newButton = (GameObject)Instantiate (Resources.Load ("GUI/Selectors/SelectorButtonCart"));
 					newButton.transform.SetParent (openSelector.transform, false);
 					newButton.transform.Find ("Image").GetComponent<RawImage> ().enabled = true;
-					newButton.transform.Find ("Image").GetComponent<RawImage> ().texture = item.GetComponent<CustomCharacter> ().GetPortrait ();
+					newButton.transform.Find ("Image").GetComponent<RawImage> ().texture = candidate.GetComponent<CustomCharacter> ().GetPortrait ();
 					newButton.GetComponent<Button> ().onClick.AddListener (delegate() {
 						// A candidate busy on a production item is first taken off it. "Hauling"
 						// and "Work" are not item names, so RemoveWorker is skipped for them.
-						if (produce && item.GetComponent<AIManager> ().action != "Hauling" && item.GetComponent<AIManager> ().action != "Work") {
-							produce.RemoveWorker (item.GetComponent<AIManager> ().action, item);
+						if (produce && candidate.GetComponent<AIManager> ().action != "Hauling" && candidate.GetComponent<AIManager> ().action != "Work") {
+							produce.RemoveWorker (candidate.GetComponent<AIManager> ().action, candidate);
 						}
 						// Any current driver is released before the new one is assigned, so a cart
 						// has at most one driver.
 						if (_interactions [1].GetComponent<Cart> ().driver) {
 							_interactions [1].GetComponent<Cart> ().ReleaseDriver (true);
 						}
-						_interactions [1].GetComponent<Cart> ().AssignDriver (item);
+						_interactions [1].GetComponent<Cart> ().AssignDriver (candidate);
 						RefreshInvUI ();
 					});
 				}
@@ -777,17 +777,17 @@ public class Interface : MonoBehaviour {
 		if (!tradeWith.Contains (_inventory.gameObject) && _inventory.CompareTag ("Character")) {
 			tradeWith.Add (_inventory.gameObject);
 		}
-		foreach (GameObject item in tradeWith) {
-			if (Vector3.Distance (_inventory.transform.position, item.transform.position) <= 12) {
+		foreach (GameObject trader in tradeWith) {
+			if (Vector3.Distance (_inventory.transform.position, trader.transform.position) <= 12) {
 				nearbyEntities = true;
 				GameObject newSection = (GameObject)Instantiate (Resources.Load ("GUI/Panels/Small Inventory Section"));
 				newSection.transform.SetParent (sInvGUI.transform.Find ("Viewport/Content"), false);
-				if (item.GetComponent<AnimalManager> ()) {
-					newSection.transform.Find ("Text").GetComponent<Text> ().text = item.GetComponent<AnimalManager> ().animalName;
+				if (trader.GetComponent<AnimalManager> ()) {
+					newSection.transform.Find ("Text").GetComponent<Text> ().text = trader.GetComponent<AnimalManager> ().animalName;
 				} else {
-					newSection.transform.Find ("Text").GetComponent<Text> ().text = item.name;
+					newSection.transform.Find ("Text").GetComponent<Text> ().text = trader.name;
 				}
-				Inventory inv = item.GetComponent<Inventory> ();
+				Inventory inv = trader.GetComponent<Inventory> ();
 				int iSize = inv.maxInventory;
 				// One icon is made per capacity slot. Slots past the item count stay blank but
 				// still accept drops.
@@ -821,7 +821,7 @@ public class Interface : MonoBehaviour {
 							maxTradeQuantity = int.Parse (invIcon.transform.Find ("Count").GetComponent<Text> ().text);
 							tradeItem = Instantiate (invIcon, Input.mousePosition, Quaternion.identity);
 							tradeItem.transform.SetParent (inventoryGUI.transform, false);
-							tradeFrom = item.transform;
+							tradeFrom = trader.transform;
 						} else if (tradeItem) {
 							string from = string.Empty;
 							int taken = 0;
