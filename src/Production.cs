@@ -376,8 +376,8 @@ public class Production : MonoBehaviour
         }
         
         ArrayList       requirements;
-        List<string>    locationList = new List<string>();
-        ArrayList       ownerList = new ArrayList();
+        List<string>    ingredientEntries = new List<string>();
+        ArrayList       locationList = new ArrayList();
         
         requirements = recipes.CheckRecipe(_item);
         
@@ -385,23 +385,22 @@ public class Production : MonoBehaviour
         if (requirements[0].ToString().Split(':').Length > 1)
         {
             string ingredients = requirements[0].ToString().Split(':')[1];
-            // The ingredient strings are also kept in locationList, and the check below for no
-            // ingredients reads its first entry.
-            locationList.AddRange(ingredients.Split(','));
-            foreach (string item in locationList)
+            // The check below for no ingredients reads the first of these entries.
+            ingredientEntries.AddRange(ingredients.Split(','));
+            foreach (string item in ingredientEntries)
             {
                 if (item != "None")
                 {
-                    InventoryItem collat =
+                    InventoryItem ingredient =
                         new InventoryItem(item.Split('_')[1], int.Parse(item.Split('_')[0]));
-                    ingredientsList.Add(collat);
+                    ingredientsList.Add(ingredient);
                 }
             }
         }
         if (requirements[1].ToString().Split(':').Length > 1)
         {
             var locations = requirements[1].ToString().Split(':')[1];
-            ownerList.AddRange(locations.Split(','));
+            locationList.AddRange(locations.Split(','));
         }
         
         // Quantity 0 marks an item that can be produced without limit. Produce then creates one
@@ -409,26 +408,26 @@ public class Production : MonoBehaviour
         int quantity = int.Parse(requirements[3].ToString().Split(':')[1]);
         float timeAllotted = float.Parse(requirements[4].ToString().Split(':')[1]);
         
-        foreach (string owner in ownerList)
+        foreach (string location in locationList)
         {
 
             if (GetComponent<Farm>())
             {
-                if (owner == "Coop")
+                if (location == "Coop")
                 {
                     Produce(_item, quantity, timeAllotted, transform.Find("Coop"), null, _worker);
                 }
-                else if (owner != "Coop" && owner != "None"  && owner != "Spring" && owner != "Summer" &&
-                         owner != "Winter" && owner != "Autumn")
+                else if (location != "Coop" && location != "None"  && location != "Spring" && location != "Summer" &&
+                         location != "Winter" && location != "Autumn")
                 {
-                    Transform structure = GetComponent<Farm>().CheckStructure(owner, false);
+                    Transform structure = GetComponent<Farm>().CheckStructure(location, false);
                     Produce(_item, quantity, timeAllotted, structure, null, _worker);
                     break;
                 }
             }
             if (GetComponent<Mine>())
             {
-                GameObject resource = GetComponent<Mine>().CheckResource(owner);
+                GameObject resource = GetComponent<Mine>().CheckResource(location);
                 if (resource)
                 {
                     Produce(_item, quantity, timeAllotted, resource.transform, null, _worker);
@@ -437,7 +436,7 @@ public class Production : MonoBehaviour
             }
             if (GetComponent<LumberCamp>())
             {
-                if (owner == "Chopping Block")
+                if (location == "Chopping Block")
                 {
                     foreach (Transform point in transform.Find("Workspots"))
                     {
@@ -455,9 +454,9 @@ public class Production : MonoBehaviour
             
             // "None" means the item is made at the building itself. Honey is made at the Bee Hive
             // child.
-            if (owner == "None")
+            if (location == "None")
             {
-                if (locationList[0] == "None")
+                if (ingredientEntries[0] == "None")
                 {
                     if (_item == "Honey")
                     {
@@ -627,12 +626,12 @@ public class Production : MonoBehaviour
         // Set how many times to say yes to a number of workers
         
         int setWorkers = 0;
-        int employedWorkers = work.GetIdleWorkerCount();
-        if (employedWorkers > 0)
+        int idleWorkers = work.GetIdleWorkerCount();
+        if (idleWorkers > 0)
         {
             // Two workers go to an item when there are more idle workers than items to produce,
             // otherwise one.
-            if (employedWorkers <= toProduce.Count)
+            if (idleWorkers <= toProduce.Count)
             {
                 setWorkers = 1;
             }
@@ -651,7 +650,7 @@ public class Production : MonoBehaviour
             {
                 // When the item is the only urgent one, or a flour item, every idle worker is sent
                 // to it.
-                setWorkers = employedWorkers;
+                setWorkers = idleWorkers;
             }
             // Firewood is limited by the number of free chopping blocks, capped at the idle worker
             // count.
@@ -665,7 +664,7 @@ public class Production : MonoBehaviour
                         setWorkers += 1;
                     }
                 }
-                if (setWorkers > employedWorkers) setWorkers = employedWorkers;
+                if (setWorkers > idleWorkers) setWorkers = idleWorkers;
             }
             // Goes to the worker assigned to this position, overrides total workers set as the worker is specified
             
@@ -756,7 +755,7 @@ public class Production : MonoBehaviour
             yield return new WaitForSeconds(Random.Range(0.1f, 3f));
             if (manage.action != _item) break;
             ArrayList locList = new ArrayList();
-            Transform trans = null;
+            Transform target = null;
             int distance = 1;
             
             if (_jobLoc.name == "Field")
@@ -765,7 +764,7 @@ public class Production : MonoBehaviour
                 {
                     locList.AddRange(_jobLoc.Find("Crops/" + manage.action + " Crop")
                         .GetComponentsInChildren<Transform>());
-                    trans = locList[Random.Range(0, locList.Count)] as Transform;
+                    target = locList[Random.Range(0, locList.Count)] as Transform;
                     _worker.GetComponent<CharacterNav>().interaction = _jobLoc;
                 }
             }
@@ -790,13 +789,12 @@ public class Production : MonoBehaviour
                 }
                 if (locList.Count > 0)
                 {
-                    trans = locList[Random.Range(0, locList.Count)] as Transform;
+                    target = locList[Random.Range(0, locList.Count)] as Transform;
                 }
             }
             else if (_item == "Wood")
             {
-                var point = gameObject.GetComponent<LumberCamp>().GetTreePos();
-                trans = point;
+                target = gameObject.GetComponent<LumberCamp>().GetTreePos();
                 distance = 2;
             }
 
@@ -809,16 +807,16 @@ public class Production : MonoBehaviour
                 patrolWaitTime = Random.Range(5, 30);
             }
             
-            if (trans != null)
+            if (target != null)
             {
                 if (_worker.GetComponent<CharacterNav>().interaction &&
                     _worker.GetComponent<CharacterNav>().interaction.CompareTag("InUse"))
                 {
                     _worker.GetComponent<CharacterNav>().interaction.tag = "Free";
                 }
-                trans.tag = "InUse";
-                _worker.GetComponent<CharacterNav>().interaction = trans;
-                _worker.GetComponent<CharacterNav>().NavigateTo(trans.position, distance, manage.action);
+                target.tag = "InUse";
+                _worker.GetComponent<CharacterNav>().interaction = target;
+                _worker.GetComponent<CharacterNav>().NavigateTo(target.position, distance, manage.action);
             }
             
             yield return new WaitForSeconds(patrolWaitTime);
@@ -993,9 +991,9 @@ public class Production : MonoBehaviour
         
         foreach (GameObject market in markets)
         {
-            Inventory inventory = market.GetComponent<Inventory>();
+            Inventory marketInventory = market.GetComponent<Inventory>();
 
-            if (!_buying || (_buying && inventory.CheckItemCount(_toTrade[0].itemName) > 0))
+            if (!_buying || (_buying && marketInventory.CheckItemCount(_toTrade[0].itemName) > 0))
             {
                 int itemPrice = 0;
                 foreach (InventoryItem stock in _toTrade)
@@ -1136,9 +1134,9 @@ public class Production : MonoBehaviour
                     // keeps trying later items.
                     foreach (InventoryItem item in new List<InventoryItem>(inventory.inventory))
                     {
-                        foreach (string i in canProduce)
+                        foreach (string product in canProduce)
                         {
-                            if (item.itemName == i && !Util.untradable.Contains(item.itemName))
+                            if (item.itemName == product && !Util.untradable.Contains(item.itemName))
                             {
                                 bool loaded = true;
                                 if (item.quantity > 0)
