@@ -190,9 +190,7 @@ public class Inventory : MonoBehaviour
                         // a new one.
                         int amountOver = (itemQuantity + _quantity) - maxStack; // Calculates the amount that couldn't fit into a full stack
 
-                        bool SplitOffStack = SplitStack(_quantity, amountOver, _item, _from);
-
-                        return SplitOffStack;
+                        return SplitStack(_quantity, amountOver, _item, _from);
                     }
                 }
             }
@@ -225,8 +223,7 @@ public class Inventory : MonoBehaviour
             // An oversized quantity is split into maxStack plus the rest, and each part goes back
             // through AddItem. E.g. 45 with maxStack 20 becomes 20 plus 25, and the 25 splits
             // again into 20 plus 5.
-            bool SplitOffStack = SplitStack(_quantity, maxStack, _item, _from);
-            return SplitOffStack;
+            return SplitStack(_quantity, maxStack, _item, _from);
         }
     }
     // Removes item from the inventory , used on ResourceNode and Production buildings when collecting their items and on the collect inventory button and pickup item pop up
@@ -285,11 +282,11 @@ public class Inventory : MonoBehaviour
     }
     public bool SplitStack(int _stackSize, int _newStackSize, string _item, Transform _from)
     {
-        int stackSize1 = _stackSize - _newStackSize;
+        int remainder = _stackSize - _newStackSize;
 
         // The first AddItem removes its share from _from before the second runs. If the second
         // fails, the first part stays added and is not rolled back.
-        if (AddItem(_item, _newStackSize, _from) && AddItem(_item, stackSize1, _from))
+        if (AddItem(_item, _newStackSize, _from) && AddItem(_item, remainder, _from))
             return true;
 
         return false;
@@ -299,15 +296,15 @@ public class Inventory : MonoBehaviour
     public bool CheckForItem(string _item, int _quantity)
     {
         int count = 0;
-        List<InventoryItem> tempItem = new List<InventoryItem>();
-        tempItem.AddRange(inventory);
+        List<InventoryItem> itemsToCount = new List<InventoryItem>();
+        itemsToCount.AddRange(inventory);
 
         if (GetComponent<Production>())
         {
-            tempItem.AddRange(GetComponent<Production>().heldItems);
+            itemsToCount.AddRange(GetComponent<Production>().heldItems);
         }
 
-        foreach (InventoryItem item in tempItem)
+        foreach (InventoryItem item in itemsToCount)
         {
             if (item.itemName == _item)
             {
@@ -321,16 +318,16 @@ public class Inventory : MonoBehaviour
     }
     public int CheckItemCount(string _item)
     {
-        int num = 0;
+        int count = 0;
 
         foreach (InventoryItem item in inventory)
         {
             if (item.itemName == _item)
             {
-                num += item.quantity;
+                count += item.quantity;
             }
         }
-        return num;
+        return count;
     }
     public bool CheckSpace(int _slotsRequired)
     {
