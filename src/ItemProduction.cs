@@ -136,17 +136,17 @@ public class ItemProduction : MonoBehaviour
                                 // The loop runs over a copy because matching held ingredients are
                                 // removed from heldItems while it is iterating.
                                 List<InventoryItem> toRelease = new List<InventoryItem>(cost);
-                                foreach (InventoryItem item1 in new List<InventoryItem>(production.heldItems))
+                                foreach (InventoryItem held in new List<InventoryItem>(production.heldItems))
                                 {
-                                    foreach (InventoryItem item2 in toRelease)
+                                    foreach (InventoryItem costLine in toRelease)
                                     {
                                         // Held entries are matched by both name and quantity, and
                                         // each cost line releases one entry, so another job's equal
                                         // entry stays held.
-                                        if (item2.itemName == item1.itemName && item2.quantity == item1.quantity)
+                                        if (costLine.itemName == held.itemName && costLine.quantity == held.quantity)
                                         {
-                                            production.heldItems.Remove(item1);
-                                            toRelease.Remove(item2);
+                                            production.heldItems.Remove(held);
+                                            toRelease.Remove(costLine);
                                             break;
                                         }
                                     }
@@ -169,14 +169,14 @@ public class ItemProduction : MonoBehaviour
                             else 
                             {
                                 List<InventoryItem> toRelease = new List<InventoryItem>(cost);
-                                foreach (InventoryItem item1 in new List<InventoryItem>(production.heldItems))
+                                foreach (InventoryItem held in new List<InventoryItem>(production.heldItems))
                                 {
-                                    foreach (InventoryItem item2 in toRelease)
+                                    foreach (InventoryItem costLine in toRelease)
                                     {
-                                        if (item2.itemName == item1.itemName && item2.quantity == item1.quantity)
+                                        if (costLine.itemName == held.itemName && costLine.quantity == held.quantity)
                                         {
-                                            production.heldItems.Remove(item1);
-                                            toRelease.Remove(item2);
+                                            production.heldItems.Remove(held);
+                                            toRelease.Remove(costLine);
                                             break;
                                         }
                                     }
@@ -284,9 +284,9 @@ public class ItemProduction : MonoBehaviour
         // Remove ingredients
         if (cost.Count > 0)
         {
-            foreach(InventoryItem item1 in cost)
+            foreach(InventoryItem ingredient in cost)
             {
-                if (!production.inventory.CheckForItem(item1.itemName, item1.quantity)) 
+                if (!production.inventory.CheckForItem(ingredient.itemName, ingredient.quantity)) 
                 {
                     // When supplies run short, a building not owned by the player loads a cart if
                     // it has output, or buys supplies if it has none; a player's building cancels
@@ -312,10 +312,10 @@ public class ItemProduction : MonoBehaviour
                 {
                     // The ingredients are kept in heldItems so that a cancel can give them back;
                     // while a save is loading, stock is left as it is.
-                    InventoryItem itemCost = new InventoryItem(item1.itemName, item1.quantity);
+                    InventoryItem itemCost = new InventoryItem(ingredient.itemName, ingredient.quantity);
                     production.heldItems.Add(itemCost);
 
-                    production.inventory.RemoveItem(item1.itemName, item1.quantity);
+                    production.inventory.RemoveItem(ingredient.itemName, ingredient.quantity);
                 }
             }
         }
@@ -413,17 +413,17 @@ public class ItemProduction : MonoBehaviour
         else {production.RemoveTempItems(item);}
 
         List<InventoryItem> toRelease = new List<InventoryItem>(cost);
-        foreach (InventoryItem item1 in new List<InventoryItem>(production.heldItems))
+        foreach (InventoryItem held in new List<InventoryItem>(production.heldItems))
         {
-            foreach (InventoryItem item2 in toRelease)
+            foreach (InventoryItem costLine in toRelease)
             {
-                if (item2.itemName == item1.itemName && item2.quantity == item1.quantity)
+                if (costLine.itemName == held.itemName && costLine.quantity == held.quantity)
                 {
                     // Ingredients held for this job (one entry a cost line) are put back into the
                     // building's inventory.
-                    production.inventory.AddItem(item1.itemName, item1.quantity);
-                    production.heldItems.Remove(item1);
-                    toRelease.Remove(item2);
+                    production.inventory.AddItem(held.itemName, held.quantity);
+                    production.heldItems.Remove(held);
+                    toRelease.Remove(costLine);
                     break;
                 }
             }
@@ -460,25 +460,25 @@ public class ItemProduction : MonoBehaviour
             {
                 // Progress grows with the square root of the worker count, so 4 workers work twice
                 // as fast as one.
-                if (quantity > 0) {timeLeft -= (1f * (Mathf.Sqrt((float)workerCount)) * upgradeMod * buffMod * eventMod * wageMod);} 
+                if (quantity > 0) {timeLeft -= (1f * (Mathf.Sqrt(workerCount)) * upgradeMod * buffMod * eventMod * wageMod);} 
                 else {timeLeft -= (1f * (Mathf.Sqrt(1f))* upgradeMod * buffMod * eventMod * wageMod);}
             }
             // Display info (if viewing inventory)
             if (gui.openInventory && gui.openInventory == building.GetComponent<Inventory>())
             {
                 // This assumes a "Workers(Clone)" panel exists whenever this inventory is open.
-                Transform newInv = GameObject.Find("Workers(Clone)").transform;
+                Transform workersPanel = GameObject.Find("Workers(Clone)").transform;
                 
-                foreach (Transform slot in newInv.Find("Viewport/Content"))
+                foreach (Transform slot in workersPanel.Find("Viewport/Content"))
                 {           
                     if (slot.Find("Slot/Detail/Text"))
                     {
                         Text itemText = slot.Find("Slot/Detail/Text").GetComponent<Text>();
-                        Text name = slot.Find("Worker/WorkerName").GetComponent<Text>();
+                        Text workerNameText = slot.Find("Worker/WorkerName").GetComponent<Text>();
 
                         if (itemText.text == item) 
                         {
-                            if (workerName == string.Empty || workerName == name.text)
+                            if (workerName == string.Empty || workerName == workerNameText.text)
                             {
                                 Text etaText = slot.Find("Producing").GetComponentsInChildren<Text>(true)[0];
                                 etaText.text = string.Empty + Mathf.Clamp(Mathf.RoundToInt(timeLeft), 0, int.MaxValue);
