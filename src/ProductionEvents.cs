@@ -251,10 +251,10 @@ public class ProductionEvents : MonoBehaviour
                     }
 
                     int joined = 0;
-                    foreach(string interaction in eventResults)
+                    foreach(string result in eventResults)
                     {
                         // Joins the results with ", " between entries.
-                        eventResultsMessage += interaction;
+                        eventResultsMessage += result;
 
                         if(++joined < eventResults.Count)
                         {
