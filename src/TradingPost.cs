@@ -70,13 +70,13 @@ public class TradingPost : MonoBehaviour {
 	{
 		tradingStarted = true;
 
-		List<InventoryItem> dealsInPrgress = new List<InventoryItem> ();
+		List<InventoryItem> dealsInProgress = new List<InventoryItem> ();
 
 		foreach (GameObject cart in work.carts)
 		{
 			// Snapshot taken once when trading starts; items queued on carts afterwards are not
 			// seen as in progress.
-			dealsInPrgress.AddRange (cart.GetComponent<Cart> ().toBuy);
+			dealsInProgress.AddRange (cart.GetComponent<Cart> ().toBuy);
 		}
 
 		while (work.workStarted)
@@ -129,7 +129,7 @@ public class TradingPost : MonoBehaviour {
 						// Deal format is "marketIndex_quantity_itemName"; a market with 40 of an
 						// item yields a buy of 20, half its stock.
 						string toAdd = markets.IndexOf (mkt) + "_" + i.quantity / 2 + "_" + i.itemName;
-						if (!goodBuyingDeals.Contains (toAdd) && !dealsInPrgress.Exists (d => d.itemName == i.itemName))
+						if (!goodBuyingDeals.Contains (toAdd) && !dealsInProgress.Exists (d => d.itemName == i.itemName))
 							goodBuyingDeals.Add (toAdd);
 					}
 				}
@@ -147,7 +147,7 @@ public class TradingPost : MonoBehaviour {
 						// The full held quantity is offered, to every market holding fewer than
 						// sellTrigger of that item.
 						string toAdd = markets.IndexOf (mkt) + "_" + i.quantity + "_" + i.itemName;
-						if (!goodSellingDeals.Contains (toAdd) && !dealsInPrgress.Exists (d => d.itemName == i.itemName))
+						if (!goodSellingDeals.Contains (toAdd) && !dealsInProgress.Exists (d => d.itemName == i.itemName))
 							goodSellingDeals.Add (toAdd);
 					}
 				}
@@ -216,8 +216,7 @@ public class TradingPost : MonoBehaviour {
 							{
 								// Rebuilt from the string, so these are new objects, not the
 								// market's own items.
-								InventoryItem tempItem = new InventoryItem (s.Split ('_')[2], int.Parse (s.Split ('_')[1]));
-								itemsToBuy.Add (tempItem);
+								itemsToBuy.Add (new InventoryItem (s.Split ('_')[2], int.Parse (s.Split ('_')[1])));
 							}
 						}
 
