@@ -11,31 +11,31 @@ public class Recipes : MonoBehaviour
 
     void Awake()
     {
-        Parserecipes();
+        ParseRecipes();
     }
 
-    public ArrayList CheckRecipe(string _recipie)
+    public ArrayList CheckRecipe(string _recipe)
     {
-        ArrayList _recipieInfo = new ArrayList();
+        ArrayList recipeInfo = new ArrayList();
 
         for (int i = 0; i < recipes.GetLength(0); i++)
         {
             // Only the first row with a matching name is used; no match returns an empty list.
-            if (recipes[i, 0] == _recipie)
+            if (recipes[i, 0] == _recipe)
             {
-                _recipieInfo.Add(recipes[i, 1]);
-                _recipieInfo.Add(recipes[i, 2]);
-                _recipieInfo.Add(recipes[i, 3]);
-                _recipieInfo.Add(recipes[i, 4]);
-                _recipieInfo.Add(recipes[i, 5]);
+                recipeInfo.Add(recipes[i, 1]);
+                recipeInfo.Add(recipes[i, 2]);
+                recipeInfo.Add(recipes[i, 3]);
+                recipeInfo.Add(recipes[i, 4]);
+                recipeInfo.Add(recipes[i, 5]);
                 break;
             }
         }
 
-        return _recipieInfo;
+        return recipeInfo;
     }
 
-    void Parserecipes()
+    void ParseRecipes()
     {
         ArrayList recipesLocal = new ArrayList();
         // Each line must hold at least six '-' separated fields, or the parse throws; blank lines
