@@ -82,8 +82,8 @@ public class Graveyard : MonoBehaviour
 
         if (transform.parent.GetComponentInChildren<Church>())
         {
-            Work work = transform.parent.GetComponentInChildren<Church>().GetComponent<Work>();
-            GameObject idleWorker = work.GetIdleWorker();
+            Work churchWork = transform.parent.GetComponentInChildren<Church>().GetComponent<Work>();
+            GameObject idleWorker = churchWork.GetIdleWorker();
 
             if (idleWorker && Vector3.Distance(idleWorker.transform.position, transform.position) <= 120f)
             {
@@ -216,19 +216,19 @@ public class Graveyard : MonoBehaviour
 
                 else
                 {
-                    List<Transform> currCGrave = new List<Transform>();
+                    List<Transform> graves = new List<Transform>();
 
                     foreach (Transform t in transform.GetComponentsInChildren<Transform>())
                     {
                         if (t.CompareTag("CharacterDead"))
                         {
-                            currCGrave.Add(t);
+                            graves.Add(t);
                         }
                     }
 
-                    if (currCGrave.Count > 0)
+                    if (graves.Count > 0)
                     {
-                        Transform headstone = currCGrave[Random.Range(0, currCGrave.Count)];
+                        Transform headstone = graves[Random.Range(0, graves.Count)];
                         graveDigger.GetComponent<AIManager>().interaction = headstone;
                         Vector3 pos = new Vector3(headstone.position.x, transform.position.y, headstone.position.z);
                         graveDigger.GetComponent<AIManager>().NavigateTo(pos, 2f, "Tend Grave");
