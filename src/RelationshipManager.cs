@@ -67,12 +67,12 @@ public class RelationshipManager : MonoBehaviour
                 // not the player.
                 if(CompareTag("Player") || _person.CompareTag("Player"))
                 {
-                    string _temp;
+                    string _amountText;
                     // Zero shows as "0" without a sign.
-                    if (_amount > 0) _temp = "+" + _amount;
-                    else _temp = _amount.ToString();
-                    if (CompareTag("Player")) Notifications.CharacterNotification(_temp, _person.transform);
-                    else Notifications.CharacterNotification(_temp, transform);
+                    if (_amount > 0) _amountText = "+" + _amount;
+                    else _amountText = _amount.ToString();
+                    if (CompareTag("Player")) Notifications.CharacterNotification(_amountText, _person.transform);
+                    else Notifications.CharacterNotification(_amountText, transform);
 
                     if (gui && gui.viewing == _person)
                     {
