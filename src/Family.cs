@@ -250,8 +250,8 @@ public class Family : MonoBehaviour
                         }
                         else
                         {
-                            List<GameObject> maleAssetList = new List<GameObject>(Resources.LoadAll<GameObject>("Characters/New/Poor/Female"));
-                            toReturn = Instantiate(maleAssetList[UnityEngine.Random.Range(0, maleAssetList.Count)], transform.position, Quaternion.identity);
+                            List<GameObject> femaleAssetList = new List<GameObject>(Resources.LoadAll<GameObject>("Characters/New/Poor/Female"));
+                            toReturn = Instantiate(femaleAssetList[UnityEngine.Random.Range(0, femaleAssetList.Count)], transform.position, Quaternion.identity);
 
                         }
   
@@ -266,8 +266,8 @@ public class Family : MonoBehaviour
                         }
                         else
                         {
-                            List<GameObject> maleAssetList = new List<GameObject>(Resources.LoadAll<GameObject>("Characters/New/Wealthy/Female"));
-                            toReturn = Instantiate(maleAssetList[UnityEngine.Random.Range(0, maleAssetList.Count)], transform.position, Quaternion.identity);
+                            List<GameObject> femaleAssetList = new List<GameObject>(Resources.LoadAll<GameObject>("Characters/New/Wealthy/Female"));
+                            toReturn = Instantiate(femaleAssetList[UnityEngine.Random.Range(0, femaleAssetList.Count)], transform.position, Quaternion.identity);
 
                         }
                     }
@@ -555,14 +555,14 @@ public class Family : MonoBehaviour
         // still run.
         if(ES2.Exists(_toLoad+"FamilyMembers"))
         {
-            string _startHouse = ES2.Load<string>(_toLoad + "StartHouse");
+            string startHouseID = ES2.Load<string>(_toLoad + "StartHouse");
             Building[] buildings = Object.FindObjectsOfType<Building>();
 
             foreach(Building building in buildings)
             {
                 // Buildings whose names contain "Easy Save" are skipped when matching the saved
                 // building ID.
-                if(_startHouse == building.buildingID && !building.name.Contains("Easy Save"))
+                if(startHouseID == building.buildingID && !building.name.Contains("Easy Save"))
                 {
                     familyHome = building;
                     break;
@@ -571,17 +571,17 @@ public class Family : MonoBehaviour
 
             ArrayList loadedArray = new ArrayList(ES2.LoadList<CharacterBase>(_toLoad + "FamilyMembers"));
 
-            string tempName = string.Empty;
+            string previousMemberKey = string.Empty;
 
             // A member whose name, gender and age equal those of the member just before it is
             // skipped. Only neighbouring duplicates are caught.
             foreach (CharacterBase loadedMember in loadedArray)
             {
 
-                string newTemp = loadedMember.firstName + loadedMember.gender + loadedMember.age;
-                if (tempName != newTemp)
+                string memberKey = loadedMember.firstName + loadedMember.gender + loadedMember.age;
+                if (previousMemberKey != memberKey)
                 {
-                    tempName = newTemp;
+                    previousMemberKey = memberKey;
                     
                     // The start house is passed as null, so restored members do not claim house
                     // ownership again.
