@@ -561,10 +561,7 @@ public class CharacterBase : MonoBehaviour
                     while (pack.CheckSpace(1) && buildingInv.inventory.Count > 0)
                     {
                         InventoryItem toSteal = buildingInv.inventory[Random.Range(0, buildingInv.inventory.Count)];
-                        string itemName = toSteal.itemName;
-                        int quantity = toSteal.quantity;
-
-                        pack.AddItem(itemName, quantity, interaction);
+                        pack.AddItem(toSteal.itemName, toSteal.quantity, interaction);
                     }
 
                     if (interaction.GetComponent<Building>().primaryOwner)
@@ -788,21 +785,21 @@ public class CharacterBase : MonoBehaviour
     /// </summary>
     public void CreateChild(int _age)
     {
-        string gender = string.Empty;
-        string name = string.Empty;
+        string childGender = string.Empty;
+        string childName = string.Empty;
 
         if (UnityEngine.Random.value < 0.5)
         {
-            gender = "Female";
-            name = FindObjectOfType<Util>().RandomName("first_f");
+            childGender = "Female";
+            childName = FindObjectOfType<Util>().RandomName("first_f");
         }
         else
         {
-            gender = "Male";
-            name = FindObjectOfType<Util>().RandomName("first_m");
+            childGender = "Male";
+            childName = FindObjectOfType<Util>().RandomName("first_m");
         }
 
-        GameObject child = family.CreateMember(name, gender, _age, 0, house);
+        GameObject child = family.CreateMember(childName, childGender, _age, 0, house);
         children.Add(child.GetComponent<CharacterBase>());
 
         if (spouse)
@@ -818,7 +815,7 @@ public class CharacterBase : MonoBehaviour
 
         if (CompareTag("Player") || (spouse && spouse.CompareTag("Player")))
         {
-            StartCoroutine(Notifications.BirthNotification(child.transform, name));
+            StartCoroutine(Notifications.BirthNotification(child.transform, childName));
             SteamUserStats.SetAchievement("Mini");
             SteamUserStats.StoreStats();
         }
@@ -1884,7 +1881,7 @@ public class CharacterBase : MonoBehaviour
         bool resetTask = false;
         List<string> propertyList = new List<string>();
         string jobID = string.Empty;
-        string intID = string.Empty;
+        string interactionID = string.Empty;
         string houseID = string.Empty;
         Vector3 destination = Vector3.zero;
 
@@ -1951,7 +1948,7 @@ public class CharacterBase : MonoBehaviour
 
             if (ES2.Exists(_toLoad + "Interaction"))
             {
-                intID = reader.Read<string>(ID + "Interaction");
+                interactionID = reader.Read<string>(ID + "Interaction");
             }
 
             if (ES2.Exists(_toLoad + "JobTitle"))
@@ -2090,7 +2087,7 @@ public class CharacterBase : MonoBehaviour
                 jobLocation = building.transform;
             }
 
-            if (intID == "" + building.buildingID)
+            if (interactionID == "" + building.buildingID)
             {
                 interaction = building.transform;
             }
@@ -2107,9 +2104,9 @@ public class CharacterBase : MonoBehaviour
             }
 
             // The "None" sentinel from Save must not match any object ID.
-            if (intID != "None")
+            if (interactionID != "None")
             {
-                if (!interaction && intID == "" + objID.objectID)
+                if (!interaction && interactionID == "" + objID.objectID)
                 {
                     interaction = objID.transform;
                 }
@@ -2121,7 +2118,7 @@ public class CharacterBase : MonoBehaviour
             Cart[] carts = FindObjectsOfType<Cart>();
             foreach (Cart cart in carts)
             {
-                if (cart.cartID == intID)
+                if (cart.cartID == interactionID)
                 {
                     interaction = cart.transform;
                     break;
@@ -2214,7 +2211,7 @@ public class CharacterBase : MonoBehaviour
                 {
                     // A saved interaction that could not be found again leads to a task reset, so
                     // the character does not resume a task with no target.
-                    if (intID != "None" && intID != string.Empty)
+                    if (interactionID != "None" && interactionID != string.Empty)
                     {
                         resetTask = true;
                     }
@@ -2446,9 +2443,9 @@ public class CharacterBase : MonoBehaviour
     /// </summary>
     private void SpawnTombstone(bool bury)
     {
-        foreach (Transform loot in transform)
+        foreach (Transform child in transform)
         {
-            Destroy(loot.gameObject);
+            Destroy(child.gameObject);
         }
 
         Destroy(GetComponent<Animator>());
@@ -2482,11 +2479,11 @@ public class CharacterBase : MonoBehaviour
 
         tag = "CharacterDead";
 
-        Graveyard grave = town.transform.GetComponentInChildren<Graveyard>();
+        Graveyard graveyard = town.transform.GetComponentInChildren<Graveyard>();
 
-        if (grave == null)
+        if (graveyard == null)
         {
-            grave = Util.FindClosest(GameObject.FindGameObjectsWithTag("Graveyard"), transform).GetComponent<Graveyard>();
+            graveyard = Util.FindClosest(GameObject.FindGameObjectsWithTag("Graveyard"), transform).GetComponent<Graveyard>();
         }
 
         if (bury)
@@ -2496,11 +2493,11 @@ public class CharacterBase : MonoBehaviour
             tombstone.name = "Grave";
             tombstone.transform.parent = transform;
             tombstone.transform.localPosition = Vector3.zero;
-            grave.AddGrave(gameObject);
+            graveyard.AddGrave(gameObject);
         }
         else
         {
-            grave.BurnBody(gameObject);
+            graveyard.BurnBody(gameObject);
         }
     }
 
@@ -2544,18 +2541,18 @@ public class CharacterBase : MonoBehaviour
             building.GetComponent<Building>().primaryOwner = newAdult;
         }
 
-        bool children = false;
+        bool hasYoungChild = false;
 
         foreach (CharacterBase child in mother ? mother.children : new List<CharacterBase>())
         {
             if (child.age <= 5)
             {
-                children = true;
+                hasYoungChild = true;
             }
         }
 
         // The house crib stays visible only while the mother still has a child aged 5 or under.
-        house.transform.Find("Interior/Crib").gameObject.SetActive(children);
+        house.transform.Find("Interior/Crib").gameObject.SetActive(hasYoungChild);
         // Inactive, the child runs no more routines (no job hunt) in the frame before he is destroyed.
         gameObject.SetActive(false);
         Destroy(gameObject);
@@ -2838,10 +2835,7 @@ public class CharacterBase : MonoBehaviour
             while (pack.CheckSpace(1) && cartInv.inventory.Count > 0)
             {
                 InventoryItem toSteal = cartInv.inventory[Random.Range(0, cartInv.inventory.Count)];
-                string itemName = toSteal.itemName;
-                int quantity = toSteal.quantity;
-
-                pack.AddItem(itemName, quantity, interaction);
+                pack.AddItem(toSteal.itemName, toSteal.quantity, interaction);
             }
 
             if (interaction.GetComponent<Cart>().owner)
@@ -2895,21 +2889,21 @@ public class CharacterBase : MonoBehaviour
 
         if (shopInv.CompareTag("Tavern") || shopInv.CompareTag("Bakery"))
         {
-            foreach (string loadItem in shopInv.GetComponent<Production>().canProduce)
+            foreach (string food in shopInv.GetComponent<Production>().canProduce)
             {
-                if (shopInv.CheckItemCount(loadItem) > 0)
+                if (shopInv.CheckItemCount(food) > 0)
                 {
-                    canEat.Add(loadItem);
+                    canEat.Add(food);
                 }
             }
         }
         else
         {
-            foreach (string loadItem in Util.foodsToBuy)
+            foreach (string food in Util.foodsToBuy)
             {
-                if (shopInv.CheckItemCount(loadItem) > 0)
+                if (shopInv.CheckItemCount(food) > 0)
                 {
-                    canEat.Add(loadItem);
+                    canEat.Add(food);
                 }
             }
         }
@@ -2922,20 +2916,20 @@ public class CharacterBase : MonoBehaviour
 
             string cheapestFood = string.Empty;
             string expensiveFood = string.Empty;
-            int foodCost = 1000;
-            int foodCost2 = 0;
+            int lowestCost = 1000;
+            int highestCost = 0;
 
             foreach (string foodName in canEat)
             {
-                if (closestMarket.GetMarketPrice(foodName, true, false, false) > foodCost2)
+                if (closestMarket.GetMarketPrice(foodName, true, false, false) > highestCost)
                 {
-                    foodCost2 = closestMarket.GetMarketPrice(foodName, true, false, false);
+                    highestCost = closestMarket.GetMarketPrice(foodName, true, false, false);
                     expensiveFood = foodName;
                 }
 
-                if (closestMarket.GetMarketPrice(foodName, true, false, false) < foodCost)
+                if (closestMarket.GetMarketPrice(foodName, true, false, false) < lowestCost)
                 {
-                    foodCost = closestMarket.GetMarketPrice(foodName, true, false, false);
+                    lowestCost = closestMarket.GetMarketPrice(foodName, true, false, false);
                     cheapestFood = foodName;
                 }
             }
