@@ -57,14 +57,14 @@ public class CharacterNav : CharacterBase
 
                     if(!CompareTag("Player"))
                     {
-                        float d = Vector3.Distance(transform.position, followTarget.transform.position);
+                        float followDistance = Vector3.Distance(transform.position, followTarget.transform.position);
                         // Hysteresis: start running beyond 10 units, stop only within 5, so a
                         // follower between 5 and 10 keeps its current gait instead of flickering.
-                        if (d > 10f || followTarget.running)
+                        if (followDistance > 10f || followTarget.running)
                         {
                             running = true;
                         }
-                        if (d <= 5f && !followTarget.running)
+                        if (followDistance <= 5f && !followTarget.running)
                         {
                             running = false;
                         }
