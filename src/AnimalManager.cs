@@ -299,8 +299,7 @@ public class AnimalManager : MonoBehaviour
 				Vector3 randomDirection = Random.insideUnitSphere * roamRange + roamPosition;
 				NavMeshHit hit;
 				NavMesh.SamplePosition (randomDirection, out hit, roamRange, -1);
-				Vector3 finalPosition = hit.position;
-				NavigateTo (finalPosition, "Roam");
+				NavigateTo (hit.position, "Roam");
 			}
 			else if(_action == "Haul")
 			{
