@@ -140,9 +140,9 @@ public class CustomCharacter : MonoBehaviour
 
         // Renderers are sorted by substring of their object name, so one renderer whose name holds
         // two keywords lands in both lists.
-        SkinnedMeshRenderer[] components = GetComponentsInChildren<SkinnedMeshRenderer>();
+        SkinnedMeshRenderer[] renderers = GetComponentsInChildren<SkinnedMeshRenderer>();
 
-        foreach (SkinnedMeshRenderer smr in components)
+        foreach (SkinnedMeshRenderer smr in renderers)
         {
             if (smr.name.Contains("Armour"))
             {
@@ -816,19 +816,19 @@ public class CustomCharacter : MonoBehaviour
     // Fills a random name in to the NameInputField, so if we add name types or name list this auto updates from that and is not hard coded.
     public void RandomName(string _type)
     {
-        InputField FirstName = GameObject.Find("FirstName").transform.parent.GetComponent<InputField>();
-        InputField LastName = GameObject.Find("LastName").transform.parent.GetComponent<InputField>();
+        InputField firstNameField = GameObject.Find("FirstName").transform.parent.GetComponent<InputField>();
+        InputField lastNameField = GameObject.Find("LastName").transform.parent.GetComponent<InputField>();
 
         Util util = FindObjectOfType<Util>();
 
         if (_type == "first_m" || _type == "first_f")
         {
-            FirstName.text = util.RandomName(_type, string.Empty);
+            firstNameField.text = util.RandomName(_type, string.Empty);
         }
 
         if (_type == "last")
         {
-            LastName.text = util.RandomName("last", string.Empty);
+            lastNameField.text = util.RandomName("last", string.Empty);
         }
     }
 
