@@ -7,9 +7,8 @@ public class RandomMiscName : MonoBehaviour
     {
         ArrayList animalNames = new ArrayList();
         TextAsset _data = Resources.Load<TextAsset>("textData/miscNames");
-        string _dataString = _data.text;
         // Names are one per line; a trailing newline yields an empty entry that can be picked.
-        animalNames.AddRange(_dataString.Split('\n'));
+        animalNames.AddRange(_data.text.Split('\n'));
 
         // Runs only outside play mode; the random suffix keeps repeated names distinct.
         if (!Application.isPlaying)
