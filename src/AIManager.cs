@@ -851,7 +851,7 @@ public class AIManager : CharacterNav
             if(!GameObject.FindGameObjectWithTag("Church - " + town.faction)) { tasksAv.Remove("Pray"); }
 
             //Evil tasks
-            if(GetComponent<RelationshipManager>().LowestRelationshipts().Count > 0) { tasksAv.Add("Sabotage"); }
+            if(GetComponent<RelationshipManager>().LowestRelationships().Count > 0) { tasksAv.Add("Sabotage"); }
 
             // With nothing left, social is set to 20 and the tick runs again, so the social branch
             // is taken next. Social stays the lowest need only if energy and hunger are above 20.
@@ -1004,7 +1004,7 @@ public class AIManager : CharacterNav
                 //Lower fufilment chance, has choice between lighting NPCs house on fire or a building
                 case "Sabotage":
                     List<string> hatesAv = new List<string>();
-                    hatesAv.AddRange(GetComponent<RelationshipManager>().LowestRelationshipts());
+                    hatesAv.AddRange(GetComponent<RelationshipManager>().LowestRelationships());
 
                     // The ID of a disliked person is looked up among all characters. With no
                     // match (the person is gone), id stays null and nothing is sabotaged.

@@ -104,7 +104,7 @@ public class RelationshipManager : MonoBehaviour
         return 50;
     }
 
-    public List<string> LowestRelationshipts()
+    public List<string> LowestRelationships()
     {
         List<string> _peopleToDislike = new List<string>();
 
