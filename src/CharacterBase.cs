@@ -2017,22 +2017,22 @@ public class CharacterBase : MonoBehaviour
 
             if (ES2.Exists(_toLoad + "Health"))
             {
-                Health load = reader.Read<Health>(ID + "Health");
+                Health savedHealth = reader.Read<Health>(ID + "Health");
 
-                GetComponent<Health>().health = load.health;
-                GetComponent<Health>().immunity = load.immunity;
+                GetComponent<Health>().health = savedHealth.health;
+                GetComponent<Health>().immunity = savedHealth.immunity;
 
-                foreach (Affliction loadAffliction in load.appliedAfflictions)
+                foreach (Affliction loadAffliction in savedHealth.appliedAfflictions)
                 {
                     GetComponent<Health>().ApplyAffliction(loadAffliction);
                 }
 
-                foreach (HealthBuff loadBuff in load.appliedBuffs)
+                foreach (HealthBuff loadBuff in savedHealth.appliedBuffs)
                 {
                     GetComponent<Health>().ApplyBuff(loadBuff);
                 }
 
-                foreach (HealthDebuff loadDebuff in load.appliedDebuffs)
+                foreach (HealthDebuff loadDebuff in savedHealth.appliedDebuffs)
                 {
                     GetComponent<Health>().ApplyDebuff(loadDebuff);
                 }
@@ -2372,9 +2372,9 @@ public class CharacterBase : MonoBehaviour
 
                 if (ES2.Exists(_toLoad + "Children"))
                 {
-                    List<string> loadChildren = ES2.LoadList<string>(_toLoad + "Children");
+                    List<string> savedChildIDs = ES2.LoadList<string>(_toLoad + "Children");
 
-                    if (loadChildren.Contains(member.uniqueID))
+                    if (savedChildIDs.Contains(member.uniqueID))
                     {
                         // Children are appended, so calling this more than once would add
                         // duplicates.
@@ -2753,7 +2753,7 @@ public class CharacterBase : MonoBehaviour
         {
             if (!spouse.pregnant && !pregnant)
             {
-                string _season = string.Empty;
+                string dueDate = string.Empty;
 
                 // The due date is two seasons ahead. Summer and autumn roll into the next round's
                 // year, for example Summer 1200 with one year per round gives "Winter - 1201 -
@@ -2761,28 +2761,28 @@ public class CharacterBase : MonoBehaviour
                 if (weather.season == DynamicWeather.seasons.Summer)
                 {
                     int year = time.year + time.yearsPerRound;
-                    _season = "Winter - " + year + " - " + time.GetHour();
+                    dueDate = "Winter - " + year + " - " + time.GetHour();
                 }
                 else if (weather.season == DynamicWeather.seasons.Autumn)
                 {
                     int year = time.year + time.yearsPerRound;
-                    _season = "Spring - " + year + " - " + time.GetHour();
+                    dueDate = "Spring - " + year + " - " + time.GetHour();
                 }
                 else if (weather.season == DynamicWeather.seasons.Winter)
                 {
                     int year = time.year;
-                    _season = "Summer - " + year + " - " + time.GetHour();
+                    dueDate = "Summer - " + year + " - " + time.GetHour();
                 }
                 else if (weather.season == DynamicWeather.seasons.Spring)
                 {
                     int year = time.year;
-                    _season = "Autumn - " + year + " - " + time.GetHour();
+                    dueDate = "Autumn - " + year + " - " + time.GetHour();
                 }
                  
                 if (gender == "Female")
                 {
                     pregnant = true;
-                    babyDue = _season;
+                    babyDue = dueDate;
 
                     if (CompareTag("Player"))
                     {
@@ -2792,7 +2792,7 @@ public class CharacterBase : MonoBehaviour
                 else
                 {
                     spouse.pregnant = true;
-                    spouse.babyDue = _season;
+                    spouse.babyDue = dueDate;
 
                     if (CompareTag("Player"))
                     {
