@@ -116,7 +116,7 @@ public class Corral : MonoBehaviour
         }
     }
 
-    public void Decomission()
+    public void Decommission()
     {
         inUse = false;
     }

@@ -143,16 +143,16 @@ public class Farm : MonoBehaviour {
     /// <summary>
     /// Decommissions every field and corral of the farm, whether in use or not.
     /// </summary>
-    public void DecomissionStructures()
+    public void DecommissionStructures()
     {
         foreach (Transform field in fields)
         {
-            field.GetComponent<Field>().Decomission();
+            field.GetComponent<Field>().Decommission();
         }
 
         foreach (Transform corral in corrals)
         {
-            corral.GetComponent<Corral>().Decomission();
+            corral.GetComponent<Corral>().Decommission();
         }
     }
     

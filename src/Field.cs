@@ -38,7 +38,7 @@ public class Field : MonoBehaviour {
     void Update() {
         //If we've been told we're growing a crop
         if (growingCrop) {
-            // Empty has no matching child, so a field being decomissioned skips all growth work
+            // Empty has no matching child, so a field being decommissioned skips all growth work
             // here.
             if (transform.Find("Crops/" + resource.ToString() + " Crop")) {
                 transform.Find("Crops/" + resource.ToString() + " Crop").gameObject.SetActive(true);
@@ -160,7 +160,7 @@ public class Field : MonoBehaviour {
         // Sowing "Empty" leaves growingCrop true, but no "Empty Crop" child exists, so the field
         // just sits unused.
         if (_newCrop == "Empty") {
-            Decomission();
+            Decommission();
         }
     }
 
@@ -169,7 +169,7 @@ public class Field : MonoBehaviour {
         growthRate = 0.0002f;
     }
 
-    public void Decomission() {
+    public void Decommission() {
         inUse = false;
         growingCrop = true;
     }

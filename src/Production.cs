@@ -838,7 +838,7 @@ public class Production : MonoBehaviour
         
         if (GetComponent<Farm>())
         {
-            GetComponent<Farm>().DecomissionStructures();
+            GetComponent<Farm>().DecommissionStructures();
         }
 
         ItemProduction[] itemProductions = transform.GetComponentsInChildren<ItemProduction>();
